@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace UI_Engine.CustomControls
+{
+    /// <summary>
+    /// Interaction logic for GroupComboBox.xaml
+    /// </summary>
+    public partial class GroupComboBox : ComboBox
+    {
+        public GroupComboBox()
+        {
+            // Applies the same 5-pixel margin and zero padding used by the other editors.
+            InitializeComponent();
+            Margin = new Thickness(5);
+            Padding = new Thickness(0);
+        }
+    }
+}

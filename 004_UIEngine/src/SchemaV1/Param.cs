@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Xml;
+
+namespace UI_Engine.SchemaV1
+{
+    /// <summary>
+    /// Version 1 param: reads attributes, formats and union or array children from the param
+    /// element; attributes are only read when the element name maps to a known type.
+    /// </summary>
+    internal class Param : global::UI_Engine.Param
+    {
+        #region Constructors
+
+        internal Param(XmlNode paramNode, global::UI_Engine.Configuration config)
+            : base(paramNode, config)
+        {
+            // Check if we need to auto-hide this column. Useful for union. If the user sets it to true
+            // then we hide it.
+            if (paramNode.Attributes != null && paramNode.Attributes["hideColumn"] != null)
+            {
+                // Convert.ToBoolean accepts only "true" or "false" in any case; other text throws
+                // FormatException.
+                HideColumn = Convert.ToBoolean(paramNode.Attributes["hideColumn"].Value);
+            }
+            if (Type.HasValue)
+            {
+                XmlAttribute t = paramNode.Attributes["id"];
+                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                {
+                    Id = t.Value;
+                }
+
+                t = paramNode.Attributes["ref"];
+                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                {
+                    Ref = t.Value;
+                }
+
+                t = paramNode.Attributes["label"];
+                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                {
+                    Label = t.Value;
+                }
+
+                t = paramNode.Attributes["value"];
+                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                {
+                    Value = t.Value;
+                }
+
+                t = paramNode.Attributes["min"];
+                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                {
+                    // Parsed with the current culture, so a decimal separator that differs from
+                    // the culture fails or misreads the limit.
+                    _min = decimal.Parse(t.Value);
+                }
+                t = paramNode.Attributes["max"];
+                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                {
+                    _max = decimal.Parse(t.Value);
+                }
+
+                t = paramNode.Attributes["equal"];
+                if (t != null && !string.IsNullOrEmpty(t.Value))
+                {
+                    // Registers this param as depending on the boolean referenced by "equal"; only
+                    // the first param referencing a given value is kept in the map, later ones are
+                    // left out.
+                    ValueEquals = t.Value;
+                    // Whitespace-only values pass here, unlike most attributes, because
+                    // IsNullOrEmpty is used.
+                    Search.ReferencedObservableBooleanList.Add(ValueEquals);
+                    if (!Search.ReferencedObservableList.ContainsKey(ValueEquals))
+                    {
+                        Search.ReferencedObservableList.Add(ValueEquals, Id);
+                    }
+                }
+                t = paramNode.Attributes["enumEqual"];
+                if (t != null && !string.IsNullOrEmpty(t.Value))
+                {
+                    EnumEqual = t.Value;
+                }
+                t = paramNode.Attributes["maxLength"];
+                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                {
+                    MaxLength = int.Parse(t.Value);
+                }
+
+                t = paramNode.Attributes["format"];
+                // Date and time types default to a format when none is given; Base64 keeps a given
+                // format; every other type has its Format cleared to null.
+                switch (Type.Value)
+                {
+                    case ParamType.DateParam:
+                        if (t == null || string.IsNullOrWhiteSpace(t.Value))
+                        {
+                            Format = "yyyy-MM-dd";
+                        }
+                        else
+                        {
+                            Format = t.Value;
+                        }
+                        break;
+                    case ParamType.TimeParam:
+                        if (t == null || string.IsNullOrWhiteSpace(t.Value))
+                        {
+                            // "hh" with "tt" is 12-hour time, e.g. "02:30:00 PM".
+                            Format = "hh:mm:ss tt";
+                        }
+                        else
+                        {
+                            Format = t.Value;
+                        }
+                        break;
+                    case ParamType.DateTimeParam:
+                        if (t == null || string.IsNullOrWhiteSpace(t.Value))
+                        {
+                            Format = "yyyy-MM-dd hh:mm:ss tt";
+                        }
+                        else
+                        {
+                            Format = t.Value;
+                        }
+                        break;
+                    case ParamType.Base64Param:
+                        if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                        {
+                            Format = t.Value;
+                        }
+                        break;
+                    default:
+                        Format = null;
+                        break;
+
+                }
+
+                if (Type.Value == ParamType.UnionParam && paramNode.HasChildNodes)
+                {
+                    // The union's default variant comes from the "variant" attribute; only
+                    // "variant" child elements with a non-blank ref become variant refs.
+                    t = paramNode.Attributes["variant"];
+                    if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                    {
+                        DefaultVariant = t.Value;
+                    }
+
+                    var variants = new List<string>();
+
+                    foreach (XmlNode node in paramNode.ChildNodes)
+                    {
+                        if (node.NodeType == XmlNodeType.Element && string.Equals(node.Name, "variant"))
+                        {
+                            if (node.Attributes != null)
+                            {
+                                var x = node.Attributes["ref"];
+                                if (x != null && !string.IsNullOrWhiteSpace(x.Value))
+                                {
+                                    variants.Add(x.Value);
+                                }                                
+                            }
+                        }
+                    }
+
+                    // With no variants VariantRefs is left unset, and a union built from it
+                    // iterates that value.
+                    if (variants.Count>0)
+                    {
+                        VariantRefs = variants.ToArray();
+                    }
+                }
+                else if (Type.Value == ParamType.ArrayParam && paramNode.HasChildNodes)
+                {
+                    // Array children: "unique" lists the field refs that must not repeat, "new"
+                    // gives preset values for a new row, and "array" holds the initial values.
+                    var uniqueRefs = new List<string>();
+                    var newSetValues = new Dictionary<string, object>();
+                    foreach (XmlNode node in paramNode.ChildNodes)
+                    {
+                        if (node.NodeType == XmlNodeType.Element 
+                            && string.Equals(node.Name, "unique") 
+                            && node.HasChildNodes)
+                        {
+                            foreach (var field in node.ChildNodes)
+                            {
+                                var elem = field as XmlNode;
+                                if (elem != null && elem.NodeType == XmlNodeType.Element && string.Equals(elem.Name, "field") && elem.Attributes != null)
+                                {
+                                    var refNode = elem.Attributes["ref"];
+                                    if (refNode != null && !string.IsNullOrWhiteSpace(refNode.Value))
+                                    {
+                                        uniqueRefs.Add(refNode.Value);
+                                    }
+                                }
+                            }
+                        }
+                        else if (node.NodeType == XmlNodeType.Element
+                            && string.Equals(node.Name, "new")
+                            && node.HasChildNodes)
+                        {
+                            
+                            foreach (var possibleSetNode in node.ChildNodes)
+                            {
+                                var elem = possibleSetNode as XmlNode;
+                                if (elem != null && elem.NodeType == XmlNodeType.Element && string.Equals(elem.Name, "set") && elem.Attributes != null)
+                                {
+                                    var ParamRefNode = elem.Attributes["dest"];
+                                    var ValueNode = elem.Attributes["value"];
+                                    if (ParamRefNode != null
+                                        && !string.IsNullOrWhiteSpace(ParamRefNode.Value)
+                                        && ValueNode != null
+                                        && !string.IsNullOrWhiteSpace(ValueNode.Value))
+                                    {
+                                        // Dictionary.Add throws if two set elements use the same
+                                        // dest.
+                                        newSetValues.Add(ParamRefNode.Value, ValueNode.Value); // limitation: cannot set an array param here. Param will try to parse the object to its type.
+                                    }
+                                }
+                            }
+                        }
+                        else if (node.NodeType == XmlNodeType.Element
+                                 && string.Equals(node.Name, "array")
+                                 && node.HasChildNodes)
+                        {
+                            // If several "array" elements exist, the last one wins.
+                            ArrayValueNode = node;
+                        }
+                    }
+
+                    if (uniqueRefs.Count > 0)
+                    {
+                        UniqueRefs = uniqueRefs.ToArray();
+                    }
+                    if (newSetValues.Keys.Count > 0)
+                    {
+                        NewSetValues = newSetValues;
+                    }
+                }
+            }
+        }
+
+        #endregion Constructors
+    }
+}
