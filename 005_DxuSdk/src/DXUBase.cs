@@ -1,0 +1,22 @@
+namespace DXUBase.Model
+{
+    /// <summary>
+    /// The device details the host shares with plug-ins through DxuHelper.DevInfo.
+    /// </summary>
+    public class DeviceInfoCore
+    {
+        public string Model { get; set; }
+        public string OperatingSystem { get; set; }
+        public string Firmware { get; set; }
+    }
+}
+
+namespace DXUBase.Utility
+{
+    /// <summary>
+    /// Placeholder: 001_Dxu/src/Code/AdbHelper.cs imports this namespace but uses none of its types.
+    /// </summary>
+    public static class Placeholder
+    {
+    }
+}
