@@ -149,7 +149,7 @@ namespace Dxu.View
                     Thread tEulaSettings = new Thread(() =>
                     {
                         var responseXML = string.Empty;
-                        Dxu.Utility.HttpUtil.Get(url, headers, false, out responseXML);
+                        Dxu.HttpUtil.Get(url, headers, false, out responseXML);
                         base.Dispatcher.BeginInvoke(new Action(() =>
                         {
                             // An empty response means there are no agreements to accept, so the
@@ -320,11 +320,11 @@ namespace Dxu.View
                             // what happens.
                             if (!string.IsNullOrWhiteSpace(CurrentXml))
                             {
-                                Dxu.Utility.HttpUtil.SetHostCredentials(ipAdd, passwordWin.Credential);
-                                status = HttpUtil.ApplyConfig(ipAdd, null, devInfo.version, CurrentXml, out result);
-                                if (Dxu.Utility.HttpUtil.IsAuthenticationStatus(status))
+                                Dxu.HttpUtil.SetHostCredentials(ipAdd, passwordWin.Credential);
+                                status = Dxu.Utility.HttpUtil.ApplyConfig(ipAdd, null, devInfo.version, CurrentXml, out result);
+                                if (Dxu.HttpUtil.IsAuthenticationStatus(status))
                                 {
-                                    OnAuthenticationRequested(ipAdd, HttpUtil.IsAuthenticationFailure(status, Utility.HttpUtil.GetHostCredentials(ipAdd)));
+                                    OnAuthenticationRequested(ipAdd, HttpUtil.IsAuthenticationFailure(status, Dxu.HttpUtil.GetHostCredentials(ipAdd)));
                                 }
                             }
 
@@ -394,15 +394,15 @@ namespace Dxu.View
                 // exactly what was sent.
                 CurrentXml = configXML;
                 status = Dxu.Utility.HttpUtil.ApplyConfig(toIP, null, devInfo.version, configXML, out result);
-                if (Dxu.Utility.HttpUtil.IsAuthenticationStatus(status))
+                if (Dxu.HttpUtil.IsAuthenticationStatus(status))
                 {
                     // An authentication status opens the password prompt. The checks below still
                     // run on this attempt's result.
-                    OnAuthenticationRequested(toIP, HttpUtil.IsAuthenticationFailure(status, Utility.HttpUtil.GetHostCredentials(toIP)));
+                    OnAuthenticationRequested(toIP, HttpUtil.IsAuthenticationFailure(status, Dxu.HttpUtil.GetHostCredentials(toIP)));
                 }
 
                 // For schema V1, an empty result shows no success window.
-                if (string.IsNullOrWhiteSpace(result) && devInfo.version == UI_Engine.schema.DEVICE_SCHEMA_V1)
+                if (string.IsNullOrWhiteSpace(result) && devInfo.version == UI_Engine.schema.V1)
 
                 {
 
@@ -412,7 +412,7 @@ namespace Dxu.View
 
                 // Schema V2 reports success even when the result is empty. Any non-empty result is
                 // shown for either schema.
-                if (!string.IsNullOrWhiteSpace(result) || (devInfo.version == UI_Engine.schema.DEVICE_SCHEMA_V2 && string.IsNullOrWhiteSpace(result)))
+                if (!string.IsNullOrWhiteSpace(result) || (devInfo.version == UI_Engine.schema.V2 && string.IsNullOrWhiteSpace(result)))
 
                 {
                     base.Dispatcher.BeginInvoke((Action)(() =>

@@ -6,7 +6,7 @@ using DevExpress.Xpf.Core;
 using Dxu.Utility;
 using log4net;
 using UI_Engine.UI;
-using Dxu.Controls;
+using UI_Engine;
 using Dxu.Model;
 using System.Threading;
 using Microsoft.Win32;
@@ -245,7 +245,7 @@ namespace Dxu.View
         {
             if (!string.IsNullOrWhiteSpace(fileName))
             {
-                String content = StringUtil.getZipContents(fileName, SettingsManager.GetCachedPassword(fileName));
+                String content = Dxu.Utility.StringUtil.getZipContents(fileName, SettingsManager.GetCachedPassword(fileName));
                 return DeviceInfo.loadFromFile(content);
             }
             return null;

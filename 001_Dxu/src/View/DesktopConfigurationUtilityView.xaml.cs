@@ -80,7 +80,7 @@ namespace Dxu.View
                 {
                     // The password is looked up in a cache keyed by the file path. If the file
                     // yields empty contents, nothing is loaded and no message is shown.
-                    String dxuFileXml = StringUtil.getZipContents(filePath, SettingsManager.GetCachedPassword(filePath));
+                    String dxuFileXml = Dxu.Utility.StringUtil.getZipContents(filePath, SettingsManager.GetCachedPassword(filePath));
                     if (!String.IsNullOrWhiteSpace(dxuFileXml))
                     {
                         // The try covers parsing only. On failure the message and back-navigation
@@ -152,7 +152,7 @@ namespace Dxu.View
                 RemoteControlTile.Visibility = Visibility.Collapsed;
 
                 DxuHelper.DeviceURL = null;
-                DxuHelper.Type = ConnectionTypes.Offline;
+                DxuHelper.Type = info?.FilePath != null ? ConnectionTypes.File : ConnectionTypes.Offline;
                 GetConfigView(info);
 
 
@@ -264,7 +264,7 @@ namespace Dxu.View
 
                         // This check runs independently of the view check, so a view can be shown
                         // and an error reported in the same pass.
-                        if (DXU_SDK.CommManager.ResponseType(status) == DXU_SDK.HttpStatusType.Error)
+                        if (DXU_SDK.CommManager.ResponseType(status) == DXU_SDK.HttpStatusType.OTHER_FAIL)
                         {
                             OnError(String.Format("Error {0}", status.ToString()), deviceInfo.IPv4Add, status);
                         }

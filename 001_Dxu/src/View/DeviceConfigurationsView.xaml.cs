@@ -70,7 +70,7 @@ namespace Dxu.View
                         if (views != null)
                             OnViewReady(views);
 
-                        if (CommManager.ResponseType(status) == HttpStatusType.ERROR)
+                        if (CommManager.ResponseType(status) == HttpStatusType.OTHER_FAIL)
                             OnHttpError(string.Format("Error: {0}", status.ToString()), deviceInfo.IPv4Add, status);
                     }));
 
@@ -425,7 +425,7 @@ namespace Dxu.View
                 {
                     if (views != null)
                         OnViewReady(views);
-                    if(CommManager.ResponseType(status) == HttpStatusType.ERROR)
+                    if(CommManager.ResponseType(status) == HttpStatusType.OTHER_FAIL)
                         OnHttpError(string.Format("Error {0}", status.ToString()), deviceInfo.IPv4Add, status);
                 }));
                      

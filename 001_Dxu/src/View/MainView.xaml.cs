@@ -172,7 +172,7 @@ namespace Dxu.View
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void OfflinePluginList_Initialized(object sender, EventArgs e)
+        internal void OfflinePluginList_Initialized(object sender, EventArgs e)
         {
             if (WpfUtility.MainWindow.Plugins != null && WpfUtility.MainWindow.Plugins.Length > 0)
             {
