@@ -328,7 +328,7 @@ namespace FirmwareUtility {
                             // counted.
                             if (DxuHelper.IsResendCondition(result))
                             {
-                                Resend(updateParams, headers, filePath, 1);
+                                Resend(updateParams, headers, filePath, 1, strVer);
                                 }
                             });
                         // The worker runs in a single-threaded apartment.
@@ -367,7 +367,7 @@ namespace FirmwareUtility {
         }
 
         private void Resend(DXU_SDK.FileUploadParams updateParams, NameValueCollection headers,
-            string filePath, int failedAttempts)
+            string filePath, int failedAttempts, string deviceFirmware)
         {
             HttpStatusCode result = HttpStatusCode.InternalServerError;
 
@@ -382,7 +382,7 @@ namespace FirmwareUtility {
             {
                 result = CommManager.SendFirmwareUpdate(updateParams, headers,
                     filePath, 0, UpdateProgress, ProgressBar,
-                    this.os, VersionDevice.Text);
+                    this.os, deviceFirmware);
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
