@@ -175,9 +175,10 @@ namespace Dxu
                     return response.StatusCode;
                 }
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e is IOException || e is AggregateException)
             {
-                HttpWebResponse response = e.Response as HttpWebResponse;
+                // .NET 5 and later wrap the WebException of an unbuffered request stream.
+                HttpWebResponse response = ((e as WebException) ?? (e.InnerException as WebException))?.Response as HttpWebResponse;
                 if (response == null)
                 {
                     return 0;
@@ -187,10 +188,6 @@ namespace Dxu
                     data = ReadAll(response);
                     return response.StatusCode;
                 }
-            }
-            catch (IOException)
-            {
-                return 0;
             }
         }
 
