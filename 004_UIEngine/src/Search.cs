@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Collections.Generic;
 using System.Windows.Media.Animation;
-using UI_Engine.Model.View.Custom_Element_Views;
 
 namespace UI_Engine
 {

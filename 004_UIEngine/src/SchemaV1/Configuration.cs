@@ -16,7 +16,7 @@ namespace UI_Engine.SchemaV1
 
         internal override Bean ConstructBean(String refId, object value)
         {
-            Param param = Search.ParamFromId(refId);
+            UI_Engine.Param param = Search.ParamFromId(refId);
             if (param == null || param.Type == null) return null;
  
             switch (param.Type)
@@ -345,7 +345,7 @@ namespace UI_Engine.SchemaV1
                 {
                     // Every child node, including comments and whitespace, is passed to the
                     // schema; children whose parsed id is blank are skipped.
-                    Param ctrlObj = schema.GetParam(childNode, this);
+                    UI_Engine.Param ctrlObj = schema.GetParam(childNode, this);
                     if (!String.IsNullOrWhiteSpace(ctrlObj.Id))
                     {
                         newStruct.Add(ctrlObj);
@@ -417,7 +417,7 @@ namespace UI_Engine.SchemaV1
                     }
                     if (Params.ContainsKey(refId))
                     {
-                        Param param = Params[refId];
+                        UI_Engine.Param param = Params[refId];
                         switch (valueNode.Name)
                         {
                             case "bool":

@@ -164,7 +164,7 @@ namespace UI_Engine.SchemaV1
                     }
                 }
 
-                return new Navs(navsElem.ChildNodes, config);
+                return new Nodes(navsElem.ChildNodes, config);
             }
             return null;
         }

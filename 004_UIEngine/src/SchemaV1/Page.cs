@@ -9,12 +9,12 @@ namespace UI_Engine.SchemaV1
 {
 	internal class Page : TabItem, IDxuElement, ITrackable
 	{
-		private readonly Configuration _config;
+		private readonly global::UI_Engine.Configuration _config;
 
 		public DxuId DxuId { get; private set; }
 		public string Notes { get; set; }
 
-		private Page(string id, Configuration config)
+		private Page(string id, global::UI_Engine.Configuration config)
 		{
 			DxuId = new DxuId(id, false);
 			_config = config;
@@ -27,7 +27,7 @@ namespace UI_Engine.SchemaV1
 		/// Builds the tab from a definition node; the node must carry an "id" attribute, or the
 		/// constructor throws before any header is built.
 		/// </summary>
-		public Page(XmlNode node, Configuration config)
+		public Page(XmlNode node, global::UI_Engine.Configuration config)
 			: this(node.Attributes["id"].Value, config)
 		{
 			ViewHeader hd = new ViewHeader();
@@ -138,7 +138,7 @@ namespace UI_Engine.SchemaV1
 			}
 		}
 
-		public Configuration Config
+		public global::UI_Engine.Configuration Config
 		{
 			get { return _config; }
 		}

@@ -12,7 +12,7 @@ namespace UI_Engine.SchemaV2
     /// Drop-down leaf element bound to an enum parameter. Its bean is shared through Config.Values
     /// under the reference, so other elements on the same id see the same value.
     /// </summary>
-    class ComboElement : ComboBox, ILeafElement
+    class ComboElement : ComboBox, ILeafElement, IValueChangeListener<EnumValue>
     {
         private readonly Configuration _config;
         private readonly EnumContainer _value;
@@ -40,7 +40,7 @@ namespace UI_Engine.SchemaV2
             CheckRules = true;
 
             // Get Param Node associated to this ComboBox.
-            Param par = _config.Search.ParamFromId(reference);
+            UI_Engine.Param par = _config.Search.ParamFromId(reference);
 
             // Get Enum Part of the Param.
             DxuEnum dxuEnum = _config.Search.DxuEnumFromId(par.Ref);
@@ -221,7 +221,7 @@ namespace UI_Engine.SchemaV2
         }
         #endregion
         #region Implementations from BranchElement;
-        public Param Param { get { return Bean != null ? Bean.Param : null; } }
+        public UI_Engine.Param Param { get { return Bean != null ? Bean.Param : null; } }
         #endregion
         #region implementation of LeafElement
         public BeanContainer BeanContainer { get { return _value; } }
@@ -264,7 +264,7 @@ namespace UI_Engine.SchemaV2
             ToolTip = Note;            
         }
 
-        public Configuration Config
+        public UI_Engine.Configuration Config
         {
             get { return _config; }
         }

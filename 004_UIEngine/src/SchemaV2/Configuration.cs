@@ -646,7 +646,7 @@ namespace UI_Engine.SchemaV2
                                     if (structParam != null && structParam.possibleVariants.ContainsKey(refParam.Ref))
                                     {
                                         var unionVarient = structParam.possibleVariants[refParam.Ref];
-                                        return ConstructBean(t.structMemberId, new UI_Engine.UnionObject(unionVarient, arrayItems[0]));
+                                        return ConstructBean(t.structMemberId, new UnionObject(unionVarient, arrayItems[0]));
                                     }
                                 }
                             }

@@ -80,7 +80,7 @@ namespace UI_Engine.SchemaV2
             return new DxuUnion(param, config);
         }
 
-        internal override UI_Engine.UI.Views GetViews(UI_Engine.Configuration config) { return new UI.Views(config); }
+        internal override UI_Engine.UI.Views GetViews(UI_Engine.Configuration config) { return new SchemaV2.Views(config); }
 
         /// <summary>
         /// Returns null for a null or empty child list, so the caller gets no view.
@@ -96,7 +96,7 @@ namespace UI_Engine.SchemaV2
         {
             string nodeName = node.Name;
             if (nodeName == DxuSchema.Node)
-                return new UI.Node(node, config);
+                return new SchemaV2.Node(node, config);
             return null;
         }
 

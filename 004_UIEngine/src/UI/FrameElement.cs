@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
-using UI_Engine.Utility;
 
 
 namespace UI_Engine.UI

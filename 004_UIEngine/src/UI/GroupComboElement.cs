@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Data;
 using System.Xml;
 using UI_Engine.CustomControls;
-using UI_Engine.Utility;
 using UI_Engine.SchemaV2;
 using System.Windows.Controls;
 

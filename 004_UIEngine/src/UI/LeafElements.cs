@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using UI_Engine.SchemaV2;
 using System.Xml;
-using UI_Engine.Utility;
 using System.Collections.Generic;
 namespace UI_Engine.UI
 {
@@ -370,10 +369,10 @@ namespace UI_Engine.UI
                                 // The direction is reversed between schemas: in V1 the
                                 // destination's value limits the source, and in V2 the source's
                                 // value limits the destination.
-                                case SchemaV1.schema.V1:
+                                case schema.V1:
                                     SetMinimumValue(source, rangeValue);
                                     break;
-                                case SchemaV1.schema.V2:
+                                case schema.V2:
                                     SetMinimumValue(destinationRange, sourceValue);
                                     break;
                             }
@@ -395,10 +394,10 @@ namespace UI_Engine.UI
                         {
                             switch (config.schema.version)
                             {
-                                case SchemaV1.schema.V1:
+                                case schema.V1:
                                     SetMaximumValue(source, rangeValue);
                                     break;
-                                case SchemaV1.schema.V2:
+                                case schema.V2:
                                     SetMaximumValue(destinationRange, sourceValue);
                                     break;
                             }

@@ -16,7 +16,7 @@ namespace UI_Engine.UI
         /// Only the height is rounded here; the width is left unrounded.
         /// </summary>
         private Nodes(Configuration config)
-            : base(roundWidth:false,roundheight:true)
+            : base(true, false)
         {
             
          

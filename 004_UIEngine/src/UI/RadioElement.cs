@@ -10,7 +10,7 @@ namespace UI_Engine.UI
     /// Radio group leaf element for an enum parameter. Each enum entry becomes one RadioButton in
     /// this panel.
     /// </summary>
-    class RadioElement : StackPanel, ILeafElement
+    class RadioElement : StackPanel, ILeafElement, IValueChangeListener<long>
     {
         private readonly Configuration _config;
         private readonly EnumContainer _value;

@@ -12,7 +12,7 @@ namespace UI_Engine.UI
     /// <summary>
     /// Slider leaf element for numeric or enum parameters. Its value is held in a NumberContainer.
     /// </summary>
-    class SliderElement : DxuSlider, ILeafElement
+    class SliderElement : DxuSlider, ILeafElement, IValueChangeListener<decimal>
     {
         private readonly Configuration _config;
         private readonly NumberContainer _value;

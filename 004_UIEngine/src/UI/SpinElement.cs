@@ -11,7 +11,7 @@ namespace UI_Engine.UI
     /// <summary>
     /// Integer spin box leaf element. Its bounds come from Param.Min and Param.Max.
     /// </summary>
-    class SpinElement : SpinEdit, ILeafElement
+    class SpinElement : SpinEdit, ILeafElement, IValueChangeListener<decimal>
     {
         private readonly Configuration _config;
         private readonly NumberContainer _value; 

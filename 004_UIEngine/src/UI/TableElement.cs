@@ -15,7 +15,7 @@ namespace UI_Engine.UI
     /// Read-only table leaf element. Its rows come from an ObservableArray bean, and its columns
     /// come from the referenced struct or parameter.
     /// </summary>
-    class TableElement : DxuTable, ILeafElement
+    class TableElement : DxuTable, ILeafElement, IValueChangeListener<ArrayElement>
     {
         private readonly Configuration _config;
         private readonly ArrayContainer _value;

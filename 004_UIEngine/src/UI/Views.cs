@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using UI_Engine.SchemaV3;
 using UI_Engine.UI;
 using UI_Engine.SchemaV1;
 using UI_Engine.CustomControls;
