@@ -282,17 +282,17 @@ namespace Dxu
                 if (deviceAddedInfo != null)
                 {
                     OSType type = OSType.NONE;
-                    // The OS type is WINCE when the device OS name contains "windows" in any case,
+                    // The OS type is Windows when the device OS name contains "windows" in any case,
                     // and NONE otherwise.
                     if (deviceAddedInfo.OperatingSystem.IndexOf("windows", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        type = OSType.WINCE;
+                        type = OSType.Windows;
                     }
                     // The shared DxuHelper.DevInfo points at the found device only for the
                     // manifest call and is restored straight after.
                     var oldDevInfo = DxuHelper.DevInfo;
                     DxuHelper.DevInfo = deviceAddedInfo.core;
-                    deviceAddedInfo.ReturnErrors = HttpUtil.ApplyDeployManifest(ipaddress, type, deviceAddedInfo.version, deviceAddedInfo.Firmware, manfile);
+                    deviceAddedInfo.ReturnErrors = Dxu.Utility.HttpUtil.ApplyDeployManifest(deviceAddedInfo.PreferedHttpUrl, type, deviceAddedInfo.version, deviceAddedInfo.Firmware, manfile);
                     var devList = new DeviceInfo[] { deviceAddedInfo };
                     DxuHelper.DevInfo = oldDevInfo;
                     if (!string.IsNullOrWhiteSpace(logfile))
@@ -314,7 +314,7 @@ namespace Dxu
             }
 
             // load and format config file xml as if were responded by Device (convert encoding, remove doc definition, xsi namespace refs)
-            string xml = StringUtil.LoadAndTrimXml(filename);
+            string xml = Dxu.Utility.StringUtil.LoadAndTrimXml(filename);
 
             if (!string.IsNullOrWhiteSpace(ipaddress))
             {
@@ -324,7 +324,7 @@ namespace Dxu
                 DxuHelper.DeviceURL = ipaddress;
                 if (deviceAddedInfo != null)
                 {
-                    code = HttpUtil.ApplyConfig(ipaddress, null, deviceAddedInfo.version, xml, out rslt);
+                    code = Dxu.Utility.HttpUtil.ApplyConfig(deviceAddedInfo.PreferedHttpUrl, null, deviceAddedInfo.version, xml, out rslt);
                 }
                 // rslt stays null when the wait timed out and ApplyConfig was never called. In
                 // that case code is still default(HttpStatusCode), which has no named member and
@@ -384,7 +384,7 @@ namespace Dxu
                 foreach (DeviceInfo device in devList)
                 {
                     DxuHelper.DeviceURL = device.PreferedHttpUrl;
-                    HttpUtil.ApplyConfig(DxuHelper.DeviceURL, null, device.version, xml, out hErrors);
+                    Dxu.Utility.HttpUtil.ApplyConfig(DxuHelper.DeviceURL, null, device.version, xml, out hErrors);
                     device.ReturnErrors = hErrors;
                 }
                 if (!string.IsNullOrWhiteSpace(logfile))

@@ -304,9 +304,9 @@ namespace Dxu.Code
             log.Info("instance is" + (instance == null ? "" : " not") + " null deviceUrl=" + deviceUrl + " showErrMsg=" + showErrorMessage.ToString());
             if ((instance != null) && deviceUrl != null)
             {
-                // A manual entry takes the same path as a discovery. A null sender means the args
-                // decide whether errors are shown.
-                instance.OnDeviceDiscovered(null, new DiscoveryEventArgs(deviceUrl));
+                // A manual entry takes the same path as a discovery. The bool sender decides
+                // whether errors are shown.
+                instance.OnDeviceDiscovered(showErrorMessage, new DiscoveryEventArgs(deviceUrl));
             }
         }
 
@@ -338,7 +338,8 @@ namespace Dxu.Code
         private void OnHttpError(String message, String URL, HttpStatusCode code)
         {
             log.Info("");
-            Dispatcher.BeginInvoke(new Action(() =>
+            // Headless runs have no dispatcher and show no message.
+            if (Dispatcher != null) Dispatcher.BeginInvoke(new Action(() =>
            {
                String deviceNotFound = Resources.deviceNotFound;
                int end = URL.IndexOf('g') - 1;

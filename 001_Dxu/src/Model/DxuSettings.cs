@@ -134,6 +134,7 @@ namespace Dxu.Model
                 LAST_FILE_NUMBER = this.LAST_FILE_NUMBER,
                 SURELOCK_EULA_ACCEPTED = this.SURELOCK_EULA_ACCEPTED,
                 SUREFOX_EULA_ACCEPTED = this.SUREFOX_EULA_ACCEPTED,
+                SHOW_WIFI_WARNING = this.SHOW_WIFI_WARNING,
                 
 
             };

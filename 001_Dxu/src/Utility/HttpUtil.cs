@@ -23,11 +23,11 @@ namespace Dxu.Utility
             {
                 switch (deviceSchemaVersion)
                 {
-                    case UI_Engine.schema.ADM_SCHEMA:
+                    case UI_Engine.schema.V1:
                         {
                             return Dxu.HttpUtil.PostXml(Dxu.HttpUtil.EndpointUrl(deviceIp, "uploadSettings"), headers, DxuHelper.EnableProxy, xmlConfig, out strResponse);
                         }
-                    case UI_Engine.schema.AFM_SCHEMA:
+                    case UI_Engine.schema.V2:
                         {
                             return Dxu.HttpUtil.PostXml(Dxu.HttpUtil.EndpointUrl(deviceIp, "setSettings"), headers, DxuHelper.EnableProxy, xmlConfig, out strResponse);
                         }
@@ -95,7 +95,7 @@ namespace Dxu.Utility
                             // are pointed at the target device over Wi-Fi for this upload and put
                             // back once the send returns.
                             string origURL = DxuHelper.DeviceURL;
-                            ConnectionTypes origType = DxuHelper.ConnectionType;
+                            ConnectionTypes origType = DxuHelper.Type;
                             DxuHelper.DeviceURL = deviceIp;
                             DxuHelper.Type = ConnectionTypes.Wifi;
                             DXU_SDK.FileUploadParams fileParams = new DXU_SDK.FileUploadParams() { Silent = true };
@@ -143,7 +143,7 @@ namespace Dxu.Utility
                         else
                         {
                             string origURL = DxuHelper.DeviceURL;
-                            ConnectionTypes origType = DxuHelper.ConnectionType;
+                            ConnectionTypes origType = DxuHelper.Type;
                             DxuHelper.DeviceURL = deviceIp;
                             DxuHelper.Type = ConnectionTypes.Wifi;
                             DXU_SDK.FileUploadParams fileParams = new DXU_SDK.FileUploadParams();
