@@ -22,7 +22,7 @@ namespace DeviceStandIn
             {
                 device.Password = args.Length > 2 ? args[2] : null;
                 device.Start(port);
-                Console.WriteLine("Device stand-in on http://127.0.0.1:" + device.Port + "/ (Ctrl+C stops it)");
+                Console.WriteLine("Device stand-in on http://127.0.0.1:" + device.Port + "/, discovery on UDP 127.0.0.1:" + device.UdpPort + " (Ctrl+C stops it)");
                 var stop = new ManualResetEvent(false);
                 Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
                 stop.WaitOne();
