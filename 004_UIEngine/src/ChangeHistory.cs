@@ -78,7 +78,7 @@ namespace UI_Engine
                 {
                     Changeset opposite = new Changeset(change.UIElement, change.UIElement.Bean.Value, change.isReset);
                     UndoStack.Push(opposite);
-                    change.UIElement.BeanContainer.Bean.SetValue(change.ValueBeforeChange);
+                    change.UIElement.BeanContainer.Bean.SetValueForUndo(change.ValueBeforeChange);
                 }
                 printUndoStack();
                 printRendoStack();

@@ -4,6 +4,7 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
 using System.Xml;
@@ -329,7 +330,7 @@ namespace UI_Engine
             }
         }
         /// <summary>
-        /// A change is detected by comparing the current bean text with the value attribute;
+        /// A change is detected by comparing the value the bean writes with the value attribute;
         /// booleans compare case-insensitively.
         /// </summary>
         public static bool HasChanges(UI.Views views)
@@ -346,42 +347,25 @@ namespace UI_Engine
                             XmlAttribute inValueAttribute = ele.Attributes["value"];
                             if (refAttribute != null && !String.IsNullOrWhiteSpace(refAttribute.Value))
                             {
-                                Bean bean = views.config.Values[refAttribute.Value];
-
-                                if (bean != null)
+                                Bean bean;
+                                if (views.config.Values.TryGetValue(refAttribute.Value, out bean))
                                 {
-                                    if (inValueAttribute != null)
+                                    // The bean is compared in the form it writes, so encoded, numbered
+                                    // and 0/1 values match what the document holds.
+                                    XmlNode written = bean.ToXmlNode(ele.OwnerDocument, ele.Name, views.config);
+                                    if (inValueAttribute != null && written.Attributes["value"] != null)
                                     {
-                                        string inValue = bean.ToString();
-                                        if (bean.ParamType == ParamType.Pwd2Param)
-                                        {
-                                            // Pwd2 values are stored encrypted and base64-encoded,
-                                            // so the bean is encoded the same way before
-                                            // comparing.
-                                            inValue = Utils.base64Encode(Utils.EncryptDecrypt(bean.ToString()));
-                                        }
-                                        if (string.Compare(inValue, inValueAttribute.Value, bean is ObservableBoolean) != 0)
+                                        if (string.Compare(written.Attributes["value"].Value, inValueAttribute.Value, bean is ObservableBoolean) != 0)
                                         {
                                             return true;
                                         }
                                     }
-                                    else
+                                    else if (!string.Equals(written.OuterXml, ele.OuterXml))
                                     {
-                                        // An element with no value attribute must be an array;
-                                        // anything else throws, and the catch logs it and reports
-                                        // no changes.
-                                        ObservableArray tempBean = bean as ObservableArray;
-                                        if (tempBean == null)
-                                        {
-                                            throw new InvalidXmlException(String.Format("Got {0}. Expected: ObservableArray", bean.GetType()));
-                                        }
-                                        else
-                                        {
-                                            if (tempBean.IsRevised)
-                                                return true;
-                                        }
+                                        // Tables and unions hold their value in child elements, so
+                                        // the whole element is compared.
+                                        return true;
                                     }
-
                                 }
 
                             }
@@ -403,7 +387,8 @@ namespace UI_Engine
         /// </summary>
         public static void SetChangesSaved(UI.Views views)
         {
-            foreach (XmlNode ele in views.config.ValueNode)
+            // A copy of the list, since elements may be replaced on the way.
+            foreach (XmlNode ele in views.config.ValueNode.ChildNodes.Cast<XmlNode>().ToList())
             {
                 if (ele.NodeType == XmlNodeType.Element && ele.Attributes != null)
                 {
@@ -411,31 +396,17 @@ namespace UI_Engine
                     XmlAttribute inValueAttribute = ele.Attributes["value"];
                     if (refAttribute != null && !String.IsNullOrWhiteSpace(refAttribute.Value))
                     {
-                        Bean bean = views.config.Values[refAttribute.Value];
-                        if (bean != null)
+                        Bean bean;
+                        if (views.config.Values.TryGetValue(refAttribute.Value, out bean))
                         {
-
-                            if (inValueAttribute != null)
+                            XmlNode written = bean.ToXmlNode(ele.OwnerDocument, ele.Name, views.config);
+                            if (inValueAttribute != null && written.Attributes["value"] != null)
                             {
-                                string inValue = bean.ToString();
-                                if (bean.ParamType == ParamType.Pwd2Param)
-                                {
-                                    inValue = Utils.base64Encode(Utils.EncryptDecrypt(bean.ToString()));
-                                }
-                                inValueAttribute.Value = inValue;
+                                inValueAttribute.Value = written.Attributes["value"].Value;
                             }
                             else
                             {
-                                ObservableArray tempBean = bean as ObservableArray;
-                                if (tempBean == null)
-                                {
-                                    throw new InvalidXmlException(String.Format("Got {0}. Expected: ObservableArray", bean.GetType()));
-                                }
-                                else
-                                {
-                                    if (tempBean.IsRevised)
-                                        tempBean.ChangesSaved();      
-                                }
+                                views.config.ValueNode.ReplaceChild(written, ele);
                             }
                         }
                     }
@@ -657,7 +628,8 @@ namespace UI_Engine
                 case "SHA512PasswordParam":
                     return "SHA512PasswordValue";
                 default:
-                    return paramName;
+                    // The other version 1 names drop their ending, e.g. uriParam gives uri.
+                    return paramName.EndsWith("Param") ? paramName.Substring(0, paramName.Length - 5) : paramName;
             }
         }
 
@@ -758,7 +730,7 @@ namespace UI_Engine
         /// Zero or a negative count undoes everything; a pending group is undone as a whole and the
         /// count is ignored.
         /// </summary>
-        public static void Undo(UI.Views views, int steps)
+        public static void Undo(UI.Views views, int steps = 1)
         {
 
             if (steps > 0)
@@ -792,7 +764,7 @@ namespace UI_Engine
         /// Mirrors Undo: zero or a negative count redoes everything, and a pending group takes
         /// precedence over the count.
         /// </summary>
-        public static void Redo(UI.Views views, int steps)
+        public static void Redo(UI.Views views, int steps = 1)
         {
             if (steps > 0)
             {

@@ -22,7 +22,7 @@ namespace UI_Engine.SchemaV1
             switch (param.Type)
             {
                 case ParamType.BoolParam:
-                    return new ObservableBoolean(param, Boolean.Parse(value.ToString()));
+                    return new ObservableBoolean(param, Utility.ParseBool(value.ToString()));
                 case ParamType.StringParam:
                     return new ObservableString(param, value.ToString());
                 case ParamType.BinHexParam:

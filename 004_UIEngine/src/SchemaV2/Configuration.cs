@@ -162,7 +162,7 @@ namespace UI_Engine.SchemaV2
 
         internal override void AddOrEditNote(string id, string comment)
         {
-
+            Notes[id] = comment;
         }
 
         #region indexNodes
@@ -197,6 +197,9 @@ namespace UI_Engine.SchemaV2
                             break;
                         case "values":
                             this.ValueNode = node;
+                            break;
+                        case "user":
+                            this.UserNode = node;
                             break;
                     }
             }
@@ -624,10 +627,11 @@ namespace UI_Engine.SchemaV2
                                 throw new InvalidXmlException(
                                     string.Format("Array value must reference ArrayParam. Found: {0}", refParam.Type));
                             }
-                            // refArrayItems comes from the param's declared array node;
-                            // GetArrayItems turns a null node into an empty list.
+                            // refArrayItems, the factory rows, are the default items declared
+                            // in the param.
                             ArrayElement arrayItems = GetArrayItems(valueNode);
-                            ArrayElement refArrayItems = GetArrayItems(refParam.ArrayValueNode);
+                            ArrayElement refArrayItems = new ArrayElement();
+                            refArrayItems.AddRange(((Param)refParam).arrayDefaults);
 
                             if (arrayItems.Count == 0)
                                 return null;
@@ -893,7 +897,13 @@ namespace UI_Engine.SchemaV2
         #region indexNotes
         protected override void indexNotes()
         {
-
+            if (this.UserNode == null)
+                return;
+            foreach (XmlNode node in this.UserNode)
+            {
+                if (node.NodeType == XmlNodeType.Element && string.Equals(node.Name, "note") && node.Attributes["ref"] != null && node.Attributes["comment"] != null)
+                    AddOrEditNote(node.Attributes["ref"].Value, node.Attributes["comment"].Value);
+            }
         }
         #endregion
     }

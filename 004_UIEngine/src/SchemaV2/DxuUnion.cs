@@ -12,8 +12,8 @@ namespace UI_Engine.SchemaV2
     /// </summary>
     internal class DxuUnion : UI_Engine.DxuUnion
     {
-        internal Dictionary<string, DxuEnum> enumElements = new Dictionary<string, DxuEnum>();
-        internal Dictionary<string, UI_Engine.Param> paramElements = new Dictionary<string, UI_Engine.Param>();
+        internal Dictionary<string, DxuEnum> enumVariants = new Dictionary<string, DxuEnum>();
+        internal Dictionary<string, UI_Engine.Param> paramVariants = new Dictionary<string, UI_Engine.Param>();
 
         internal DxuUnion(UI_Engine.Param param, UI_Engine.Configuration config): base(param, config)
         {
@@ -32,10 +32,11 @@ namespace UI_Engine.SchemaV2
                             if (shared == null)
                                 throw new InvalidXmlException(string.Format("404: shared enum with DxuId {0} not found. Referenced by unionParam DxuId {1}", ele, this.Id));
                             if (curroot != null)
-                                enumElements.Add(curroot.possibleVariants[shared.Id],shared);
+                                enumVariants.Add(curroot.possibleVariants[ele],shared);
+                            enumElements.Add(shared);
                             break;
                         default:
-                            if (enumElements.Count > 0)
+                            if (enumVariants.Count > 0)
                                 throw new InvalidXmlException("Enum cannot be combined with other params in Union Param");
                             UI_Engine.Param def = new Param(subRef, config);
                             // Never true for a constructor result; a bad node would throw inside
@@ -43,7 +44,8 @@ namespace UI_Engine.SchemaV2
                             if (def == null)
                                 throw new InvalidXmlException(string.Format("404: shared enum with DxuId {0} not found. Referenced by unionParam DxuId {1}", ele, this.Id));
                             if (curroot != null)
-                                paramElements.Add(curroot.possibleVariants[ele],def);
+                                paramVariants.Add(curroot.possibleVariants[ele],def);
+                            paramElements.Add(def);
                             break;
                     }
                 }
@@ -56,9 +58,9 @@ namespace UI_Engine.SchemaV2
         /// </summary>
         internal string GetValue(string variant, object value)
         {
-            if (enumElements.ContainsKey(variant) && value != null)
+            if (enumVariants.ContainsKey(variant) && value != null)
             {
-                DxuEnum entry = enumElements[variant];
+                DxuEnum entry = enumVariants[variant];
                 // Convert.ToInt64 throws when the value is not numeric.
                 DxuEnumElement label = entry.Get.Where(x => x.Value == Convert.ToInt64(value)).SingleOrDefault();
                 if (label != null)
@@ -66,9 +68,9 @@ namespace UI_Engine.SchemaV2
                     return string.Format("{0} ({1})", label.Label, entry.Label);
                 }
             }
-            else if (paramElements.ContainsKey(variant))
+            else if (paramVariants.ContainsKey(variant))
             {
-                return paramElements[variant].Value;
+                return paramVariants[variant].Value;
             }
             return null;
         }

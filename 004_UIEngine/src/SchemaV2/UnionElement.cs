@@ -75,7 +75,7 @@ namespace UI_Engine.SchemaV2
                 var ile = elements[currentVariant] as ILeafElement;
                 if (ile is ComboElement)
                 {
-                    return new EnumContainer(new ObservableBean<DataType>(param, (DataType)ile.Bean.Value, (DataType)ile.Bean.Value));
+                    return new EnumContainer(Bean);
                 }
                 return ile.BeanContainer;
             }

@@ -34,8 +34,16 @@ namespace UI_Engine.SchemaV2
         }
 
         /// <summary>
-        /// Overrides GetHashCode without Equals, so equality stays by reference. A null Variant or
-        /// Value throws here.
+        /// Equal when both the variant and the value are equal.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as UnionObject;
+            return other != null && string.Equals(Variant, other.Variant) && Equals(Value, other.Value);
+        }
+
+        /// <summary>
+        /// A null Variant or Value throws here.
         /// </summary>
         public override int GetHashCode()
         {

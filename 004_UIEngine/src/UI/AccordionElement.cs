@@ -49,10 +49,6 @@ namespace UI_Engine.UI
 
             unionParam = _config.Search.DxuUnionFromId(reference);
 
-            // This handler is attached again in bindValue, so one selection change runs it twice
-            // and pushes two undo entries.
-            comboBox.SelectionChanged += AccordionElement_SelectionChanged;
-
             InitSpecialCharacters();
             IndexAccords(node);
 
@@ -88,12 +84,13 @@ namespace UI_Engine.UI
 
                     // hasSelection is readonly but assignable here because this is the
                     // constructor; it stays fixed after construction.
-                    if (!hasSelection && object.Equals(_value.Value, obj))
+                    if (!hasSelection && string.Equals(_value.Value.VarientRef, obj.VarientRef))
                     {
                         item.IsSelected = true;
                         hasSelection = true;
                     }
                     comboBox.Items.Add(item);
+                    if (item.IsSelected) comboBox.SelectedItem = item;
                 }
 
                 if (!hasSelection)
@@ -106,6 +103,7 @@ namespace UI_Engine.UI
                     }
                     comboBox.SelectedIndex = 0;
                 }
+                SetViewGridContent(_value.Value.VarientRef);
             }
             bindValue();
         }
@@ -252,9 +250,9 @@ namespace UI_Engine.UI
         /// </summary>
         public void OnValueChanged(GroupedObject newValue, bool isUndoAction)
         {
-            if (!isUndoAction)
+            if (!isUndoAction && comboBox.SelectedItem is ComboGroupItem shown && !Equals(shown.Tag, newValue))
             {
-                Config.ChangesHistory.AddToUndoStack(new Changeset(this, _value.Bean.Value));
+                Config.ChangesHistory.AddToUndoStack(new Changeset(this, shown.Tag));
             }
             UIHelper.CheckColor(this);
             UIHelper.CheckFont(this);

@@ -181,7 +181,7 @@ namespace UI_Engine.UI
 
         void ComboElement_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (_value != null)
+            if (_value != null && !Equals((SelectedItem as ComboGroupItem).Tag, _value.Value))
             {
                 // The old bean value is pushed before the new tag is written, so undo restores the
                 // earlier selection.
@@ -194,14 +194,13 @@ namespace UI_Engine.UI
 
         public void OnValueChanged(GroupedObject newValue, bool isUndoAction)
         {
+            ComboGroupItem comboGroupItem = SelectedItem as ComboGroupItem;
             // Undo actions skip the push so that undoing does not record itself. Note that
             // bindValue passes true for this reason.
-            if (!isUndoAction)
+            if (!isUndoAction && comboGroupItem != null && !Equals(comboGroupItem.Tag, newValue))
             {
-                Config.ChangesHistory.AddToUndoStack(new Changeset(this, _value.Bean.Value));
+                Config.ChangesHistory.AddToUndoStack(new Changeset(this, comboGroupItem.Tag));
             }
-
-            ComboGroupItem comboGroupItem = SelectedItem as ComboGroupItem;
 
             // The selection is changed only when it differs from the new value; without this check
             // the selection handler would loop back into the container.

@@ -17,9 +17,9 @@ namespace UI_Engine.UI
         public string Notes{ get; set;}
         /// <summary>
         /// The parameterless constructor leaves _config null, so Note would throw if it were read
-        /// on an instance made this way.
+        /// on an instance made this way; its id is empty, so rules pass it by.
         /// </summary>
-        public JustLabel() { }
+        public JustLabel() { DxuId = new DxuId(string.Empty); }
         public JustLabel(string reference, Configuration config)
         {
             DxuId = new DxuId(reference, true);

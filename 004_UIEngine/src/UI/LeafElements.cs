@@ -25,9 +25,9 @@ namespace UI_Engine.UI
         }
 
         /// <summary>
-        /// This overload adds no columns, unlike the parameterless constructor.
+        /// Takes the two columns of the parameterless constructor, then adds a row per element.
         /// </summary>
-        internal LeafElements(XmlNodeList leafElements, Configuration config)
+        internal LeafElements(XmlNodeList leafElements, Configuration config) : this()
         {
             if (leafElements != null && leafElements.Count > 0)
             {

@@ -165,7 +165,7 @@ namespace UI_Engine.UI
                 // assignment below.
                 Config.ChangesHistory.AddToUndoStack(new Changeset(this,_value.Bean.Value));
 
-                _value.Value = (int)radio.Tag;
+                _value.Value = (long)radio.Tag;
             }
         }
         #endregion

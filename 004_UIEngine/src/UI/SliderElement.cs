@@ -163,9 +163,8 @@ namespace UI_Engine.UI
                 // If not UndoAction is set:
                 if (!isUndoAction)
                 {
-                    // Convert.ToInt32 rounds to the nearest even integer, so 2.5 is stored as 2
-                    // and 3.5 as 4.
-                    Config.ChangesHistory.AddToUndoStack(new Changeset(this, Convert.ToInt32(Value)));
+                    // The previous value is kept in the bean's own number type, so undo can set it.
+                    Config.ChangesHistory.AddToUndoStack(new Changeset(this, Convert.ChangeType(Value, _value.Bean.Value.GetType())));
                 }             
                 // Setting the new value.
                 Value = newValue;

@@ -148,9 +148,8 @@ namespace UI_Engine.UI
                 // If not UndoAction is set:
                 if (!isUndoAction)
                 {
-                    // With IsFloatValue off, Value holds whole numbers, so ToInt32 keeps the
-                    // previous value exactly.
-                    Config.ChangesHistory.AddToUndoStack(new Changeset(this, Convert.ToInt32(Value)));
+                    // The previous value is kept in the bean's own number type, so undo can set it.
+                    Config.ChangesHistory.AddToUndoStack(new Changeset(this, Convert.ChangeType(Value, _value.Bean.Value.GetType())));
                 }               
                 // Setting the new value.
                 Value = newValue;

@@ -301,12 +301,12 @@ namespace UI_Engine.UI
 
         #region ILeafElement From ClearValueAction
         /// <summary>
-        /// Every child in the grid must implement ILeafElement, or the cast throws.
+        /// Labels in the grid are passed over; only the editors are cleared.
         /// </summary>
         public void ClearValueAction()
         {
-            foreach (object tempObj in MainGrid.Children)
-                ((ILeafElement)tempObj).ClearValueAction();
+            foreach (ILeafElement tempObj in MainGrid.Children.OfType<ILeafElement>())
+                tempObj.ClearValueAction();
         }
         #endregion
     }
