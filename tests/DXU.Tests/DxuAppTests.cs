@@ -27,9 +27,11 @@ namespace DXU.Tests
         [Fact]
         public void ApplyConfigPostsToTheEndpointOfEachSchema()
         {
+            // The stand-in's default settings are V1; each device takes only its own schema's endpoint.
+            const string v2Settings = "<configuration><params><string id=\"device:name\"/></params><values/><messages/></configuration>";
             foreach (schema version in new[] { schema.V1, schema.V2 })
             {
-                using (var device = new Device())
+                using (var device = new Device(version == schema.V2 ? v2Settings : null))
                 {
                     device.Start();
                     string reply;

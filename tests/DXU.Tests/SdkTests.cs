@@ -30,7 +30,7 @@ namespace DXU.Tests
                 HttpUtil.SetHostCredentials(baseUrl, "wrong");
                 status = HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getInfo"), null, false, out body);
                 Assert.True(HttpUtil.IsAuthenticationFailure(status, HttpUtil.GetHostCredentials(baseUrl)));
-                status = HttpUtil.PostXml(HttpUtil.EndpointUrl(baseUrl, "setSettings"), null, false, posted, out body);
+                status = HttpUtil.PostXml(HttpUtil.EndpointUrl(baseUrl, "uploadSettings"), null, false, posted, out body);
                 Assert.True(HttpUtil.IsAuthenticationFailure(status, HttpUtil.GetHostCredentials(baseUrl)));
                 Assert.DoesNotContain("renamed", device.Settings);
 
@@ -38,7 +38,7 @@ namespace DXU.Tests
                 HttpUtil.SetHostCredentials("127.0.0.1:" + device.Port, "secret");
                 Assert.Equal(HttpStatusCode.OK, HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getInfo"), null, false, out body));
                 Assert.Contains("id=\"deviceInfo:MODEL\" value=\"VX-1\"", body);
-                Assert.Equal(HttpStatusCode.OK, HttpUtil.PostXml(HttpUtil.EndpointUrl(baseUrl, "setSettings"), null, false, posted, out body));
+                Assert.Equal(HttpStatusCode.OK, HttpUtil.PostXml(HttpUtil.EndpointUrl(baseUrl, "uploadSettings"), null, false, posted, out body));
                 Assert.Contains("<string ref=\"device:name\" value=\"renamed\" />", device.Settings);
                 Assert.Contains("Unknown setting: none", body);
             }
