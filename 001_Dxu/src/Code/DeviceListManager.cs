@@ -676,8 +676,12 @@ namespace Dxu.Code
             {
                 DevicePassword pw = new DevicePassword(ipAdd, IsFailed);
                 // ShowDialog blocks until the dialog closes; the getInfo request is retried only
-                // after that.
-                pw.ShowDialog();
+                // after that, with the password entered.
+                if (pw.ShowDialog() != true)
+                {
+                    return;
+                }
+                HttpUtil.SetHostCredentials(ipAdd, pw.Credential);
                 result = HttpUtil.Get(HttpUtil.EndpointUrl(ipAdd, "getInfo"), null, DxuHelper.EnableProxy, out contents);
                 switch (CommManager.ResponseType(result))
                 {
