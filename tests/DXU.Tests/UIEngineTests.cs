@@ -13,7 +13,7 @@ namespace DXU.Tests
     {
         // Version 1: params named "...Param", a shared enum and a table whose rows are a shared struct.
         const string V1Xml = @"<configuration>
-  <deviceInfo><stringInfo id='MODEL' value='CK75'/><stringInfo id='SERIAL_NUMBER' value='S-1'/></deviceInfo>
+  <deviceInfo><stringInfo id='MODEL' value='VX-1'/><stringInfo id='SERIAL_NUMBER' value='S-1'/></deviceInfo>
   <commons>
     <shared id='colors'><enum label='Red' value='1'/><enum label='Blue' value='2'/></shared>
     <struct id='hostRow'><stringParam id='host' label='Host'/><integerParam id='port' label='Port'/></struct>
@@ -41,7 +41,7 @@ namespace DXU.Tests
         // Version 2: params named like their values. Only its schema is read here: building a version 2
         // configuration creates its WPF page table, which .NET cannot load without WPF.
         const string V2Xml = @"<configuration>
-  <deviceInfo><stringInfo id='MODEL' value='CK65'/></deviceInfo>
+  <deviceInfo><stringInfo id='MODEL' value='VX-2'/></deviceInfo>
   <params><bool id='wifi' label='Wi-Fi' value='1'/></params>
   <rules><disable dest='server' cond=""[wifi] == 1 &amp;&amp; [volume] &gt; 5 &amp;&amp; [name] == 'scanner'""/></rules>
 </configuration>";
@@ -89,11 +89,11 @@ namespace DXU.Tests
             var infoV1 = UIEngine.getDeviceInfo(V1Xml, out schemaV1);
             var infoV2 = UIEngine.getDeviceInfo(V2Xml, out schemaV2);
 
-            Assert.Equal("CK75", infoV1["MODEL"]);
+            Assert.Equal("VX-1", infoV1["MODEL"]);
             Assert.Equal("S-1", infoV1["SERIAL_NUMBER"]);
             Assert.Equal("V1", infoV1["version"]);
             Assert.Equal(schema.V1, schemaV1.version);
-            Assert.Equal("CK65", infoV2["MODEL"]);
+            Assert.Equal("VX-2", infoV2["MODEL"]);
             Assert.Equal("V2", infoV2["version"]);
             Assert.Equal(schema.V2, schemaV2.version);
             Assert.Null(UIEngine.getDeviceInfo("not xml", out schemaV1));
