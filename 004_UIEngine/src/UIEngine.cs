@@ -407,6 +407,7 @@ namespace UI_Engine
                             else
                             {
                                 views.config.ValueNode.ReplaceChild(written, ele);
+                                (bean as ObservableArray)?.ChangesSaved();
                             }
                         }
                     }
