@@ -676,12 +676,8 @@ namespace Dxu.Code
             {
                 DevicePassword pw = new DevicePassword(ipAdd, IsFailed);
                 // ShowDialog blocks until the dialog closes; the getInfo request is retried only
-                // after that, with the password entered.
-                if (pw.ShowDialog() != true)
-                {
-                    return;
-                }
-                HttpUtil.SetHostCredentials(ipAdd, pw.Credential);
+                // after that.
+                pw.ShowDialog();
                 result = HttpUtil.Get(HttpUtil.EndpointUrl(ipAdd, "getInfo"), null, DxuHelper.EnableProxy, out contents);
                 switch (CommManager.ResponseType(result))
                 {
