@@ -438,13 +438,14 @@ namespace Dxu
         {
             if (eventDeviceAdded != null)
             {
-                // The handle is set before the exception is thrown, so the waiting thread wakes at
-                // once instead of sitting out the full 60 s.
+                // The handle is set first, so the waiting thread wakes at once instead of sitting out
+                // the full 60 s.
                 eventDeviceAdded.Set();//so waiting for device wont time out
             }
             // The message holds the device text, or "IP: x, Port: y" when no device object was
-            // passed.
-            throw new FileNotFoundException(device == null ? "IP: " + ipaddress + ", Port: " + portStr : device.ToString());
+            // passed. It is logged: thrown on this discovery thread it would end the process before
+            // the waiting thread reports the failure and returns -1.
+            log.Error(new FileNotFoundException(device == null ? "IP: " + ipaddress + ", Port: " + portStr : device.ToString()));
         }
 
         #endregion

@@ -125,6 +125,8 @@ namespace Dxu.Code
 
         public static void CheckRemovedRAPIDevices()
         {
+            // The link is opened again, so a device taken out of the cradle reads as not connected.
+            RapiHelper.Reset();
             if (!RapiHelper.Connected)
             {
                 DeviceListManager.SetRapiConnected(false);

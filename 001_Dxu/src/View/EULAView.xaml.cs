@@ -4,6 +4,7 @@ using System.Windows;
 using Dxu.Code;
 using Dxu.ExtendedView;
 using Dxu.Model;
+using Dxu.Utility;
 using UI_Engine.UI;
 
 namespace Dxu.View
@@ -30,11 +31,11 @@ namespace Dxu.View
             foreach (var eula in eulaSettings)
             {
                 eula.IsEulaAccepted = true;
-                if (eula.Header == "SURELOCK")
+                if (eula.Header == AppConsts.SureLock)
                 {
                     SettingsManager.CurrentSettings.SURELOCK_EULA_ACCEPTED = true;
                 }
-                else if (eula.Header == "SUREFOX")
+                else if (eula.Header == AppConsts.SureFox)
                 {
                     SettingsManager.CurrentSettings.SUREFOX_EULA_ACCEPTED = true;
                 }
