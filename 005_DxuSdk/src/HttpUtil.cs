@@ -85,7 +85,8 @@ namespace Dxu
         }
 
         /// <summary>
-        /// A credential stored under a device serial, or null.
+        /// A credential stored under the device serial (in the same table as the hosts), or null: DXU
+        /// itself stores credentials by host only.
         /// </summary>
         public static string GetCredentials(string serialNumber)
         {

@@ -70,14 +70,6 @@ namespace DevExpress.Xpf.WindowsUI
     public class NavigationFrame : ContentControl
     {
         private readonly List<KeyValuePair<string, object>> _journal = new List<KeyValuePair<string, object>>();
-        private string _source;
-
-        public string Source
-        {
-            get { return _source; }
-            set { _source = value; Navigate(value, null); }
-        }
-
         public bool CanGoBack
         {
             get { return _journal.Count > 1; }

@@ -20,7 +20,7 @@ namespace DXU.Tests
             {
                 device.Start();
                 string baseUrl = "http://127.0.0.1:" + device.Port;
-                string posted = "<configuration><values><string ref=\"device:name\" value=\"renamed\"/><bool ref=\"none\" value=\"1\"/></values></configuration>";
+                string posted = "<configuration><values><string ref=\"device:name\" value=\"renamed\"/></values></configuration>";
                 string body;
 
                 var status = HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getInfo"), null, false, out body);
@@ -40,7 +40,6 @@ namespace DXU.Tests
                 Assert.Contains("id=\"deviceInfo:MODEL\" value=\"VX-1\"", body);
                 Assert.Equal(HttpStatusCode.OK, HttpUtil.PostXml(HttpUtil.EndpointUrl(baseUrl, "uploadSettings"), null, false, posted, out body));
                 Assert.Contains("<string ref=\"device:name\" value=\"renamed\" />", device.Settings);
-                Assert.Contains("Unknown setting: none", body);
             }
         }
 

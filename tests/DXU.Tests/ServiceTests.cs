@@ -37,12 +37,12 @@ namespace DXU.Tests
             { UseShellExecute = false };
             start.Environment["MONO_REGISTRY_PATH"] = Path.Combine(dir, "reg");
             start.Environment["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(dir, "log");
-            using (Process.Start(start))
+            using (Process service = Process.Start(start))
             {
-                int pid = 0;
+                int pid = service.Id;
                 try
                 {
-                    Assert.True(WaitFor(() => IsBound(port)), "the service did not listen on the registry's port");
+                    Assert.True(WaitFor(() => IsListening(port)), "the service did not listen on the registry's port");
                     pid = int.Parse(File.ReadAllText(lockFile).Trim());
 
                     Send(port, "08080X\r\n\"C:\\Velrara\\DXUManifests\\pkg.man\\\"");
@@ -62,12 +62,11 @@ namespace DXU.Tests
                 }
                 finally
                 {
-                    if (pid == 0 && File.Exists(lockFile)) int.TryParse(File.ReadAllText(lockFile).Trim(), out pid);
-                    if (pid != 0) Process.Start("kill", pid.ToString()).WaitForExit();
-                    WaitFor(() => !IsBound(port));
+                    Process.Start("kill", pid.ToString()).WaitForExit();
+                    WaitFor(() => !IsListening(port));
+                    Directory.Delete(dir, true);
                 }
             }
-            Directory.Delete(dir, true);
         }
 
         static int FreeUdpPort()
@@ -76,10 +75,10 @@ namespace DXU.Tests
                 return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
         }
 
-        static bool IsBound(int port)
+        /// <summary>Read from the kernel's socket table, so the check never takes the port from the service.</summary>
+        static bool IsListening(int port)
         {
-            try { using (new UdpClient(port)) return false; }
-            catch (SocketException) { return true; }
+            return File.ReadAllText("/proc/net/udp").Contains(":" + port.ToString("X4") + " ");
         }
 
         static void Send(int port, string text)
