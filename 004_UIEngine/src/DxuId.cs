@@ -6,12 +6,10 @@ namespace UI_Engine
     internal class DxuId
     {
         internal string Id { get; private set; }
-        internal bool IsRef { get; private set; }
 
         internal DxuId(string id, bool isRef = false)
         {
             Id = id;
-            IsRef = isRef;
         }
     }
 }

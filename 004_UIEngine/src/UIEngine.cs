@@ -360,10 +360,11 @@ namespace UI_Engine
                                             return true;
                                         }
                                     }
-                                    else if (!string.Equals(written.OuterXml, ele.OuterXml))
+                                    else if (bean.IsRevised && !string.Equals(written.OuterXml, ele.OuterXml))
                                     {
                                         // Tables and unions hold their value in child elements, so
-                                        // the whole element is compared.
+                                        // the whole element is compared, once the bean was edited:
+                                        // the device's own text may differ in form only.
                                         return true;
                                     }
                                 }
@@ -603,8 +604,8 @@ namespace UI_Engine
         }
 
         /// <summary>
-        /// Maps a parameter element name to its value element name; unknown names pass through
-        /// unchanged.
+        /// Maps a parameter element name to its value element name; other version 1 names drop
+        /// their "Param" ending, and other names pass through unchanged.
         /// </summary>
         private static string ParamNameToValueName(string paramName)
         {

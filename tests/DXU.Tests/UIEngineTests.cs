@@ -166,11 +166,13 @@ namespace DXU.Tests
             var shown = (IDictionary<string, object>)row.ToDynamicObject(config);
             Assert.Equal("b", shown["host"]);
             Assert.False(table.AddItem(row.clone()));
+            Assert.True(table.AddItem(new ArrayItem { config.ConstructBean("host", "c"), config.ConstructBean("port", "3") }));
 
             table.RemoveItems(new List<ArrayItem> { ArrayItem.fromDynamicObject((ExpandoObject)shown) });
 
             Assert.True(table.IsRevised);
-            Assert.Equal("<values><array ref=\"hosts\" /></values>", WrittenValues(config, false));
+            Assert.Equal("<values><array ref=\"hosts\"><item><string ref=\"host\" value=\"c\" /><integer ref=\"port\" value=\"3\" /></item></array></values>",
+                WrittenValues(config, false));
         }
 
         [Fact]
@@ -179,7 +181,7 @@ namespace DXU.Tests
             Configuration config = XmlUtility.parseXML(V1Xml);
 
             // A version 2 union value compares by variant and value, so a loaded one is not revised.
-            var union = new UI_Engine.SchemaV2.UnionObject("static", "10.0.0.1");
+            var union = new UI_Engine.SchemaV2.UnionObject("mode", "on");
             Assert.False(new ObservableBean<UI_Engine.SchemaV2.UnionObject>(config.Params["name"], union, union).IsRevised);
             // A version 1 uri is written under its value name.
             config.Values["server"].Value = "http://127.0.0.1:8080/";
