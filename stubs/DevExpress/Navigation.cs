@@ -117,7 +117,10 @@ namespace DevExpress.Xpf.WindowsUI
                 }
                 old.NavigatedFrom(new NavigationEventArgs { Parameter = param });
             }
-            Content = Activator.CreateInstance(type);
+            var content = (UserControl)Activator.CreateInstance(type);
+            // The view takes the keyboard focus its Loaded asks for, so its own Backspace handler goes back.
+            content.Focusable = true;
+            Content = content;
             var aware = Content as INavigationAware;
             if (aware != null)
             {

@@ -645,10 +645,11 @@ namespace Dxu.Model
 
             HttpStatusCode responseCode = HttpUtil.Get( PreferedHttpUrl + AppConsts.URL_GETSETTINGS_FULL,
                                                         null, DxuHelper.EnableProxy, out HTTPContents);
-            // Repeats while the status is an authentication status. Each pass tells
-            // OnAuthenticationRequested whether the credentials now stored for the host count as a
-            // failure.
-            while (HttpUtil.IsAuthenticationStatus(responseCode))
+            // Repeats while the status is an authentication status and the password dialog was not
+            // cancelled. Each pass tells OnAuthenticationRequested whether the credentials now
+            // stored for the host count as a failure.
+            passwordCancelled = false;
+            while (HttpUtil.IsAuthenticationStatus(responseCode) && !passwordCancelled)
             {
                 responseCode = OnAuthenticationRequested(dispatcher, HttpUtil.IsAuthenticationFailure(responseCode, HttpUtil.GetHostCredentials(PreferedHttpUrl)), out HTTPContents);
             }
@@ -752,8 +753,7 @@ namespace Dxu.Model
                     if (AuthenticationDialog(PreferedHttpUrl, dispatcher, IsFailed))
                     {
                         // One retry after the dialog is accepted. On cancel, iError keeps the
-                        // status of the last request, and the caller's loop decides what happens
-                        // next.
+                        // status of the last request, and the caller's loop ends.
                         iError = HttpUtil.Get(PreferedHttpUrl + AppConsts.URL_GETSETTINGS_FULL, null, bUseProxy, out strResponse);
                     }
                 }
@@ -995,12 +995,14 @@ namespace Dxu.Model
         }
 
 
+        private bool passwordCancelled;
+
         private bool AuthenticationDialog(string host, System.Windows.Threading.Dispatcher dispatcher, bool IsFailed)
         {
             bool success = false;
 
-            // Created owned by the calling thread.
-            Mutex mtx = new Mutex(true);
+            // Unowned, so the UI thread can take it while the dialog is open.
+            Mutex mtx = new Mutex(false);
 
             Thread callingThread = Thread.CurrentThread;
             Action sendAction = () =>
@@ -1027,6 +1029,7 @@ namespace Dxu.Model
                 else
                 {
                     //Cancelled
+                    passwordCancelled = true;
                     OnPasswordDialogCancelled();
                 }
                 if (shouldRelease)
@@ -1042,7 +1045,8 @@ namespace Dxu.Model
             }
             else
             {
-                dispatcher.BeginInvoke(sendAction);
+                // Invoke waits for the dialog's answer.
+                dispatcher.Invoke(sendAction);
             }
 
             if (callingThread != Thread.CurrentThread)

@@ -163,6 +163,8 @@ namespace Dxu.View
             {
                 this.info = info;
                 DeviceDetailView.DataContext = info;
+                // The plugins read the shown device's model, OS and firmware from here.
+                DxuHelper.DevInfo = info.core;
             }
         }
 
