@@ -68,6 +68,7 @@ namespace Dxu
         private static Mutex dxuMutex;
         private static EventWaitHandle eventDeviceAdded;
         private static DeviceInfo deviceAddedInfo;
+        private static DeviceUrl waitedDeviceUrl;
         #endregion
 
 
@@ -415,7 +416,8 @@ namespace Dxu
             DeviceListManager.OnDeviceAdded += new DeviceListManager.DeviceInfoHandler(Deploy_OnDeviceAdded);
             DeviceListManager.OnDeviceNotFound += Deploy_OnDeviceNotFound;
             //if this device is in alive, wait for it to come online
-            new Thread(DiscoveryManager.InvokeDiscoveryCallback).Start(new DiscoveryEventArgs(new DeviceUrl { ChannelType = UrlType.WIFI, IPv4Address = ipaddress, HttpPort = port, VncPort = SettingsManager.CurrentSettings.DEVICE_VNC_PRIMARY_PORT, IsConnected = false }, !portIsValid, false, null));
+            waitedDeviceUrl = new DeviceUrl { ChannelType = UrlType.WIFI, IPv4Address = ipaddress, HttpPort = port, VncPort = SettingsManager.CurrentSettings.DEVICE_VNC_PRIMARY_PORT, IsConnected = false };
+            new Thread(DiscoveryManager.InvokeDiscoveryCallback).Start(new DiscoveryEventArgs(waitedDeviceUrl, !portIsValid, false, null));
             // This waits at most 60 000 ms. It returns when a device is added, when a device is
             // not found, or when the time runs out; on a timeout deviceAddedInfo keeps its
             // previous value. The handle is auto-reset, so each Set releases exactly one wait.
@@ -424,8 +426,12 @@ namespace Dxu
 
         private static void Deploy_OnDeviceAdded(object sender, DeviceInfo device)
         {
-            // The handler is detached on the first call, so only the first added device is
-            // recorded.
+            // Only the device found at the URL WaitForDevice asked for is recorded; others that
+            // discovery adds meanwhile are passed over. The handler is then detached.
+            if (!device.DeviceURLs.Contains(waitedDeviceUrl))
+            {
+                return;
+            }
             DeviceListManager.OnDeviceAdded -= Deploy_OnDeviceAdded;
             deviceAddedInfo = device;
             if (eventDeviceAdded != null)

@@ -23,12 +23,12 @@ namespace DXU.Tests
                 string posted = "<configuration><values><string ref=\"device:name\" value=\"renamed\"/></values></configuration>";
                 string body;
 
-                var status = HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getInfo"), null, false, out body);
+                var status = HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getSettings"), null, false, out body);
                 Assert.True(HttpUtil.IsAuthenticationStatus(status));
                 Assert.False(HttpUtil.IsAuthenticationFailure(status, HttpUtil.GetHostCredentials(baseUrl)), "no credential was stored yet");
 
                 HttpUtil.SetHostCredentials(baseUrl, "wrong");
-                status = HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getInfo"), null, false, out body);
+                status = HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getSettings"), null, false, out body);
                 Assert.True(HttpUtil.IsAuthenticationFailure(status, HttpUtil.GetHostCredentials(baseUrl)));
                 status = HttpUtil.PostXml(HttpUtil.EndpointUrl(baseUrl, "uploadSettings"), null, false, posted, out body);
                 Assert.True(HttpUtil.IsAuthenticationFailure(status, HttpUtil.GetHostCredentials(baseUrl)));
@@ -36,8 +36,8 @@ namespace DXU.Tests
 
                 // stored under the bare address, found for the URL
                 HttpUtil.SetHostCredentials("127.0.0.1:" + device.Port, "secret");
-                Assert.Equal(HttpStatusCode.OK, HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getInfo"), null, false, out body));
-                Assert.Contains("id=\"deviceInfo:MODEL\" value=\"VX-1\"", body);
+                Assert.Equal(HttpStatusCode.OK, HttpUtil.Get(HttpUtil.EndpointUrl(baseUrl, "getSettings"), null, false, out body));
+                Assert.Contains("<stringParam id=\"device:name\"", body);
                 Assert.Equal(HttpStatusCode.OK, HttpUtil.PostXml(HttpUtil.EndpointUrl(baseUrl, "uploadSettings"), null, false, posted, out body));
                 Assert.Contains("<string ref=\"device:name\" value=\"renamed\" />", device.Settings);
             }
