@@ -86,8 +86,9 @@ namespace DxuService
         }
 
         /// <summary>
-        /// This method takes the message and decides whether or not the message is coming from a known terminal. If 
-        /// a known terminal is identified a DXU.exe process is spawned to handle the download
+        /// This method takes the message and spawns a DXU.exe process to handle the download to its sender, which
+        /// DXU deploys to only once the sender answers its discovery as a terminal. The manifest is taken from the
+        /// manifests folder whatever folder the message names
         /// </summary>
         /// <param name="message">The message received by the listener</param>
         /// <param name="ip">the source address of the message</param>
@@ -111,6 +112,8 @@ namespace DxuService
                 return;
             }
             manPackage = items[1].Trim().Replace("\"", "").TrimEnd('\\');
+            // Only a manifest in the manifests folder is run: the sender names its file there
+            manPackage = "C:\\Velrara\\DXUManifests\\" + manPackage.Substring(manPackage.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
             int ip_port = -1;
             if (!int.TryParse(port, out ip_port))
             {

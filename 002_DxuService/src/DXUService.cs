@@ -60,7 +60,9 @@ namespace DxuService
             {
                 return ServiceConsts.SERVICE_PORT;
             }
-            return (port != null) ? (int)port : ServiceConsts.SERVICE_PORT;
+            // A DWORD or a string value; anything that is no number leaves the default
+            int value;
+            return (port != null && int.TryParse(port.ToString(), out value)) ? value : ServiceConsts.SERVICE_PORT;
         }
 
         protected override void Dispose(bool disposing)

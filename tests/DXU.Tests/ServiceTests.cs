@@ -25,11 +25,25 @@ namespace DXU.Tests
             File.WriteAllText(dxu, "#!/bin/sh\nfor a in \"$@\"; do echo \"$a\"; done > \"" + recorded + ".tmp\"\nmv \"" + recorded + ".tmp\" \"" + recorded + "\"\n");
             File.SetUnixFileMode(dxu, (UnixFileMode)0x1ED);
 
+            try
+            {
+                // The port as the DWORD that DXU writes, and as a string an administrator may enter
+                foreach (string type in new[] { "int", "string" })
+                    RunService(dir, svc, type, recorded);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        static void RunService(string dir, string svc, string type, string recorded)
+        {
             int port = FreeUdpPort();
             string key = Path.Combine(dir, "reg", "LocalMachine", "software", "velrara", "dxu");
             Directory.CreateDirectory(key);
             File.WriteAllText(Path.Combine(key, "values.xml"),
-                "<values><value name=\"ServicePort\" type=\"int\">" + port + "</value></values>");
+                "<values><value name=\"ServicePort\" type=\"" + type + "\">" + port + "</value></values>");
 
             string lockFile = Path.Combine(dir, "svc.lock");
             var start = new ProcessStartInfo("mono-service",
@@ -42,7 +56,7 @@ namespace DXU.Tests
                 int pid = service.Id;
                 try
                 {
-                    Assert.True(WaitFor(() => IsListening(port)), "the service did not listen on the registry's port");
+                    Assert.True(WaitFor(() => IsListening(port)), "the service did not listen on the registry's " + type + " port");
                     pid = int.Parse(File.ReadAllText(lockFile).Trim());
 
                     Send(port, "08080X\r\n\"C:\\Velrara\\DXUManifests\\pkg.man\\\"");
@@ -55,16 +69,17 @@ namespace DXU.Tests
                     Thread.Sleep(1500);
                     Assert.False(File.Exists(recorded), "a short datagram started DXU");
 
-                    Send(port, "00081\r\nX\r\nother.man");
+                    // A manifest named in another folder is taken from the manifests folder
+                    Send(port, "00081\r\nX\r\nD:\\Other\\other.man");
                     Assert.True(WaitFor(() => File.Exists(recorded)), "the service stopped after a short datagram");
-                    Assert.Equal(new[] { "-log", @"C:\Velrara\DXUManifests\DXUService.log", "-man", "other.man",
+                    Assert.Equal(new[] { "-log", @"C:\Velrara\DXUManifests\DXUService.log", "-man", @"C:\Velrara\DXUManifests\other.man",
                         "-ip", "127.0.0.1", "-port", "81" }, File.ReadAllLines(recorded));
+                    File.Delete(recorded);
                 }
                 finally
                 {
                     Process.Start("kill", pid.ToString()).WaitForExit();
                     WaitFor(() => !IsListening(port));
-                    Directory.Delete(dir, true);
                 }
             }
         }
