@@ -144,7 +144,8 @@ namespace FirmwareUtility {
             {
                 // A return of zero means the image was read. Any other value clears the fields and
                 // warns.
-                if (0 == UPDLoadImage(System.Text.Encoding.ASCII.GetBytes(fileName), ref info))
+                // The reader takes the path as a NUL-terminated string in the system's code page.
+                if (0 == UPDLoadImage(System.Text.Encoding.Default.GetBytes(fileName + "\0"), ref info))
                 {
                     HandleInfo(info);
                 }
@@ -328,7 +329,7 @@ namespace FirmwareUtility {
                             // counted.
                             if (DxuHelper.IsResendCondition(result))
                             {
-                                Resend(updateParams, headers, filePath, 1, strVer);
+                                Resend(updateParams, headers, filePath, 1, strVer, strModel);
                                 }
                             });
                         // The worker runs in a single-threaded apartment.
@@ -367,7 +368,7 @@ namespace FirmwareUtility {
         }
 
         private void Resend(DXU_SDK.FileUploadParams updateParams, NameValueCollection headers,
-            string filePath, int failedAttempts, string deviceFirmware)
+            string filePath, int failedAttempts, string deviceFirmware, string deviceModel)
         {
             HttpStatusCode result = HttpStatusCode.InternalServerError;
 
@@ -380,25 +381,33 @@ namespace FirmwareUtility {
             // MAX_RETRY.
             while (DxuHelper.IsResendCondition(result) && failedAttempts < MAX_RETRY)
             {
-                result = CommManager.SendFirmwareUpdate(updateParams, headers,
+                // Retries take the same route as the first attempt.
+                result = deviceModel.ToLower().Contains("axist")
+                    ? CommManager.SendFirmwareUpdateAxist(updateParams, headers,
+                    filePath, 0, UpdateProgress, ProgressBar,
+                    this.os, deviceFirmware)
+                    : CommManager.SendFirmwareUpdate(updateParams, headers,
                     filePath, 0, UpdateProgress, ProgressBar,
                     this.os, deviceFirmware);
+                // The loop counts on this thread; the callback shows this attempt's own values.
+                HttpStatusCode attempt = result;
+                int attempts = (result == HttpStatusCode.OK) ? failedAttempts : ++failedAttempts;
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     UpdateButton.IsEnabled = CancelButton.IsEnabled = true;
-                    if (result == HttpStatusCode.OK)
+                    if (attempt == HttpStatusCode.OK)
                     {
-                        StatusTextBlock.Text = SuccessString(failedAttempts);
+                        StatusTextBlock.Text = SuccessString(attempts);
                     }
-                    else if (DxuHelper.IsResendCondition(result))
+                    else if (DxuHelper.IsResendCondition(attempt))
                     {
-                        StatusTextBlock.Text = ResendString(++failedAttempts);
+                        StatusTextBlock.Text = ResendString(attempts);
                     }
                     else
                     {
 
-                        StatusTextBlock.Text = FailedString(result, ++failedAttempts);
+                        StatusTextBlock.Text = FailedString(attempt, attempts);
                     }
                 }));
             }
