@@ -371,10 +371,11 @@ namespace FirmwareUtility {
             string filePath, int failedAttempts, string deviceFirmware, string deviceModel)
         {
             HttpStatusCode result = HttpStatusCode.InternalServerError;
+            string resend = ResendString(failedAttempts);
 
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                StatusTextBlock.Text = ResendString(failedAttempts);
+                StatusTextBlock.Text = resend;
 
             }));
             // Retries continue while the last result is resendable and failedAttempts is below
