@@ -111,16 +111,21 @@ namespace UI_Engine.CustomControls
                             if (this.editedObject == null)
                             {
                                 ok = table.AddItem(item);
-                                // The enum is updated even when the add fails. In the same case on
-                                // edit, an existing enum entry is still relabelled.
-                                this.UpdateDependentEnum(element.Param, item);
+                                // The enum follows the table only when the table took the row.
+                                if (ok)
+                                {
+                                    this.UpdateDependentEnum(element.Param, item);
+                                }
                             }
                             else
                             {
                                 ArrayItem oldItem = ArrayItem.fromDynamicObject(this.editedObject);
                                 ok = table.EditItem(oldItem, item);
 
-                                this.UpdateDependentEnum(element.Param, item, oldItem);
+                                if (ok)
+                                {
+                                    this.UpdateDependentEnum(element.Param, item, oldItem);
+                                }
                             }
 
                             if (!ok)

@@ -96,11 +96,16 @@ namespace UI_Engine.SchemaV1
                             VerticalAlignment = VerticalAlignment.Stretch,
                             HorizontalAlignment = HorizontalAlignment.Stretch,
                         };
+                        // GridContents is still the content of the ScrollViewer of a previous
+                        // selection; it is detached from that first, else assigning it throws
+                        // InvalidOperationException.
+                        ContentControl oldViewer = LogicalTreeHelper.GetParent(GridContents) as ContentControl;
+                        if (oldViewer != null)
+                        {
+                            oldViewer.Content = null;
+                        }
                         try
                         {
-                            // GridContents may still belong to an earlier ScrollViewer from a
-                            // previous selection, which makes assigning it throw
-                            // InvalidOperationException.
                             scrollViewer.Content = GridContents;
                         }
                         catch (InvalidOperationException)

@@ -185,11 +185,11 @@ namespace UI_Engine.SchemaV2
         /// </summary>
         public void OnValueChanged(EnumValue newValue, bool isUndoAction)
         {
-            // If the current Tag.value is equal to the new item Tag.value:
-            if (_value != null && !Equals(((// Get ComboBoxItem object.
+            // If nothing is selected, or the current Tag.value differs from the bean's value:
+            if (_value != null && (this.SelectedItem == null || !Equals(((// Get ComboBoxItem object.
                                             this.SelectedItem as ComboBoxItem)
                                             .Tag as EnumValue).value,// Get the EnumValue object in Tag property, and its value.
-                                                _value.Value.value) // Get Current Bean limited to EnumValue object, and its value.
+                                                _value.Value.value)) // Get Current Bean limited to EnumValue object, and its value.
                 )
             {
                 foreach (ComboBoxItem item in Items)

@@ -92,12 +92,15 @@ namespace UI_Engine.SchemaV2
                             VerticalAlignment = VerticalAlignment.Stretch,
                             HorizontalAlignment = HorizontalAlignment.Stretch
                         };
+                        // GridContents is reused on every selection and is still the content of
+                        // the scroll viewer of the previous one; it is detached from that first.
+                        var oldViewer = LogicalTreeHelper.GetParent(GridContents) as ContentControl;
+                        if (oldViewer != null)
+                            oldViewer.Content = null;
                         // the add content adds a logical child; if it is still attached here,
                         // we remove the logical child and carry on
                         try
                         {
-                            // GridContents is reused on every selection and may still be a logical
-                            // child of this node, which makes the assignment throw.
                             scrollViewer.Content = GridContents;
                         }
                         catch (InvalidOperationException)

@@ -58,7 +58,10 @@ namespace UI_Engine.SchemaV2
                             // Later options with the same id replace earlier ones.
                             comboItems[option.Attributes["id"].Value] = option.Attributes["label"].Value;
                         }
-                        comboBox.DataContext = comboItems;
+                        // Shows each option's label and selects by its id.
+                        comboBox.DisplayMemberPath = "Value";
+                        comboBox.SelectedValuePath = "Key";
+                        comboBox.ItemsSource = comboItems;
                     }
                     else if (childNode.NodeType == XmlNodeType.Element && String.Equals(childNode.Name, "option"))
                     {
@@ -111,12 +114,13 @@ namespace UI_Engine.SchemaV2
         #region API implementation
         public void ComboElement_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Combo items are expected to be strings matching option refs; any other selection is
-            // ignored.
-            if (idIndex.ContainsKey((string)comboBox.SelectedItem))
+            // The selected id is expected to match an option ref; any other selection is ignored.
+            if (idIndex.ContainsKey((string)comboBox.SelectedValue))
             {
-                value.Value.Variant = (string)comboBox.SelectedItem;
-                OnValueChanged(value.Value, false);
+                value.Value.Variant = (string)comboBox.SelectedValue;
+                // Bean first takes the value from the new variant's leaves, so the previous
+                // variant's value is not written into them.
+                OnValueChanged((UnionObject)Bean.Value, false);
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
@@ -149,21 +150,22 @@ namespace UI_Engine.SchemaV2
 
         /// <summary>
         /// Does nothing when the variant is unchanged. A value of -1 means reuse the param's own
-        /// value; a value that is negative or has no label falls back to the first value of the new
-        /// enum.
+        /// value, if it has one; a value that is negative or has no label falls back to the first
+        /// value of the new enum.
         /// </summary>
         public void ChangeVariant(string newVariant, long value)
         {
             if (!string.Equals(newVariant, _value.Value.Variant))
             {
-                var dxuEnum = _config.Search.DxuEnumFromId(newVariant);
+                // The variant comes by name; its enum is found by the variant's ref.
+                var dxuEnum = _config.Search.DxuEnumFromId(unionParam.possibleVariants.FirstOrDefault(x => x.Value == newVariant).Key);
 
                 if (dxuEnum == null)
                 {
                     return;
                 }
 
-                if (value == -1)
+                if (value == -1 && unionParam.Value != null)
                 {
                     value = long.Parse(unionParam.Value);
                 }
@@ -213,9 +215,10 @@ namespace UI_Engine.SchemaV2
             var enumVal = newValue.Value as EnumValue;
             if (selected is not null && selected.Tag is UnionObject && enumVal is not null)
             {
-                // Undo is recorded only when the new value equals the one already selected; undo
-                // replays pass true and record nothing.
-                if (!isUndoAction && enumVal.Equals(((selected.Tag as UnionObject) as UnionObject).Value))
+                // Undo is recorded only when the new value differs from the one still selected,
+                // as the selection handler has already recorded a pick; undo replays pass true and
+                // record nothing.
+                if (!isUndoAction && !enumVal.Equals(((selected.Tag as UnionObject) as UnionObject).Value))
                 {
                     Config.ChangesHistory.AddToUndoStack(new Changeset(this, selected.Tag));
                 }
@@ -280,9 +283,9 @@ namespace UI_Engine.SchemaV2
 
         public void ClearValueAction()
         {
-            // Replaces the enum object with a boxed 0, so code that expects an EnumValue in Value
-            // sees something else afterwards.
-            _value.Value.Value = 0;
+            // A new union object of the same variant with the enum value 0, so the shared item tags
+            // stay as they are.
+            _value.Value = new UnionObject(_value.Value.Variant, new EnumValue("", 0));
         }
 
         public string Label => _label;

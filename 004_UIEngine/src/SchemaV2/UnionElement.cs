@@ -65,8 +65,8 @@ namespace UI_Engine.SchemaV2
         public UI_Engine.Param Param => Bean?.Param;
 
         /// <summary>
-        /// A fresh container is built on every read, so IsRevised, ResetValue and UndoChanges act
-        /// on a copy rather than on the child combo.
+        /// For a combo a fresh container is built on every read, around the child combo's own bean,
+        /// so IsRevised, ResetValue and UndoChanges act on the child's data.
         /// </summary>
         public BeanContainer BeanContainer
         {
@@ -75,7 +75,7 @@ namespace UI_Engine.SchemaV2
                 var ile = elements[currentVariant] as ILeafElement;
                 if (ile is ComboElement)
                 {
-                    return new EnumContainer(Bean);
+                    return new EnumContainer(ile.Bean);
                 }
                 return ile.BeanContainer;
             }

@@ -59,7 +59,7 @@ namespace UI_Engine.UI
                         // Picks the first array item holding any ObservableGroupedInteger whose
                         // integer equals this cell's value. Both sides go through Convert.ToInt32,
                         // so a non-numeric cell value throws FormatException.
-                        ArrayItem element = elements.Where(x => x.Select(y => y is ObservableGroupedInteger && Convert.ToInt32((y as ObservableGroupedInteger).Value.Value) == Convert.ToInt32(Value)).FirstOrDefault()).FirstOrDefault();
+                        ArrayItem element = elements.Where(x => x.Any(y => y is ObservableGroupedInteger && Convert.ToInt32((y as ObservableGroupedInteger).Value.Value) == Convert.ToInt32(Value))).FirstOrDefault();
                         AddEditWindow window = new AddEditWindow()
                         {
                             Owner = Search.ParentWindow(this),
@@ -79,6 +79,7 @@ namespace UI_Engine.UI
                         }
                         else
                         {
+                            editedObject = null;
                             // New item: the union member of the referenced struct is pre-filled
                             // with the enum element matching this cell's value. For example, cell
                             // value "3" seeds the union with enum value 3.
@@ -155,8 +156,7 @@ namespace UI_Engine.UI
                     newObject.AddRange(window.Values.Values);
 
                     bool isSuccess;
-                    // editedObject is never reset, so after one edit this cell treats later opens
-                    // as edits too.
+                    // editedObject is set only when the dialog was opened on an existing item.
                     if (editedObject == null)
                         isSuccess = observableArray.AddItem(newObject);
                     else

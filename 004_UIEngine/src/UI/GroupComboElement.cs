@@ -52,7 +52,7 @@ namespace UI_Engine.UI
                 string firstReference = parameter.DefaultVariant ?? parameter.VariantRefs[0];
                 _value = new GroupedIntegerContainer(
                     new ObservableGroupedInteger(parameter,
-                    new GroupedObject(firstReference, _config.Search.DxuEnumFromId(firstReference).GetFirstValue())));
+                    new GroupedObject(firstReference, (int)_config.Search.DxuEnumFromId(firstReference).GetFirstValue())));
             }
 
 
@@ -72,7 +72,8 @@ namespace UI_Engine.UI
                     {
                         foreach (DxuEnumElement enumelemnt in Paramenum.Get)
                         {
-                            GroupedObject tag = new GroupedObject(Paramenum.Id, enumelemnt.Value);
+                            // Union values hold an int, as the reader and the param default give it.
+                            GroupedObject tag = new GroupedObject(Paramenum.Id, (int)enumelemnt.Value);
                             string groupname = Config.I18N.GetLabel(Paramenum.Id, Paramenum.Id);
                             ComboGroupItem comboitem = new ComboGroupItem() { Name = enumelemnt.Label, Group = groupname, Tag = tag };
                             if (!selected && object.Equals(_value.Value, tag))
@@ -202,9 +203,9 @@ namespace UI_Engine.UI
                 Config.ChangesHistory.AddToUndoStack(new Changeset(this, comboGroupItem.Tag));
             }
 
-            // The selection is changed only when it differs from the new value; without this check
-            // the selection handler would loop back into the container.
-            if (comboGroupItem != null && !Equals(comboGroupItem.Tag, newValue))
+            // The selection is changed only when none is shown or it differs from the new value;
+            // without this check the selection handler would loop back into the container.
+            if (comboGroupItem == null || !Equals(comboGroupItem.Tag, newValue))
             {
                 foreach (ComboGroupItem item in Items)
                 {

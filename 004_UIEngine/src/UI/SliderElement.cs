@@ -74,9 +74,9 @@ namespace UI_Engine.UI
                 }
                 else
                 {
-                    // Parsed with the current culture; it throws a FormatException on non-numeric
-                    // text.
-                    Step = decimal.Parse(step.Value);
+                    // Parsed with the invariant culture, as the schema writes it; it throws a
+                    // FormatException on non-numeric text.
+                    Step = decimal.Parse(step.Value, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             // Get text label from the Config.I18N class. 

@@ -251,7 +251,7 @@ namespace UI_Engine.UI
                 {
                     // Undo entries for this element hold the encoded form, matching the stored
                     // value.
-                    Config.ChangesHistory.AddToUndoStack(new Changeset(this, Utils.base64Encode(textBox.Text)));
+                    Config.ChangesHistory.AddToUndoStack(new Changeset(this, revertString(textBox.Text)));
                 }
                 textBox.Text = convertString( newValue);
             }
