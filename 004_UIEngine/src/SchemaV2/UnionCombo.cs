@@ -31,9 +31,14 @@ namespace UI_Engine.SchemaV2
 
             var param = _config.Search.ParamFromId(reference);
 
-            // Value is parsed as a long, so a non-numeric param value throws here. With no value,
-            // the variant is empty and the enum value is 0.
-            if (param.Value != null)
+            // A value stored in the configuration is edited in place. Otherwise the param's Value
+            // is parsed as a long, so a non-numeric param value throws here. With no value, the
+            // variant is empty and the enum value is 0.
+            if (_config.Values.ContainsKey(reference))
+            {
+                _value = new UnionContainer(_config.Values[reference]);
+            }
+            else if (param.Value != null)
             {
                 _value = new UnionContainer(new ObservableBean<UnionObject>(param, new UnionObject("", new EnumValue("", long.Parse(param.Value))), new UnionObject("", new EnumValue("", long.Parse(param.Value)))));
             }
@@ -75,9 +80,9 @@ namespace UI_Engine.SchemaV2
                             {
                                 Items.Add(comboItem);
                             }
-                            // The selected flag stops a second label with the same value from
-                            // being selected as well.
-                            if (_value != null && !selected && param.Value != null && Equals(long.Parse(param.Value), label.Value) && string.Equals(unionParam.possibleVariants[item], param.DefaultVariant))
+                            // A stored value is kept. The selected flag stops a second label with
+                            // the same value from being selected as well.
+                            if (_value != null && !selected && !_config.Values.ContainsKey(reference) && param.Value != null && Equals(long.Parse(param.Value), label.Value) && string.Equals(unionParam.possibleVariants[item], param.DefaultVariant))
                             {
                                 _value.Value = new UnionObject(unionParam.possibleVariants[item], new EnumValue(label.Label, label.Value));
                                 comboItem.IsSelected = true;
