@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
@@ -30,9 +31,14 @@ namespace UI_Engine.SchemaV2
 
             var param = _config.Search.ParamFromId(reference);
 
-            // Value is parsed as a long, so a non-numeric param value throws here. With no value,
-            // the variant is empty and the enum value is 0.
-            if (param.Value != null)
+            // A value stored in the configuration is edited in place. Otherwise the param's Value
+            // is parsed as a long, so a non-numeric param value throws here. With no value, the
+            // variant is empty and the enum value is 0.
+            if (_config.Values.ContainsKey(reference))
+            {
+                _value = new UnionContainer(_config.Values[reference]);
+            }
+            else if (param.Value != null)
             {
                 _value = new UnionContainer(new ObservableBean<UnionObject>(param, new UnionObject("", new EnumValue("", long.Parse(param.Value))), new UnionObject("", new EnumValue("", long.Parse(param.Value)))));
             }
@@ -74,9 +80,9 @@ namespace UI_Engine.SchemaV2
                             {
                                 Items.Add(comboItem);
                             }
-                            // The selected flag stops a second label with the same value from
-                            // being selected as well.
-                            if (_value != null && !selected && param.Value != null && Equals(long.Parse(param.Value), label.Value) && string.Equals(unionParam.possibleVariants[item], param.DefaultVariant))
+                            // A stored value is kept. The selected flag stops a second label with
+                            // the same value from being selected as well.
+                            if (_value != null && !selected && !_config.Values.ContainsKey(reference) && param.Value != null && Equals(long.Parse(param.Value), label.Value) && string.Equals(unionParam.possibleVariants[item], param.DefaultVariant))
                             {
                                 _value.Value = new UnionObject(unionParam.possibleVariants[item], new EnumValue(label.Label, label.Value));
                                 comboItem.IsSelected = true;
@@ -149,21 +155,22 @@ namespace UI_Engine.SchemaV2
 
         /// <summary>
         /// Does nothing when the variant is unchanged. A value of -1 means reuse the param's own
-        /// value; a value that is negative or has no label falls back to the first value of the new
-        /// enum.
+        /// value, if it has one; a value that is negative or has no label falls back to the first
+        /// value of the new enum.
         /// </summary>
         public void ChangeVariant(string newVariant, long value)
         {
             if (!string.Equals(newVariant, _value.Value.Variant))
             {
-                var dxuEnum = _config.Search.DxuEnumFromId(newVariant);
+                // The variant comes by name; its enum is found by the variant's ref.
+                var dxuEnum = _config.Search.DxuEnumFromId(unionParam.possibleVariants.FirstOrDefault(x => x.Value == newVariant).Key);
 
                 if (dxuEnum == null)
                 {
                     return;
                 }
 
-                if (value == -1)
+                if (value == -1 && unionParam.Value != null)
                 {
                     value = long.Parse(unionParam.Value);
                 }
@@ -213,9 +220,10 @@ namespace UI_Engine.SchemaV2
             var enumVal = newValue.Value as EnumValue;
             if (selected is not null && selected.Tag is UnionObject && enumVal is not null)
             {
-                // Undo is recorded only when the new value equals the one already selected; undo
-                // replays pass true and record nothing.
-                if (!isUndoAction && enumVal.Equals(((selected.Tag as UnionObject) as UnionObject).Value))
+                // Undo is recorded only when the new value differs from the one still selected,
+                // as the selection handler has already recorded a pick; undo replays pass true and
+                // record nothing.
+                if (!isUndoAction && !enumVal.Equals(((selected.Tag as UnionObject) as UnionObject).Value))
                 {
                     Config.ChangesHistory.AddToUndoStack(new Changeset(this, selected.Tag));
                 }
@@ -280,9 +288,9 @@ namespace UI_Engine.SchemaV2
 
         public void ClearValueAction()
         {
-            // Replaces the enum object with a boxed 0, so code that expects an EnumValue in Value
-            // sees something else afterwards.
-            _value.Value.Value = 0;
+            // A new union object of the same variant with the enum value 0, so the shared item tags
+            // stay as they are.
+            _value.Value = new UnionObject(_value.Value.Variant, new EnumValue("", 0));
         }
 
         public string Label => _label;
