@@ -102,6 +102,26 @@ namespace DXU.Tests
         }
 
         [Fact]
+        public void AdbDevicesSkipsTheServerStatusLines()
+        {
+            string dir = TempDir(), path = Environment.GetEnvironmentVariable("PATH");
+            string adb = Path.Combine(dir, "adb");
+            File.WriteAllText(adb, "#!/bin/sh\necho '* daemon not running; starting now at tcp:5037'\necho '* daemon started successfully'\n" +
+                "echo 'List of devices attached'\nprintf 'S1\\tdevice\\n'\n");
+            File.SetUnixFileMode(adb, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + path);
+            try
+            {
+                Assert.Equal(new Dictionary<string, string> { { "S1", "device" } }, AdbHelper.AdbDevices());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void DeviceAnswerOnThePcPortIsAWifiDevice()
         {
             var found = new List<DeviceUrl>();
@@ -156,6 +176,14 @@ namespace DXU.Tests
             Assert.False(SettingsManager.CurrentSettings.SHOW_WIFI_WARNING);
             Assert.Equal("secret", SettingsManager.GetCachedPassword(Path.GetFullPath("a.dxu")));
             Assert.Null(SettingsManager.GetCachedPassword("b.dxu"));
+        }
+
+        [Fact]
+        public void EulaSettingWithoutContentReadsAsNull()
+        {
+            EULASettings eula = SettingsManager.DeserializeEULA("<EulaSettings><EulaSetting><PackageName>com.calnevan.surelock</PackageName></EulaSetting></EulaSettings>");
+            EULASetting setting = Assert.Single(eula.EULASetting);
+            Assert.Null(setting.Content);
         }
 
         static string TempDir()

@@ -94,9 +94,9 @@ namespace Dxu.Code
                         while ((line = reader.ReadLine()) != null)
                         {
                             line = line.Trim();
-                            // Header lines are skipped, and whitespace runs are collapsed so tabs
-                            // and spaces split alike.
-                            if (!String.IsNullOrWhiteSpace(line) && !line.Equals("adb devices") && !line.Equals("List of devices attached"))
+                            // Header lines and adb's "* ..." status lines are skipped, and
+                            // whitespace runs are collapsed so tabs and spaces split alike.
+                            if (!String.IsNullOrWhiteSpace(line) && !line.Equals("adb devices") && !line.Equals("List of devices attached") && !line.StartsWith("*"))
                             {
                                 line = Regex.Replace(line, @"\s+", " ");
                                 string[] devices = line.Split(' ');
@@ -105,7 +105,7 @@ namespace Dxu.Code
                                 // "device". A serial already in the map keeps its first value.
                                 if ((devices != null) && devices.Length > 0 && devices.Length % 2 == 0)
                                 {
-                                    for (int i = 1; i < devices.Length; i++)
+                                    for (int i = 1; i < devices.Length; i += 2)
                                     {
                                         if (!String.IsNullOrWhiteSpace(devices[i - 1]) && !adbList.ContainsKey(devices[i - 1]))
                                         {

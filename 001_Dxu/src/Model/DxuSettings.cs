@@ -221,8 +221,15 @@ namespace Dxu.Model
             pi.ErrorDialog = false;
             pi.WindowStyle = ProcessWindowStyle.Hidden;
             // The method does not wait for the elevated process, so a read straight after it
-            // returns can still see the old port.
-            Process.Start(pi);
+            // returns can still see the old port. A declined prompt is only logged.
+            try
+            {
+                Process.Start(pi);
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                log.Error(ex);
+            }
             return;
 
         }

@@ -26,7 +26,7 @@ namespace Dxu.Model
             {
                 // Collapses runs of whitespace other than CR and LF into one space, keeping line
                 // breaks: "a \t b\nc" becomes "a b\nc".
-                return Regex.Replace(content,"[^\\S\\r\\n]+", " ");
+                return content == null ? null : Regex.Replace(content,"[^\\S\\r\\n]+", " ");
             }
             set
             {

@@ -6,6 +6,7 @@ using System.Net;
 using UI_Engine;
 using DXU_SDK;
 using System.IO;
+using System.Security;
 
 namespace Dxu.Utility
 {
@@ -48,7 +49,7 @@ namespace Dxu.Utility
                 string dplFilePath;
                 dplFilePath = Dxu.StringUtil.FindDeployFile(manFile);
                 if (string.IsNullOrWhiteSpace(dplFilePath)) {
-                    result += "<error value=\"Deploy Manifest file not found: " + manFile + "\"/>";
+                    result += "<error value=\"Deploy Manifest file not found: " + SecurityElement.Escape(manFile) + "\"/>";
                     log.Error("Deploy manifest file not found: " + manFile);
                 }
                 var  settings = Dxu.StringUtil.IniSettings(dplFilePath);
@@ -67,7 +68,7 @@ namespace Dxu.Utility
                 }
                 // An empty manifest returns before any header is set or anything is sent.
                 if (subtaskCount == 0) {
-                    result += "<error value=\"no deployment available in file: " + dplFilePath + "\"/>";
+                    result += "<error value=\"no deployment available in file: " + SecurityElement.Escape(dplFilePath) + "\"/>";
                     log.Error("no deployment available in file: " + dplFilePath);
                     return result; 
                 }
@@ -83,7 +84,7 @@ namespace Dxu.Utility
                     foreach (string val in settings["update"])
                     {
                         dplFilePath = Dxu.StringUtil.FindDeployFile(val);
-                        result += "<info value=\"Deploying update file" + val + "\"/>";
+                        result += "<info value=\"Deploying update file" + SecurityElement.Escape(val) + "\"/>";
                         log.Info("Deploying update file " + dplFilePath);
                         if (string.IsNullOrWhiteSpace(dplFilePath))
                         {
@@ -133,11 +134,11 @@ namespace Dxu.Utility
                     foreach (string val in settings["install"])
                     {
                         dplFilePath = Dxu.StringUtil.FindDeployFile(val);
-                        result += "<info value=\"Deploying install file: " + dplFilePath + "\"/>";
+                        result += "<info value=\"Deploying install file: " + SecurityElement.Escape(dplFilePath) + "\"/>";
                         log.Info("Deploying install file " + dplFilePath);
                         if (string.IsNullOrWhiteSpace(dplFilePath))
                         {
-                            result += "<error value=\"Deployment install file not found: " + val + "\"/>";
+                            result += "<error value=\"Deployment install file not found: " + SecurityElement.Escape(val) + "\"/>";
                             log.Error("Deployment install file not found: " + val);
                         }
                         else
@@ -170,7 +171,7 @@ namespace Dxu.Utility
                         dplFilePath = Dxu.StringUtil.FindDeployFile(val);
                         if (string.IsNullOrWhiteSpace(dplFilePath))
                         {
-                            result += "<error value=\"Deployment config file not found: " + val + "\"/>";
+                            result += "<error value=\"Deployment config file not found: " + SecurityElement.Escape(val) + "\"/>";
                             log.Error("Deployment config file not found: " + val);
                         }
                         else
@@ -183,7 +184,7 @@ namespace Dxu.Utility
                             // Shares the headers object, so the task count and current task number
                             // go along with the post.
                             var status = ApplyConfig(deviceIp, headers, deviceSchemaVersion, configToApply, out configResponse);
-                            result += string.Format("<info value=\"Apply Config to {0}, result {1}:\n{2} \"/>", deviceIp, status, UIEngine.GetErrorString(configResponse));
+                            result += string.Format("<info value=\"Apply Config to {0}, result {1}:\n{2} \"/>", deviceIp, status, SecurityElement.Escape(UIEngine.GetErrorString(configResponse)));
                             log.Info(string.Format("Apply Config to {0}, result {1}:\n{2}", deviceIp, status, configResponse));
                         }
                         subtask++;
