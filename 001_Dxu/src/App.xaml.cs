@@ -86,7 +86,6 @@ namespace Dxu
                 {
                     MessageBox.Show(ex.Message, ex.StackTrace);
                     log.Error(ex);
-                    MessageBox.Show(ex.Message, ex.StackTrace);
                 }));
             }
         }
@@ -290,12 +289,16 @@ namespace Dxu
                         type = OSType.Windows;
                     }
                     // The shared DxuHelper.DevInfo points at the found device only for the
-                    // manifest call and is restored straight after.
-                    var oldDevInfo = DxuHelper.DevInfo;
-                    DxuHelper.DevInfo = deviceAddedInfo.core;
-                    deviceAddedInfo.ReturnErrors = Dxu.Utility.HttpUtil.ApplyDeployManifest(deviceAddedInfo.PreferedHttpUrl, type, deviceAddedInfo.version, deviceAddedInfo.Firmware, manfile);
+                    // manifest call and is restored straight after, while no discovery thread
+                    // swaps it.
+                    lock (DeviceListManager.DevInfoLock)
+                    {
+                        var oldDevInfo = DxuHelper.DevInfo;
+                        DxuHelper.DevInfo = deviceAddedInfo.core;
+                        deviceAddedInfo.ReturnErrors = Dxu.Utility.HttpUtil.ApplyDeployManifest(deviceAddedInfo.PreferedHttpUrl, type, deviceAddedInfo.version, deviceAddedInfo.Firmware, manfile);
+                        DxuHelper.DevInfo = oldDevInfo;
+                    }
                     var devList = new DeviceInfo[] { deviceAddedInfo };
-                    DxuHelper.DevInfo = oldDevInfo;
                     if (!string.IsNullOrWhiteSpace(logfile))
                     {
                         PrintLogFile(logfile, devList, manfile);
@@ -371,6 +374,7 @@ namespace Dxu
                     tracker += 250;
                     if (oldCount < deviceList.Count)
                     {
+                        oldCount = deviceList.Count;
                         tracker = 0;
                     }
                 }

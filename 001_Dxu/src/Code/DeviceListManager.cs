@@ -28,6 +28,11 @@ namespace Dxu.Code
         /// </summary>
         private static readonly Dictionary<String, DeviceInfo> _deviceList = new Dictionary<String, DeviceInfo>();
 
+        /// <summary>
+        /// Held while DxuHelper.DevInfo is pointed at a device for a manifest call.
+        /// </summary>
+        internal static readonly object DevInfoLock = new object();
+
         private readonly TileLayoutControl DeviceListControl;
 
         private readonly Dispatcher Dispatcher;
@@ -206,15 +211,15 @@ namespace Dxu.Code
                             }
                         }
                     }
-                }
-                // Only manually added devices come back at once with fresh tiles; the rest return
-                // through the rediscovery started below.
-                _deviceList.Clear();
-                for (int i = 0; i < manuallyAddedDevices.Count; i++)
-                {
-                    DeviceInfo deviceInfo = manuallyAddedDevices[i];
-                    _deviceList.Add(deviceInfo.SerialNumber, deviceInfo);
-                    AddDeviceToGrid(deviceInfo);
+                    // Only manually added devices come back at once with fresh tiles; the rest
+                    // return through the rediscovery started below.
+                    _deviceList.Clear();
+                    for (int i = 0; i < manuallyAddedDevices.Count; i++)
+                    {
+                        DeviceInfo deviceInfo = manuallyAddedDevices[i];
+                        _deviceList.Add(deviceInfo.SerialNumber, deviceInfo);
+                        AddTile(deviceInfo);
+                    }
                 }
             }
             catch (Exception ex)
@@ -723,11 +728,11 @@ namespace Dxu.Code
         }
 
         /// <summary>
-        /// This iterates the table without taking its lock.
+        /// This iterates a snapshot of the table.
         /// </summary>
         internal static void RefreshDeviceConnectivities()
         {
-            foreach (DeviceInfo deviceinfo in _deviceList.Values)
+            foreach (DeviceInfo deviceinfo in DeviceList)
             {
                 deviceinfo.NotifyDeviceUrlChanged();
             }
@@ -749,11 +754,14 @@ namespace Dxu.Code
             }
 
             // DxuHelper.DevInfo is static, so it points at this device only for the duration of
-            // the call and is then restored.
-            var sdkDevInfo = DxuHelper.DevInfo;
-            DxuHelper.DevInfo = deviceInfo.core;
-            Dxu.Utility.HttpUtil.ApplyDeployManifest(discoveryArgs.DeviceURL.ToHttpUrl(), type, deviceInfo.version, deviceInfo.Firmware, discoveryArgs.DeployManifest);
-            DxuHelper.DevInfo = sdkDevInfo;
+            // the call and is then restored, one discovery thread at a time.
+            lock (DevInfoLock)
+            {
+                var sdkDevInfo = DxuHelper.DevInfo;
+                DxuHelper.DevInfo = deviceInfo.core;
+                Dxu.Utility.HttpUtil.ApplyDeployManifest(discoveryArgs.DeviceURL.ToHttpUrl(), type, deviceInfo.version, deviceInfo.Firmware, discoveryArgs.DeployManifest);
+                DxuHelper.DevInfo = sdkDevInfo;
+            }
         }
     }
 }
