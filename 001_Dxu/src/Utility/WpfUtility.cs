@@ -48,7 +48,7 @@ namespace Dxu.Utility
         internal static MainView FindParentMainView(FrameworkElement element)
         {
             // failure case
-            if (element == null || element.Parent == null)
+            if (element == null)
             {
                 return null;
             }

@@ -325,6 +325,7 @@ namespace Dxu.View
                                 if (Dxu.HttpUtil.IsAuthenticationStatus(status))
                                 {
                                     OnAuthenticationRequested(ipAdd, HttpUtil.IsAuthenticationFailure(status, Dxu.HttpUtil.GetHostCredentials(ipAdd)));
+                                    return;
                                 }
                             }
 
@@ -396,9 +397,10 @@ namespace Dxu.View
                 status = Dxu.Utility.HttpUtil.ApplyConfig(toIP, null, devInfo.version, configXML, out result);
                 if (Dxu.HttpUtil.IsAuthenticationStatus(status))
                 {
-                    // An authentication status opens the password prompt. The checks below still
-                    // run on this attempt's result.
+                    // An authentication status opens the password prompt, and the retry made
+                    // from there reports the outcome.
                     OnAuthenticationRequested(toIP, HttpUtil.IsAuthenticationFailure(status, Dxu.HttpUtil.GetHostCredentials(toIP)));
+                    return;
                 }
 
                 // For schema V1, an empty result shows no success window.

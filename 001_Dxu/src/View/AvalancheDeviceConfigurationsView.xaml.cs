@@ -61,17 +61,22 @@ namespace Dxu.View
         //Call back function which is called once configuration is loaded.
         private void OnViewReady(Views view)
         {
-            // A null view shows the engine's error text and closes the whole host window.
+            // A null view shows the engine's error text and closes the whole host window, unless
+            // a failed clone leaves the configuration already shown.
             if (view == null)
             {
                 DXMessageBox.Show(UIEngine.ErrorMessage, "Cannot Load Configuration");
-                Window.GetWindow(this).Close();
+                Indicator.DeferedVisibility = false;
+                if (ConfigView == null)
+                    Window.GetWindow(this).Close();
                 return;
             }
             // A WPF element can have only one parent, so a view already placed elsewhere is not
             // added again.
             if (view.Parent == null)
             {
+                // A clone replaces the view shown so far.
+                GridView.Children.Remove(ConfigView);
                 ConfigView = view;
                 
                 view.SetValue(Grid.RowProperty, 1);
@@ -200,7 +205,6 @@ namespace Dxu.View
             if (result == true)
             {
                 // Open document 
-                GridView.Children.Remove(ConfigView);
                 GetConfigView(getDeviceInfoFromFile(dialog.FileName));
 
            }
@@ -222,12 +226,12 @@ namespace Dxu.View
                 {
                     Views viewOut;
                     deviceInfo.GetConfigView(Dispatcher, false, out viewOut);
-                    // Only a non-null result is handed to the UI thread.
-                    if (viewOut != null)
-                        Dispatcher.BeginInvoke((Action)(() =>
-                        {
-                            OnViewReady(viewOut);
-                        }));
+                    // The result, null when the configuration could not be loaded, is handed to
+                    // the UI thread.
+                    Dispatcher.BeginInvoke((Action)(() =>
+                    {
+                        OnViewReady(viewOut);
+                    }));
 
                 })
                 {

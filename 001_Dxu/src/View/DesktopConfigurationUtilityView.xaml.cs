@@ -192,8 +192,7 @@ namespace Dxu.View
                             {
                                 // Each type needs a public parameterless constructor and must be a
                                 // PluginWindow. On failure the error is logged and the view
-                                // navigates back, but the loop still goes on to the remaining
-                                // types.
+                                // navigates back once, skipping the remaining types.
                                 var plugin = (DXU_SDK.PluginWindow)Activator.CreateInstance(pluginType);
 
                                 // An instance is created before this check because CanWorkOffline
@@ -208,6 +207,7 @@ namespace Dxu.View
                             {
                                 log.Error(ex);
                                 WpfUtility.NavigateBack();
+                                break;
                             }
                         }
                     }

@@ -211,6 +211,8 @@ namespace Dxu.View
         public void NavigatedFrom(NavigationEventArgs e)
         {
             GridView.Children.Clear();
+            if (deviceInfo != null)
+                deviceInfo.PropertyChanged -= deviceInfo_PropertyChanged;
         }
                 
         private void Apply_Config(object sender, RoutedEventArgs e)
@@ -297,6 +299,7 @@ namespace Dxu.View
                             // repeats until the user saves, answers No or cancels.
                             if (success == true && ConfigView != null)
                             {
+                                savedFilePath = SettingsManager.CurrentSettings.LAST_FILE_SAVED;
                                 DXMessageBox.Show(Dxu.Properties.Resources.savedConfigurationFile + " " + savedFilePath, Dxu.Properties.Resources.Saved);
                                 UIEngine.SetChangesSaved(ConfigView);
                             }

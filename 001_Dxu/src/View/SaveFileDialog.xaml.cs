@@ -81,7 +81,7 @@ namespace Dxu.View
             // new path resets it.
             while (File.Exists(lastUsedFile))
             {
-                parts[0] = StripNumbersFromFile(parts[0]);
+                parts[0] = StripNumbersFromFile(Path.ChangeExtension(lastUsedFile, null));
                 lastUsedFile = parts[0] + ++SettingsManager.CurrentSettings.LAST_FILE_NUMBER + ".dxu";
             }
             return lastUsedFile;
