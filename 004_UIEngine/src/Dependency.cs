@@ -75,16 +75,17 @@ namespace UI_Engine
                 {
                     if (v2Node.RuleNode.Name == "actions")
                     {
-                        // Each action may carry its own condition
+                        // Each action may carry its own condition; one without takes the rule's result
                         foreach (RuleDestination destination in node.RuleDests)
                         {
+                            bool actionResult = result;
                             if (destination.RuleNode != null && destination.RuleNode.Attributes != null)
                             {
                                 XmlAttribute condition = destination.RuleNode.Attributes["cond"];
                                 if (condition != null)
-                                    result = v2Node.Evaluate(condition.Value, container.GetBeans());
+                                    actionResult = v2Node.Evaluate(condition.Value, container.GetBeans());
                             }
-                            this.ProcessDependency(container, source, destination, result, node);
+                            this.ProcessDependency(container, source, destination, actionResult, node);
                         }
                         return;
                     }

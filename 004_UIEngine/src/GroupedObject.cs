@@ -45,9 +45,8 @@ namespace UI_Engine
             int hashValue = 0;
             if (VarientRef != null)
                 hashValue = VarientRef.GetHashCode();
-            // Convert.ToInt32 throws for a Value it cannot convert, such as an ArrayItem or
-            // non-numeric text. A null Value gives 0.
-            return Convert.ToInt32(Value) ^ hashValue;
+            // The Value's own hash, as Equals compares with Object.Equals. A null Value gives 0.
+            return (Value == null ? 0 : Value.GetHashCode()) ^ hashValue;
         }
 
         public override string ToString()

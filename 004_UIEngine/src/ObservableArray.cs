@@ -26,9 +26,8 @@ namespace UI_Engine
         #region Private Methods
 
         /// <summary>
-        /// Two rows collide when both hash values match ones seen before. Each hash is checked
-        /// against all previous rows, not as a pair from one row. For example, rows (A,X), (B,Y),
-        /// (A,Y) are rejected at the third row.
+        /// Two rows collide when both hash values match those of one earlier row. For example,
+        /// rows (A,X), (B,Y), (A,Y) are all kept, while (A,X) again is rejected.
         /// </summary>
         private bool isUnique(List<ArrayItem> items)
         {
@@ -41,7 +40,7 @@ namespace UI_Engine
                 {
                     string hash1 = item.getHash1(_uniqueItems);
                     string hash2 = item.getHash2(_uniqueItems);
-                    if (mainHashList.Contains(hash1) && subHashList.Contains(hash2))
+                    if (Enumerable.Range(0, mainHashList.Count).Any(i => mainHashList[i] == hash1 && subHashList[i] == hash2))
                     {
                         return false;
                     }
@@ -160,9 +159,9 @@ namespace UI_Engine
 
         public ObservableArray clone()
         {
-            // The original and factory values are deep-cloned. Value is then assigned by
-            // reference, so the clone shares the current row list.
-            var result = new ObservableArray(Param, OriginalValue.clone(), FactoryValue.clone(), _uniqueItems) { Value = Value };
+            // The original, factory and current values are all deep-cloned, so the clone shares
+            // no row list.
+            var result = new ObservableArray(Param, OriginalValue.clone(), FactoryValue.clone(), _uniqueItems) { Value = Value.clone() };
             return result;
         }
 

@@ -95,7 +95,7 @@ namespace UI_Engine
             }
         }
 
-        public override bool IsRevised { get { return !_isRevised ? !Value.Equals(OriginalValue) : true; } }
+        public override bool IsRevised { get { return !_isRevised ? !Equals(Value, OriginalValue) : true; } }
         public override void ResetValue()
         {
             if (!Equals(Value, FactoryValue))
@@ -318,10 +318,10 @@ namespace UI_Engine
         public object Clone()
         {
             var cloneable = Value as ICloneable;
-            if (cloneable == null) return this;
 
             var clone = new ObservableBean<T>(Param, OriginalValue, FactoryValue);
-            clone.SetValue(cloneable.Clone());
+            if (cloneable == null) clone.SetValue(Value);
+            else clone.SetValue(cloneable.Clone());
             return clone;
         }
     }

@@ -83,9 +83,9 @@ namespace UI_Engine
                 }
                 else if (Type == ParamType.FloatParam)
                 {
-                    // float.MinValue converts to about -3.402823E+38 as a decimal, so the decimal
-                    // range holds it.
-                    return System.Convert.ToDecimal(float.MinValue);
+                    // float.MinValue (about -3.4E+38) lies outside the decimal range, so the
+                    // decimal minimum stands for it.
+                    return decimal.MinValue;
                 }
 
                 return System.Convert.ToDecimal(int.MinValue);
@@ -102,7 +102,7 @@ namespace UI_Engine
                 }
                 else if (Type == ParamType.FloatParam)
                 {
-                    return System.Convert.ToDecimal(float.MaxValue);
+                    return decimal.MaxValue;
                 }
 
                 return System.Convert.ToDecimal(int.MaxValue);

@@ -182,9 +182,9 @@ namespace UI_Engine
             // attribute throws NullReferenceException.
             foreach (XmlNode Child in Config.ParamNode.ChildNodes)
             {
-                // Child.Attributes is null for non-element nodes such as comments, so the indexer
-                // would throw on them.
-                XmlAttribute refAttr = Child.Attributes["ref"];
+                // Child.Attributes is null for non-element nodes such as comments, which are
+                // passed over.
+                XmlAttribute refAttr = Child.Attributes == null ? null : Child.Attributes["ref"];
                 if (refAttr != null && string.Equals(refAttr.Value, refid))
                 {
                     return Child.Attributes["id"].Value;

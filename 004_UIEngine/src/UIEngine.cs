@@ -637,7 +637,7 @@ namespace UI_Engine
 
         /// <summary>
         /// The computed encoded value is not used; ToXmlNode produces the output. Any exception
-        /// silently stops the copy and leaves a partial result.
+        /// reaches the caller, so that no partial result passes for a complete one.
         /// </summary>
         private static void CopyValues(XmlNode oldNode, XmlNode newNode, bool includeUnmodifiedChanges, XmlDocument doc, Configuration config)
         {
@@ -661,6 +661,7 @@ namespace UI_Engine
             }
             catch (Exception ex)
             {
+                throw;
             }
 
 
@@ -678,7 +679,8 @@ namespace UI_Engine
                         XmlAttribute inValueAttribute = ele.Attributes["value"];
                         if (refAttribute != null && !String.IsNullOrWhiteSpace(refAttribute.Value))
                         {
-                            Bean bean = config.Values[refAttribute.Value];
+                            Bean bean;
+                            config.Values.TryGetValue(refAttribute.Value, out bean);
 
                             if (bean != null )
                             {
@@ -713,6 +715,7 @@ namespace UI_Engine
             }
             catch (Exception ex)
             {
+                throw;
             }
 
         }

@@ -13,8 +13,8 @@ namespace UI_Engine
 
         internal static long ParseLong(string value, long defaultValue)
         {
-            long.TryParse(value, out defaultValue);
-            return defaultValue;
+            long result;
+            return long.TryParse(value, out result) ? result : defaultValue;
         }
 
         internal static double ParseDouble(string value)
@@ -24,8 +24,8 @@ namespace UI_Engine
 
         internal static double ParseDouble(string value, double defaultValue)
         {
-            double.TryParse(value, out defaultValue);
-            return defaultValue;
+            double result;
+            return double.TryParse(value, out result) ? result : defaultValue;
         }
 
         internal static float ParseFloat(string value)
@@ -35,8 +35,8 @@ namespace UI_Engine
 
         internal static float ParseFloat(string value, float defaultValue)
         {
-            float.TryParse(value, out defaultValue);
-            return defaultValue;
+            float result;
+            return float.TryParse(value, out result) ? result : defaultValue;
         }
 
         internal static int ParseInt(string value)
@@ -46,8 +46,8 @@ namespace UI_Engine
 
         internal static int ParseInt(string value, int defaultValue)
         {
-            int.TryParse(value, out defaultValue);
-            return defaultValue;
+            int result;
+            return int.TryParse(value, out result) ? result : defaultValue;
         }
 
         internal static bool ParseBool(string value)
@@ -59,8 +59,8 @@ namespace UI_Engine
         {
             if (string.Equals(value, "0")) return false;
             if (string.Equals(value, "1")) return true;
-            bool.TryParse(value, out defaultValue);
-            return defaultValue;
+            bool result;
+            return bool.TryParse(value, out result) ? result : defaultValue;
         }
 
         internal static bool StringToBoolean(string boolValue)

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
@@ -46,15 +48,47 @@ namespace DXU.Tests
   <rules><disable dest='server' cond=""[wifi] == 1 &amp;&amp; [volume] &gt; 5 &amp;&amp; [name] == 'scanner'""/></rules>
 </configuration>";
 
-        /// <summary>The values section that getValuesXML writes, through the same private step it takes.</summary>
-        static string WrittenValues(Configuration config, bool includeUnmodified)
+        /// <summary>The values section that getValuesXML writes, through the same private step it takes;
+        /// given includeBinParams, through that of the overload which can leave out base64 values.</summary>
+        static string WrittenValues(Configuration config, bool includeUnmodified, params bool[] includeBinParams)
         {
             var doc = new XmlDocument();
             XmlNode values = doc.AppendChild(doc.CreateElement("configuration")).AppendChild(doc.CreateElement("values"));
-            typeof(UIEngine).GetMethod("CopyValues", BindingFlags.NonPublic | BindingFlags.Static, null,
-                new[] { typeof(XmlNode), typeof(XmlNode), typeof(bool), typeof(XmlDocument), typeof(Configuration) }, null)
-                .Invoke(null, new object[] { config.ValueNode, values, includeUnmodified, doc, config });
+            object[] args = new object[] { config.ValueNode, values, includeUnmodified }.Concat(includeBinParams.Cast<object>())
+                .Concat(new object[] { doc, config }).ToArray();
+            typeof(UIEngine).GetMethods(BindingFlags.NonPublic | BindingFlags.Static)
+                .Single(m => m.Name == "CopyValues" && m.GetParameters().Length == args.Length).Invoke(null, args);
             return values.OuterXml;
+        }
+
+        static ArrayItem Row(Configuration config, string host, string port)
+        {
+            return new ArrayItem { config.ConstructBean("host", host), config.ConstructBean("port", port) };
+        }
+
+        /// <summary>Runs the action under a culture whose decimal separator is a comma.</summary>
+        static void WithCommaCulture(Action action)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                action();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        static UI_Engine.SchemaV1.RuleDetails V1Rule(string condition)
+        {
+            return new UI_Engine.SchemaV1.RuleDetails { ConditionNode = XmlUtility.StringToXmlDoc(condition).DocumentElement };
+        }
+
+        static Bean Union(Param param, object value)
+        {
+            return new ObservableBean<UI_Engine.SchemaV2.UnionObject>(param, new UI_Engine.SchemaV2.UnionObject("v", value), null);
         }
 
         static string[] Revised(Configuration config)
@@ -120,6 +154,101 @@ namespace DXU.Tests
             Assert.False(rule.Evaluate(beans));
             // What the evaluator cannot compute, such as a token no bean replaced, reads as false.
             Assert.False(rule.Evaluate("[nothing] == 1", beans));
+            // A quote in a text value stays inside its literal.
+            config.Values["name"].Value = "O'Brien";
+            Assert.True(rule.Evaluate("[name] != 'scanner'", beans));
+            // A union holding a row reads as its enum column; a text column beside it is passed over.
+            Param mode = XmlUtility.parseXML(V1Xml.Replace("<uriParam", "<unionParam id='mode'/><uriParam")).Params["mode"];
+            var row = new ArrayItem { Union(mode, new UI_Engine.SchemaV2.EnumValue("Blue", 2)), Union(mode, "on") };
+            Assert.Equal("2", UI_Engine.SchemaV2.RuleDetails.GetBeanValueString(Union(mode, row)));
+        }
+
+        [Fact]
+        public void V1RuleReadsTheFilesDecimalPointAndRefusesARefWithoutBean()
+        {
+            Bean[] beans = XmlUtility.parseXML(V1Xml).Values.Values.ToArray();
+
+            WithCommaCulture(() => Assert.True(V1Rule("<isg ref='volume' value='6.5'/>").Evaluate(beans)));
+            Assert.Throws<InvalidXmlException>(() => V1Rule("<is ref='nothing' value='1'/>").Evaluate(beans));
+        }
+
+        [Fact]
+        public void ParamLimitsReadTheFilesDecimalPointAndAFloatSpansTheDecimalRange()
+        {
+            WithCommaCulture(() =>
+            {
+                Configuration config = XmlUtility.parseXML(V1Xml.Replace("min='0' max='10'", "min='0.5' max='10.5'")
+                    .Replace("<uriParam", "<floatParam id='gain' label='Gain'/><uriParam"));
+                Param volume = config.Params["volume"];
+
+                Assert.Equal(0.5m, volume.Min);
+                Assert.Equal(10.5m, volume.Max);
+                // The version 2 reader, over the same node.
+                Assert.Equal(0.5m, new UI_Engine.SchemaV2.Param(volume.ParamNode, config).Min);
+                Assert.Equal(decimal.MinValue, config.Params["gain"].Min);
+                Assert.Equal(decimal.MaxValue, config.Params["gain"].Max);
+            });
+        }
+
+        [Fact]
+        public void CommentsInTheDefinitionArePassedOver()
+        {
+            Configuration config = XmlUtility.parseXML(V1Xml.Replace("<params>", "<params><!-- device -->")
+                .Replace("</commons>", "<shared id='levels'><!-- from 3 --><enumRange value='3'><e label='Low'/><e label='High'/></enumRange></shared></commons>")
+                .Replace("<struct id='hostRow'>", "<struct id='hostRow'><!-- columns -->")
+                .Replace("label='Host'/>", "label='Host' value='h'/>").Replace("label='Port'/>", "label='Port' value='0'/>"));
+
+            Assert.Equal("color", config.Search.ParamIdFromRefId("colors"));
+            Assert.Equal("High", config.Search.DxuEnumFromId("levels").GetValueLabel(4));
+            // The version 2 reader, over the same table node, takes a new row's values from the struct.
+            var table = new UI_Engine.SchemaV2.Param(config.Params["hosts"].ParamNode, config);
+            Assert.Equal("h", table.NewSetValues["host"]);
+        }
+
+        [Fact]
+        public void ParsersFallBackToTheGivenDefault()
+        {
+            Assert.Equal(3, Utility.ParseInt("x", 3));
+            Assert.Equal(4, Utility.ParseInt("4", 3));
+            Assert.Equal(5L, Utility.ParseLong("x", 5L));
+            Assert.Equal(2.5d, Utility.ParseDouble("", 2.5d));
+            Assert.Equal(1.5f, Utility.ParseFloat("x", 1.5f));
+            Assert.True(Utility.ParseBool("x", true));
+        }
+
+        [Fact]
+        public void ClonesLeaveTheirSourceUnchanged()
+        {
+            Configuration config = XmlUtility.parseXML(V1Xml);
+            var volume = (Bean)((ICloneable)config.Values["volume"]).Clone();
+            volume.Value = 1;
+            Assert.Equal(7, config.Values["volume"].Value);
+
+            var table = (ObservableArray)config.Values["hosts"];
+            table.AddItem(Row(config, "c", "3"));
+            table.clone().AddItem(Row(config, "d", "4"));
+            Assert.Equal(2, ((ArrayElement)table.Value).Count);
+        }
+
+        [Fact]
+        public void ValuesWithoutANumberOrAnyValueHashAndCompare()
+        {
+            Configuration config = XmlUtility.parseXML(V1Xml);
+
+            Assert.False(new ObservableBean<string>(config.Params["name"], null, null).IsRevised);
+            Assert.Single(new HashSet<GroupedObject> { new GroupedObject("mode", "text"), new GroupedObject("mode", "text") });
+        }
+
+        [Fact]
+        public void ExportPassesOverAValueLeftOutAtLoadAndFailsOnAValueItCannotWrite()
+        {
+            // The union value names no column of its row, so the reader leaves it out.
+            Configuration config = XmlUtility.parseXML(V1Xml.Replace("<uriParam", "<unionParam id='mode'/><uriParam")
+                .Replace("<uri ref=", "<union ref='mode' variant='colors'><item><string value='x'/></item></union><uri ref="));
+
+            Assert.Contains("<uri ref=\"server\"", WrittenValues(config, true, false));
+            config.Values["mode"] = new ObservableGroupedInteger(config.Params["mode"], new GroupedObject("colors", null));
+            Assert.Throws<TargetInvocationException>(() => WrittenValues(config, true));
         }
 
         [Fact]
@@ -173,6 +302,17 @@ namespace DXU.Tests
             Assert.True(table.IsRevised);
             Assert.Equal("<values><array ref=\"hosts\"><item><string ref=\"host\" value=\"c\" /><integer ref=\"port\" value=\"3\" /></item></array></values>",
                 WrittenValues(config, false));
+        }
+
+        [Fact]
+        public void TableRowCollidesOnlyWithARowSharingAllItsUniqueColumns()
+        {
+            Configuration config = XmlUtility.parseXML(V1Xml.Replace("<field ref='host'/>", "<field ref='host'/><field ref='port'/>"));
+            var table = (ObservableArray)config.Values["hosts"];
+
+            Assert.True(table.AddItem(Row(config, "a", "1")));
+            Assert.True(table.AddItem(Row(config, "b", "1")));
+            Assert.False(table.AddItem(Row(config, "a", "1")));
         }
 
         [Fact]

@@ -259,10 +259,9 @@ namespace UI_Engine.SchemaV1
                     // missing or non-numeric value leaves the start at 0, and the last element
                     // child wins if there are several.
                     int startValue = GetStartEnumRange(sharedNode);
-                    // Only the first child node is walked, so a comment or whitespace before the
-                    // enumRange element would be iterated instead; each child is assumed to carry
-                    // a "label" attribute.
-                    foreach (XmlNode elementNode in sharedNode.ChildNodes[0].ChildNodes)
+                    // Only the first element child, the enumRange, is walked; each of its
+                    // children is assumed to carry a "label" attribute.
+                    foreach (XmlNode elementNode in sharedNode.ChildNodes.OfType<XmlElement>().First().ChildNodes)
                     {
                         // Labels are numbered consecutively from the start value, so a start of 5
                         // with three labels yields 5, 6 and 7.

@@ -147,8 +147,8 @@ namespace UI_Engine.SchemaV1
         }
 
         /// <summary>
-        /// Only the last element named Nav is used; if the list is non-empty but holds no Nav
-        /// element, navsElem stays null and dereferencing it throws.
+        /// Only the last element named Nav is used; a list that holds no Nav element gives no
+        /// children, as an empty list does.
         /// </summary>
         internal override UIElement GetViewChildren(XmlNodeList childrenOfView, global::UI_Engine.Configuration config)
         {
@@ -164,7 +164,7 @@ namespace UI_Engine.SchemaV1
                     }
                 }
 
-                return new Nodes(navsElem.ChildNodes, config);
+                return navsElem == null ? null : new Nodes(navsElem.ChildNodes, config);
             }
             return null;
         }

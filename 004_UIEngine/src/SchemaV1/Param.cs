@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Xml;
 
@@ -53,14 +54,13 @@ namespace UI_Engine.SchemaV1
                 t = paramNode.Attributes["min"];
                 if (t != null && !string.IsNullOrWhiteSpace(t.Value))
                 {
-                    // Parsed with the current culture, so a decimal separator that differs from
-                    // the culture fails or misreads the limit.
-                    _min = decimal.Parse(t.Value);
+                    // Parsed with the invariant culture: the file writes a dot decimal point.
+                    _min = decimal.Parse(t.Value, CultureInfo.InvariantCulture);
                 }
                 t = paramNode.Attributes["max"];
                 if (t != null && !string.IsNullOrWhiteSpace(t.Value))
                 {
-                    _max = decimal.Parse(t.Value);
+                    _max = decimal.Parse(t.Value, CultureInfo.InvariantCulture);
                 }
 
                 t = paramNode.Attributes["equal"];

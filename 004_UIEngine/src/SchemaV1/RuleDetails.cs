@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 namespace UI_Engine.SchemaV1
@@ -42,24 +43,23 @@ namespace UI_Engine.SchemaV1
             {
                 var refAttr = node.Attributes == null ? null : node.Attributes["ref"];
                 var valueAttr = node.Attributes == null ? null : node.Attributes["value"];
-                // A ref missing from the supplied beans leaves bean null; comparison cases then
-                // throw and isnull returns true.
+                // A ref missing from the supplied beans leaves bean null; is, isnot and the
+                // comparison cases then throw and isnull returns true.
                 var bean = refAttr != null && beans.ContainsKey(refAttr.Value) ? beans[refAttr.Value] : null;
                 switch (node.Name)
                 {
                     #region Boolean
 
                     case "is":
-                        if (refAttr != null && valueAttr != null)
+                        if (bean != null && valueAttr != null)
                         {
                             // The last Compare argument is ignoreCase, so only boolean beans
-                            // compare case-insensitively, e.g. "true" matches True; bean must not
-                            // be null here.
+                            // compare case-insensitively, e.g. "true" matches True.
                             return string.Compare(valueAttr.Value, bean.Value.ToString(), bean is ObservableBoolean) == 0;
                         }
                         throw new InvalidXmlException(string.Format("{0} or {1} cannot be null in node: {2}", "ref", "value", node.Name));
                     case "isnot":
-                        if (refAttr != null && valueAttr != null)
+                        if (bean != null && valueAttr != null)
                         {
                             return string.Compare(valueAttr.Value, bean.Value.ToString(), bean is ObservableBoolean) != 0;
                         }
@@ -115,26 +115,26 @@ namespace UI_Engine.SchemaV1
                         if (bean != null && valueAttr != null)
                         {
                             // Both sides are decimals; the value attribute is parsed with the
-                            // current culture.
-                            return System.Convert.ToDecimal(bean.Value) < decimal.Parse(valueAttr.Value);
+                            // invariant culture, as the file writes it.
+                            return System.Convert.ToDecimal(bean.Value) < decimal.Parse(valueAttr.Value, CultureInfo.InvariantCulture);
                         }
                         throw new InvalidXmlException(string.Format("{0} or {1} cannot be null in node: {2}", "ref", "value", node.Name));
                     case "isg":
                         if (bean != null && valueAttr != null)
                         {
-                            return System.Convert.ToDecimal(bean.Value) > decimal.Parse(valueAttr.Value);
+                            return System.Convert.ToDecimal(bean.Value) > decimal.Parse(valueAttr.Value, CultureInfo.InvariantCulture);
                         }
                         throw new InvalidXmlException(string.Format("{0} or {1} cannot be null in node: {2}", "ref", "value", node.Name));
                     case "isle":
                         if (bean != null && valueAttr != null)
                         {
-                            return System.Convert.ToDecimal(bean.Value) <= decimal.Parse(valueAttr.Value);
+                            return System.Convert.ToDecimal(bean.Value) <= decimal.Parse(valueAttr.Value, CultureInfo.InvariantCulture);
                         }
                         throw new InvalidXmlException(string.Format("{0} or {1} cannot be null in node: {2}", "ref", "value", node.Name));
                     case "isge":
                         if (bean != null && valueAttr != null)
                         {
-                            return System.Convert.ToDecimal(bean.Value) >= decimal.Parse(valueAttr.Value);
+                            return System.Convert.ToDecimal(bean.Value) >= decimal.Parse(valueAttr.Value, CultureInfo.InvariantCulture);
                         }
                         throw new InvalidXmlException(string.Format("{0} or {1} cannot be null in node: {2}", "ref", "value", node.Name));
                     #endregion Comparison

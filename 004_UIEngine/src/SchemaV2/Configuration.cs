@@ -559,15 +559,14 @@ namespace UI_Engine.SchemaV2
                             throw new InvalidXmlException(
                                 string.Format("Enums value must reference EnumsParam. Found: {0}", refParam.Type));
                         }
-                        // The enum is looked up by the param's own id. refEnums is dereferenced
-                        // before its null check, so the empty-label branch can't be reached with a
-                        // null enum.
+                        // The enum is looked up by the param's own id. Without a known enum the
+                        // value takes an empty label.
                         DxuEnum refEnums = Search.DxuEnumFromId(refId);
                         XmlAttribute attrValueEnums = valueNode.Attributes["value"];
-                        string enumLabel = refEnums.GetValueLabel(long.Parse(attrValueEnums.Value));
-                        // A value with no matching label makes the whole value null, so it is
-                        // dropped from Values.
-                        return (string.IsNullOrWhiteSpace(enumLabel)) ? null : 
+                        string enumLabel = refEnums == null ? null : refEnums.GetValueLabel(long.Parse(attrValueEnums.Value));
+                        // A value with no matching label in a known enum makes the whole value
+                        // null, so it is dropped from Values.
+                        return (refEnums != null && string.IsNullOrWhiteSpace(enumLabel)) ? null : 
                             (refEnums != null ? 
                             new ObservableBean<EnumValue>(refParam, new EnumValue(enumLabel, long.Parse(attrValueEnums.Value)), new EnumValue(enumLabel, long.Parse(attrValueEnums.Value))) :
                             new ObservableBean<EnumValue>(refParam, new EnumValue("", long.Parse(attrValueEnums.Value)), new EnumValue("", long.Parse(attrValueEnums.Value))));

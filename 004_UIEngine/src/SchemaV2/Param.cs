@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 namespace UI_Engine.SchemaV2
@@ -40,13 +41,12 @@ namespace UI_Engine.SchemaV2
                 }
                 if ((attribute = paramNode.Attributes["min"])!=null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    // Parsed with the current culture, so a decimal separator in the schema that
-                    // differs from the culture's throws FormatException.
-                    _min = new decimal?(decimal.Parse(attribute.Value));
+                    // Parsed with the invariant culture: the schema writes a dot decimal point.
+                    _min = new decimal?(decimal.Parse(attribute.Value, CultureInfo.InvariantCulture));
                 } 
                 if ((attribute = paramNode.Attributes["max"]) != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    _max = new decimal?(decimal.Parse(attribute.Value));
+                    _max = new decimal?(decimal.Parse(attribute.Value, CultureInfo.InvariantCulture));
                 }
                 if ((attribute = paramNode.Attributes["maxLength"]) != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
@@ -155,6 +155,8 @@ namespace UI_Engine.SchemaV2
                     // either a value or a variant with a child, or loading fails.
                     foreach (XmlNode child in paramValueNode.ChildNodes)
                     {
+                        if (child.Attributes == null)
+                            continue;
                         XmlAttribute uniqueness = child.Attributes["unique"];
                         XmlAttribute val = child.Attributes["value"];
                         XmlAttribute variant = child.Attributes["variant"];

@@ -125,14 +125,14 @@ internal class RuleDetails : UI_Engine.RuleDetails
                                 value = value1.value.ToString();
                                 break;
                             // With several union beans in the item, the last one's enum value
-                            // wins; a union whose value is not an EnumValue throws here.
+                            // wins; a union whose value is not an EnumValue is passed over.
                             case ArrayItem arrayItem:
                             {
                                 foreach (Bean b in arrayItem)
                                 {
-                                    if (b.Value is UnionObject value2)
+                                    if (b.Value is UnionObject value2 && value2.Value is EnumValue value3)
                                     {
-                                        value = ((value2.Value as EnumValue) !).value.ToString();
+                                        value = value3.value.ToString();
                                     }
                                 }
 
@@ -170,11 +170,13 @@ internal class RuleDetails : UI_Engine.RuleDetails
 
     /// <summary>
     /// Backslashes are doubled before the boolean check, so a token containing a backslash is never
-    /// turned into 0 or 1.
+    /// turned into 0 or 1; quotes inside a quoted text are escaped.
     /// </summary>
     private String ToEvalExpression(String token)
     {
         token = token.Replace("\\", "\\\\");
+        if (token.Length > 2 && token[0] == '\'' && token[token.Length - 1] == '\'')
+            token = "'" + token.Substring(1, token.Length - 2).Replace("'", "\\'") + "'";
         switch (token)
         {
             case "False":

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -73,9 +74,9 @@ namespace UI_Engine.UI
             }
             else
             {
-                // Parsed with the current culture; it throws a FormatException on non-numeric
-                // text.
-                Increment = decimal.Parse(step.Value);
+                // Parsed with the invariant culture, as the file writes it; it throws a
+                // FormatException on non-numeric text.
+                Increment = decimal.Parse(step.Value, CultureInfo.InvariantCulture);
             }
 
 
