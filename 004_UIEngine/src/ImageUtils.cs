@@ -87,36 +87,36 @@ namespace UI_Engine
             {
                 if (!allWhiteRow(row))
                     break;
-                topmost = row;
+                topmost = row + 1;
             }
 
 
-            int bottommost = 0;
+            int bottommost = h - 1;
             for (int row = h - 1; row >= 0; --row)
             {
                 if (!allWhiteRow(row))
                     break;
-                bottommost = row;
+                bottommost = row - 1;
             }
 
             int leftmost = 0;
-            int rightmost = 0;
+            int rightmost = w - 1;
             for (int col = 0; col < w; ++col)
             {
                 if (!allWhiteColumn(col))
                     break;
-                leftmost = col;
+                leftmost = col + 1;
             }
 
             for (int col = w - 1; col >= 0; --col)
             {
                 if (!allWhiteColumn(col))
                     break;
-                rightmost = col;
+                rightmost = col - 1;
             }
 
-            var width = rightmost - leftmost;
-            var height = bottommost - topmost;
+            var width = rightmost - leftmost + 1;
+            var height = bottommost - topmost + 1;
 
             if (width > 0 && height > 0)
             {

@@ -315,8 +315,8 @@ namespace UI_Engine.SchemaV1
                     if (node.NodeType == XmlNodeType.Element)
                     {
                         // TryParse writes 0 into the result on failure, which overwrites any
-                        // earlier parsed value.
-                        Int32.TryParse(node.Attributes["value"].Value, out result);
+                        // earlier parsed value; a missing value gives 0 as well.
+                        Int32.TryParse(node.Attributes["value"]?.Value, out result);
                     } 
             }
             return result;

@@ -16,6 +16,7 @@ namespace UI_Engine.SchemaV1
                     var elem = Config.Ids[variant];
                     if (elem.Name == "enum" || elem.Name == "shared")
                     {
+                        if (paramElements.Count > 0) throw new InvalidXmlException("Enum cannot be combined with other params in Union Param");
                         // if union contains enum, then find it
                         var enumFound = Config.Search.DxuEnumFromId(variant);
                         if (enumFound == null)
@@ -26,8 +27,7 @@ namespace UI_Engine.SchemaV1
                     }
                     else
                     {
-                        // Mixing is only rejected when an enum came first; a param followed by an
-                        // enum is still accepted by this loop.
+                        // Mixing is rejected in either order.
                         if (enumElements.Count > 0) throw new InvalidXmlException("Enum cannot be combined with other params in Union Param");
                         var paramFound = Config.Search.ParamFromId(variant);
                         if (paramFound == null)
