@@ -158,7 +158,7 @@ namespace DxuService
 
             try
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Velrara\DXU", false);
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(ServiceConsts.REG_BASE, false);
                 if (key != null)
                 {
                     fullPath = (string)key.GetValue("DXUHome", null);
