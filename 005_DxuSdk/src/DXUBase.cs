@@ -10,13 +10,3 @@ namespace DXUBase.Model
         public string Firmware { get; set; }
     }
 }
-
-namespace DXUBase.Utility
-{
-    /// <summary>
-    /// Placeholder: 001_Dxu/src/Code/AdbHelper.cs imports this namespace but uses none of its types.
-    /// </summary>
-    public static class Placeholder
-    {
-    }
-}

@@ -1,5 +1,4 @@
 using Dxu.Model;
-using DXUBase.Utility;
 using log4net;
 using System;
 using System.Collections.Generic;
