@@ -54,30 +54,30 @@ namespace DXU_SDK
             return HttpUtil.IsAuthenticationStatus(status) ? HttpStatusType.AUTH_FAIL : HttpStatusType.OTHER_FAIL;
         }
 
-        public static HttpStatusCode SendFirmwareUpdate(FileUploadParams p, NameValueCollection headers, string filePath, int reserved,
+        public static HttpStatusCode SendFirmwareUpdate(FileUploadParams uploadParams, NameValueCollection headers, string filePath, int reserved,
             UploadProgress progress, object userState, OSType os, string deviceFirmware)
         {
-            return Upload("firmwareUpdate", p, headers, filePath, progress, userState, os, deviceFirmware);
+            return Upload("firmwareUpdate", uploadParams, headers, filePath, progress, userState, os, deviceFirmware);
         }
 
-        public static HttpStatusCode SendFirmwareUpdateAxist(FileUploadParams p, NameValueCollection headers, string filePath, int reserved,
+        public static HttpStatusCode SendFirmwareUpdateAxist(FileUploadParams uploadParams, NameValueCollection headers, string filePath, int reserved,
             UploadProgress progress, object userState, OSType os, string deviceFirmware)
         {
-            return Upload("firmwareUpdateAxist", p, headers, filePath, progress, userState, os, deviceFirmware);
+            return Upload("firmwareUpdateAxist", uploadParams, headers, filePath, progress, userState, os, deviceFirmware);
         }
 
-        public static HttpStatusCode SendInstall(FileUploadParams p, NameValueCollection headers, string filePath, int reserved,
+        public static HttpStatusCode SendInstall(FileUploadParams uploadParams, NameValueCollection headers, string filePath, int reserved,
             UploadProgress progress, object userState, OSType os, string deviceFirmware)
         {
-            return Upload("install", p, headers, filePath, progress, userState, os, deviceFirmware);
+            return Upload("install", uploadParams, headers, filePath, progress, userState, os, deviceFirmware);
         }
 
-        private static HttpStatusCode Upload(string endpoint, FileUploadParams p, NameValueCollection headers, string filePath,
+        private static HttpStatusCode Upload(string endpoint, FileUploadParams uploadParams, NameValueCollection headers, string filePath,
             UploadProgress progress, object userState, OSType os, string deviceFirmware)
         {
             string url = HttpUtil.EndpointUrl(DxuHelper.DeviceURL, endpoint)
-                + "?silent=" + p.Silent + "&forceUpdate=" + p.ForceUpdate
-                + "&resetType=" + Uri.EscapeDataString(p.ResetType ?? "") + "&size=" + p.SizeOfFile
+                + "?silent=" + uploadParams.Silent + "&forceUpdate=" + uploadParams.ForceUpdate
+                + "&resetType=" + Uri.EscapeDataString(uploadParams.ResetType ?? "") + "&size=" + uploadParams.SizeOfFile
                 + "&os=" + os + "&firmware=" + Uri.EscapeDataString(deviceFirmware ?? "");
             HttpWebRequest request = HttpUtil.CreateRequest(url, "POST", headers, DxuHelper.EnableProxy);
             request.ContentType = "application/octet-stream";
