@@ -77,7 +77,7 @@ namespace FirmwareUtility {
         private static string PREF = "deviceInfo:";
         private OSType os;
 
-        [DllImport("Lib\\UPD3Server.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode, EntryPoint = "UPDLoadImage")]
+        [DllImport(dllPath, SetLastError = true, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode, EntryPoint = "UPDLoadImage")]
         static extern uint UPDLoadImage(byte[] filename, ref UPD_INFO info);
         const string dllPath = "Lib\\UPD3Server.dll";
 
