@@ -447,8 +447,8 @@ namespace FirmwareUtility {
                 string fileToBeExtracted = "META-INF/com/android/metadata";
                 string textExtracted = string.Empty;
                 if (System.IO.File.Exists(fileLocation)) {
-                    using (ZipFile z = ZipFile.Read(fileLocation)) {
-                        foreach (ZipEntry e in z.Entries) {
+                    using (ZipFile zip = ZipFile.Read(fileLocation)) {
+                        foreach (ZipEntry e in zip.Entries) {
                             if (!string.IsNullOrWhiteSpace(e.FileName)) {
                                 // The entry name must match exactly, case included. If the name
                                 // occurs more than once, the last entry read wins.
