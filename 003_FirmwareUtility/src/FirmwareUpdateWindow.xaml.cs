@@ -508,7 +508,7 @@ namespace FirmwareUtility {
                                progress.IsIndeterminate = true;
                            } else {
                                progress.IsIndeterminate = false;
-                               progress.Value = (double) currentBytes / (double) totalBytes * progress.Maximum;
+                               progress.Value = (double) currentBytes / totalBytes * progress.Maximum;
                            }
                        }));
                 
