@@ -77,7 +77,7 @@ namespace FirmwareUtility {
         private static string PREF = "deviceInfo:";
         private OSType os;
 
-        [DllImport("Lib\\UPD3Server.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode, EntryPoint = "UPDLoadImage")]
+        [DllImport(dllPath, SetLastError = true, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode, EntryPoint = "UPDLoadImage")]
         static extern uint UPDLoadImage(byte[] filename, ref UPD_INFO info);
         const string dllPath = "Lib\\UPD3Server.dll";
 
@@ -447,8 +447,8 @@ namespace FirmwareUtility {
                 string fileToBeExtracted = "META-INF/com/android/metadata";
                 string textExtracted = string.Empty;
                 if (System.IO.File.Exists(fileLocation)) {
-                    using (ZipFile z = ZipFile.Read(fileLocation)) {
-                        foreach (ZipEntry e in z.Entries) {
+                    using (ZipFile zip = ZipFile.Read(fileLocation)) {
+                        foreach (ZipEntry e in zip.Entries) {
                             if (!string.IsNullOrWhiteSpace(e.FileName)) {
                                 // The entry name must match exactly, case included. If the name
                                 // occurs more than once, the last entry read wins.
@@ -508,7 +508,7 @@ namespace FirmwareUtility {
                                progress.IsIndeterminate = true;
                            } else {
                                progress.IsIndeterminate = false;
-                               progress.Value = (double) currentBytes / (double) totalBytes * progress.Maximum;
+                               progress.Value = (double) currentBytes / totalBytes * progress.Maximum;
                            }
                        }));
                 
