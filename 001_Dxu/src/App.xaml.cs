@@ -121,9 +121,9 @@ namespace Dxu
                     {
                         if (checkForOtherInstances())
                         {
-                            SplashScreen ss = new SplashScreen("Images/DXU-Reduced-SplashScreen.jpg");
-                            ss.Show(true, false);
-                            ss.Close(TimeSpan.FromSeconds(1));
+                            SplashScreen splashScreen = new SplashScreen("Images/DXU-Reduced-SplashScreen.jpg");
+                            splashScreen.Show(true, false);
+                            splashScreen.Close(TimeSpan.FromSeconds(1));
                             app = new App();
                             return app.Run();
                         }
@@ -252,24 +252,24 @@ namespace Dxu
                 }
             }
 
-            string s;
+            string msg;
             // Only formats and file existence are checked here; which values are present decides
             // the mode below.
-            if (!CheckArgs(ipaddress, filename, manfile, portStr, svcPortStr, out s))
+            if (!CheckArgs(ipaddress, filename, manfile, portStr, svcPortStr, out msg))
             {
-                Console.WriteLine(s);
+                Console.WriteLine(msg);
                 return -1;
             }
             else if (!string.IsNullOrWhiteSpace(ipaddress))
             {
-                IPAddress tip;
-                if (!IPAddress.TryParse(ipaddress, out tip))
+                IPAddress address;
+                if (!IPAddress.TryParse(ipaddress, out address))
                 {
                     return -1;
                 }
                 // The address is normalised to IPAddress's own form, e.g. "0:0:0:0:0:0:0:1"
                 // becomes "::1", before it is used and logged.
-                ipaddress = tip.ToString();
+                ipaddress = address.ToString();
             }
 
             // Manifest mode needs all three of manifest, port and IP. With a manifest but no port
@@ -468,8 +468,8 @@ namespace Dxu
         /// </summary>
         private static bool CheckArgs(string ip, string configFile, string manFile, string port, string servicePort, out string msg)
         {
-            IPAddress tip;
-            if (!string.IsNullOrWhiteSpace(ip) && (!IPAddress.TryParse(ip, out tip)))
+            IPAddress address;
+            if (!string.IsNullOrWhiteSpace(ip) && (!IPAddress.TryParse(ip, out address)))
             {
                 msg = ipError;
                 return false;
@@ -486,13 +486,13 @@ namespace Dxu
                 msg = manError;
                 return false;
             }
-            int tmp;
-            if (!string.IsNullOrWhiteSpace(port) && !int.TryParse(port, out tmp))
+            int number;
+            if (!string.IsNullOrWhiteSpace(port) && !int.TryParse(port, out number))
             {
                 msg = portError;
                 return false;
             }
-            if (!string.IsNullOrWhiteSpace(servicePort) && !int.TryParse(servicePort, out tmp))
+            if (!string.IsNullOrWhiteSpace(servicePort) && !int.TryParse(servicePort, out number))
             {
                 msg = serviceError;
                 return false;
@@ -701,10 +701,10 @@ namespace Dxu
                     // The field is cleared because the mutex belongs to the other process, so
                     // ReleaseMutex here must not try to release it.
                     dxuMutex = null;
-                    Application temp = Application.Current;
-                    if (temp != null)
+                    Application application = Application.Current;
+                    if (application != null)
                     {
-                        temp.Shutdown();
+                        application.Shutdown();
                     }
                 }
                 catch (Exception ex)
@@ -797,10 +797,10 @@ namespace Dxu
                     try
                     {
                         //Load the Assembly object
-                        Assembly assemBlessed = Assembly.LoadFile(Path.Combine(DxuConsts.DXU_PLUGIN_DIRECTORY, path));
+                        Assembly assembly = Assembly.LoadFile(Path.Combine(DxuConsts.DXU_PLUGIN_DIRECTORY, path));
 
                         //validate that the assemblies are supported)...
-                        Type[] types = assemBlessed.GetTypes();
+                        Type[] types = assembly.GetTypes();
                         if (types != null)
                         {
                             foreach (Type t in types)
@@ -828,10 +828,10 @@ namespace Dxu
                     // MainWindow, they are dropped.
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        MainWindow w = this.MainWindow as MainWindow;
-                        if (w != null)
+                        MainWindow mainWindow = this.MainWindow as MainWindow;
+                        if (mainWindow != null)
                         {
-                            w.LoadPlugins(pluginObjects.ToArray());
+                            mainWindow.LoadPlugins(pluginObjects.ToArray());
                         }
                     }));
                 }
@@ -840,11 +840,11 @@ namespace Dxu
             {
                 // The missing directory is created for the next start; nothing is loaded in this
                 // run.
-                var p = DxuConsts.DXU_PLUGIN_DIRECTORY;
-                log.Error("plugins directory not found: " + p);
+                var pluginDirectory = DxuConsts.DXU_PLUGIN_DIRECTORY;
+                log.Error("plugins directory not found: " + pluginDirectory);
                 try
                 {
-                    Directory.CreateDirectory(p);
+                    Directory.CreateDirectory(pluginDirectory);
                     log.Info("plugin directory created.");
                 }
                 catch (Exception e)
