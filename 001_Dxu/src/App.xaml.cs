@@ -298,10 +298,9 @@ namespace Dxu
                         deviceAddedInfo.ReturnErrors = Dxu.Utility.HttpUtil.ApplyDeployManifest(deviceAddedInfo.PreferedHttpUrl, type, deviceAddedInfo.version, deviceAddedInfo.Firmware, manfile);
                         DxuHelper.DevInfo = oldDevInfo;
                     }
-                    var devList = new DeviceInfo[] { deviceAddedInfo };
                     if (!string.IsNullOrWhiteSpace(logfile))
                     {
-                        PrintLogFile(logfile, devList, manfile);
+                        PrintLogFile(logfile, new DeviceInfo[] { deviceAddedInfo }, manfile);
                     }
                 }
 

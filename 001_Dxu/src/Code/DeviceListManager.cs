@@ -346,9 +346,8 @@ namespace Dxu.Code
             // Headless runs have no dispatcher and show no message.
             if (Dispatcher != null) Dispatcher.BeginInvoke(new Action(() =>
            {
-               String deviceNotFound = Resources.deviceNotFound;
                int end = URL.IndexOf('g') - 1;
-               DevExpress.Xpf.Core.DXMessageBox.Show((end > 0 ? URL.Substring(0, end) : URL) + " : " + deviceNotFound);
+               DevExpress.Xpf.Core.DXMessageBox.Show((end > 0 ? URL.Substring(0, end) : URL) + " : " + Resources.deviceNotFound);
            }));
 
             // Handlers receive a null device here.

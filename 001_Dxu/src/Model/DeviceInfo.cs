@@ -477,12 +477,11 @@ namespace Dxu.Model
 
             if (onlineUrls != null && onlineUrls.Count() > 0)
             {
-                var preffered = onlineUrls.Where(x => x.ChannelType == UrlType.ADB).SingleOrDefault() ??
+                return onlineUrls.Where(x => x.ChannelType == UrlType.ADB).SingleOrDefault() ??
                                 onlineUrls.Where(x => x.ChannelType == UrlType.USB).SingleOrDefault() ??
                                 onlineUrls.Where(x => x.ChannelType == UrlType.WIFI).SingleOrDefault() ??
                                 onlineUrls.Where(x => x.ChannelType == UrlType.RAPI).SingleOrDefault() ??
                                 null;
-                return preffered;
             }
 
             return null;
@@ -710,9 +709,7 @@ namespace Dxu.Model
                     bitmap.Save(memory, ImageFormat.Png);
                     memory.Seek(0, SeekOrigin.Begin);
 
-                    BitmapSource bitmapSource = CreateBitmapSourceFromBitmap(memory);
-
-                    return bitmapSource;
+                    return CreateBitmapSourceFromBitmap(memory);
                 }
             }
             catch (Exception)

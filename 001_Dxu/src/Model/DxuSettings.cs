@@ -121,7 +121,7 @@ namespace Dxu.Model
         /// </summary>
         public DxuSettings clone()
         {
-            DxuSettings result = new DxuSettings()
+            return new DxuSettings()
             {
                 PC_UDP_PRIMARY_PORT = this.PC_UDP_PRIMARY_PORT,
                 DEVICE_UDP_PRIMARY_PORT = this.DEVICE_UDP_PRIMARY_PORT,
@@ -138,7 +138,6 @@ namespace Dxu.Model
                 
 
             };
-            return result;
         }
 
 
