@@ -744,9 +744,9 @@ namespace Dxu.Code
                 return;
             }
 
-            // The type stays 0 unless the OS string contains "windows" in any case. A null
+            // The type stays NONE unless the OS string contains "windows" in any case. A null
             // OperatingSystem throws here.
-            OSType type = 0;
+            OSType type = OSType.NONE;
             if (deviceInfo.OperatingSystem.IndexOf("windows", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 type = OSType.Windows;

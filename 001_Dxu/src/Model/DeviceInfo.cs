@@ -684,7 +684,7 @@ namespace Dxu.Model
 
             // No authentication retry is made for the image, so any non-OK status just leaves the
             // image unset.
-            HttpStatusCode responseCode = HttpUtil.GetData(PreferedHttpUrl + "/getDeviceImage",
+            HttpStatusCode responseCode = HttpUtil.GetData(PreferedHttpUrl + AppConsts.URL_DEVICE_IMAGE,
                                                         null, DxuHelper.EnableProxy, out HTTPContents);
 
             if (responseCode == HttpStatusCode.OK && null != HTTPContents)
