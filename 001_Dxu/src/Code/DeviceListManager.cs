@@ -346,9 +346,8 @@ namespace Dxu.Code
             // Headless runs have no dispatcher and show no message.
             if (Dispatcher != null) Dispatcher.BeginInvoke(new Action(() =>
            {
-               String deviceNotFound = Resources.deviceNotFound;
                int end = URL.IndexOf('g') - 1;
-               DevExpress.Xpf.Core.DXMessageBox.Show((end > 0 ? URL.Substring(0, end) : URL) + " : " + deviceNotFound);
+               DevExpress.Xpf.Core.DXMessageBox.Show((end > 0 ? URL.Substring(0, end) : URL) + " : " + Resources.deviceNotFound);
            }));
 
             // Handlers receive a null device here.
@@ -745,9 +744,9 @@ namespace Dxu.Code
                 return;
             }
 
-            // The type stays 0 unless the OS string contains "windows" in any case. A null
+            // The type stays NONE unless the OS string contains "windows" in any case. A null
             // OperatingSystem throws here.
-            OSType type = 0;
+            OSType type = OSType.NONE;
             if (deviceInfo.OperatingSystem.IndexOf("windows", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 type = OSType.Windows;
