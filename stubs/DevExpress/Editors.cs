@@ -1,4 +1,4 @@
-// Stand-in for DevExpress controls (Editors, and the namespaces only imported): plain WPF, not the real library.
+// Stand-in for DevExpress controls (Editors): plain WPF, not the real library.
 using System;
 using System.Globalization;
 using System.Windows;
@@ -232,26 +232,6 @@ namespace DevExpress.Xpf.Editors
     }
 
     public class ImageEdit : Image
-    {
-    }
-}
-
-namespace DevExpress.Xpf.Editors.Validation
-{
-    /// <summary>
-    /// Placeholder: the namespace is imported by UIEngine, but none of its types is used.
-    /// </summary>
-    public static class ValidationPlaceholder
-    {
-    }
-}
-
-namespace DevExpress.Xpf.Grid
-{
-    /// <summary>
-    /// Placeholder: the namespace is imported by UIEngine, but none of its types is used.
-    /// </summary>
-    public static class GridPlaceholder
     {
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using DevExpress.Xpf.Core;
 using System.Windows.Controls;
 using System.Windows;
-using DevExpress.Xpf.Grid;
 using UI_Engine.SchemaV2;
 
 namespace UI_Engine.UI

@@ -6,7 +6,6 @@ using UI_Engine.CustomControls;
 using UI_Engine.SchemaV1;
 using System.Xml;
 using System.Windows.Data;
-using DevExpress.Xpf.Editors.Validation;
 
 
 namespace UI_Engine.UI
