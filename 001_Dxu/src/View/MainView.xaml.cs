@@ -236,9 +236,9 @@ namespace Dxu.View
                     {
                         // Each click opens a new modal instance owned by the main window. Failures
                         // are only logged, not shown.
-                        var wind = Activator.CreateInstance(pluginType) as PluginWindow;
-                        wind.Owner = WpfUtility.MainWindow;
-                        wind.ShowDialog();
+                        var window = Activator.CreateInstance(pluginType) as PluginWindow;
+                        window.Owner = WpfUtility.MainWindow;
+                        window.ShowDialog();
                     }
                     catch (Exception ex)
                     {
@@ -279,7 +279,7 @@ namespace Dxu.View
         {
             // Requires this view to be hosted in a NavigationFrame. The path goes as the
             // navigation parameter to DesktopConfigurationUtilityView.
-            var frame = DevExpress.Xpf.Core.Native.LayoutHelper.FindParentObject<NavigationFrame>(this) as NavigationFrame;
+            var frame = DevExpress.Xpf.Core.Native.LayoutHelper.FindParentObject<NavigationFrame>(this);
             frame.Navigate("DesktopConfigurationUtilityView", fileName);
         }
 
@@ -287,9 +287,8 @@ namespace Dxu.View
         internal void MainWindow_Closing(object sender, CancelEventArgs e)
         {
             var frame = DevExpress.Xpf.Core.Native.LayoutHelper.FindParentObject<NavigationFrame>(this);
-            var foo = frame.Content;
             // Logs the full type name of whatever page the frame shows at closing.
-            log.Info(foo.GetType().FullName);
+            log.Info(frame.Content.GetType().FullName);
         }
 
 
