@@ -231,9 +231,9 @@ namespace Dxu.View
             DxuHelper.DeviceURL = info.PreferedHttpUrl;
 
             // Opens a new window on every click, owned by the main window.
-            RemoteControl vncClient2 = new RemoteControl(info.IPv4Add, info.VncPort);
-            vncClient2.Owner = WpfUtility.MainWindow;
-            vncClient2.Show();
+            RemoteControl vncClient = new RemoteControl(info.IPv4Add, info.VncPort);
+            vncClient.Owner = WpfUtility.MainWindow;
+            vncClient.Show();
         }
 
         private void UserControl_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -255,13 +255,13 @@ namespace Dxu.View
                 // requires that of any thread creating UI objects.
                 var thread = new Thread(() =>
                 {
-                    Views m_view;
-                    status = deviceInfo.GetConfigView(Dispatcher, false, out m_view);
+                    Views configView;
+                    status = deviceInfo.GetConfigView(Dispatcher, false, out configView);
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        if (m_view != null)
+                        if (configView != null)
                         {
-                            OnViewReady(m_view);
+                            OnViewReady(configView);
                         }
 
                         // This check runs independently of the view check, so a view can be shown
