@@ -58,7 +58,7 @@ namespace Dxu.View
 
                 // Fetching the configuration blocks, so it runs off the UI thread. WPF requires
                 // STA for any UI object created on a thread.
-                Thread th = new Thread(() =>
+                Thread thread = new Thread(() =>
                 {
                     Views views;
                     HttpStatusCode status = deviceInfo.GetConfigView(Dispatcher, false, out views);
@@ -75,7 +75,7 @@ namespace Dxu.View
                     }));
 
                 }) { ApartmentState = ApartmentState.STA };
-                th.Start();
+                thread.Start();
             }
         }
 
@@ -192,10 +192,10 @@ namespace Dxu.View
                     // saved to the settings so the warning is not shown again.
                     if (SettingsManager.CurrentSettings.SHOW_WIFI_WARNING && deviceInfo.IsConnected)
                     {
-                        Window w = new WarningCheck(Dxu.Properties.Resources.WifiSecurityMsg) { Owner = Application.Current.MainWindow };
-                        bool? res = w.ShowDialog();
+                        Window warning = new WarningCheck(Dxu.Properties.Resources.WifiSecurityMsg) { Owner = Application.Current.MainWindow };
+                        bool? doNotShowAgain = warning.ShowDialog();
 
-                        if(res != null && res.HasValue && res == true)
+                        if(doNotShowAgain != null && doNotShowAgain.HasValue && doNotShowAgain == true)
                         {
                             SettingsManager.CurrentSettings.SHOW_WIFI_WARNING = false;
                             SettingsManager.Serialize(SettingsManager.CurrentSettings);
@@ -219,16 +219,16 @@ namespace Dxu.View
         {
             if (ConfigView != null && deviceInfo != null)
             {                            
-                ApplyConfigWindow w = new ApplyConfigWindow(ConfigView, deviceInfo);
-                w.Owner = WpfUtility.MainWindow;
-                bool? success = w.ShowDialog();
+                ApplyConfigWindow applyWindow = new ApplyConfigWindow(ConfigView, deviceInfo);
+                applyWindow.Owner = WpfUtility.MainWindow;
+                bool? success = applyWindow.ShowDialog();
 
                 // The view is replaced only if the dialog returned a different instance. The old
                 // one is removed first so the grid holds a single configuration view.
-                if (success == true && ConfigView != w.ConfigView)
+                if (success == true && ConfigView != applyWindow.ConfigView)
                 {
                     GridView.Children.Remove(ConfigView);
-                    OnViewReady(w.ConfigView);
+                    OnViewReady(applyWindow.ConfigView);
                 }
             }
         }
@@ -238,8 +238,8 @@ namespace Dxu.View
             if(ConfigView != null)
             {
                 // The view is marked saved only when the dialog reports success.
-                Window w = new SaveFileDialog(UIEngine.getCompleteXML(ConfigView)){Owner = WpfUtility.MainWindow};
-                bool? success = w.ShowDialog();
+                Window saveDialog = new SaveFileDialog(UIEngine.getCompleteXML(ConfigView)){Owner = WpfUtility.MainWindow};
+                bool? success = saveDialog.ShowDialog();
 
                 if (success == true && ConfigView != null)
                     UIEngine.SetChangesSaved(ConfigView);                    
@@ -255,8 +255,8 @@ namespace Dxu.View
                 // existing file with its password, without asking.
                 if (string.IsNullOrWhiteSpace(deviceInfo.FilePath))
                 {
-                    Window w = new SaveFileDialog(UIEngine.getCompleteXML(ConfigView)) { Owner = WpfUtility.MainWindow };
-                    bool? success = w.ShowDialog();
+                    Window saveDialog = new SaveFileDialog(UIEngine.getCompleteXML(ConfigView)) { Owner = WpfUtility.MainWindow };
+                    bool? success = saveDialog.ShowDialog();
 
                     if (success == true && ConfigView != null)
                         UIEngine.SetChangesSaved(ConfigView);
@@ -292,8 +292,8 @@ namespace Dxu.View
 
                             string savedFilePath = null;
 
-                            Window w = new SaveFileDialog(configXml) { Owner = WpfUtility.MainWindow };
-                            bool? success = w.ShowDialog();
+                            Window saveDialog = new SaveFileDialog(configXml) { Owner = WpfUtility.MainWindow };
+                            bool? success = saveDialog.ShowDialog();
 
                             // If the save dialog is dismissed, the prompt is shown again. This
                             // repeats until the user saves, answers No or cancels.
@@ -385,8 +385,8 @@ namespace Dxu.View
         {
             if (ConfigView != null)
             {
-                Window w = new ShowConfigChanges(ConfigView) { Owner = WpfUtility.MainWindow };                
-                w.ShowDialog();           
+                Window changesWindow = new ShowConfigChanges(ConfigView) { Owner = WpfUtility.MainWindow };                
+                changesWindow.ShowDialog();           
             }
         }
 
@@ -394,8 +394,8 @@ namespace Dxu.View
         {
             if (ConfigView != null)
             {
-                Window w = new CommentWindow(ConfigView) { Owner = WpfUtility.MainWindow };
-                w.ShowDialog();
+                Window commentWindow = new CommentWindow(ConfigView) { Owner = WpfUtility.MainWindow };
+                commentWindow.ShowDialog();
             }
         }
 
@@ -417,7 +417,7 @@ namespace Dxu.View
                             ShowConfigChanges.Visibility = UndoComboButton.Visibility = RedoComboButton.Visibility = 
                             ResetButton.Visibility = Visibility.Visible;
 
-            Thread th = new Thread(() =>
+            Thread thread = new Thread(() =>
             {
                 Views views;
                 // The flag passed here is true, whereas the first load in NavigatedTo passes
@@ -433,7 +433,7 @@ namespace Dxu.View
                 }));
                      
             }) { ApartmentState = ApartmentState.STA };
-            th.Start();
+            thread.Start();
         }
 
         #endregion
