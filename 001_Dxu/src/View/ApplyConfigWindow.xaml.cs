@@ -130,11 +130,11 @@ namespace Dxu.View
             // is still false, so the device returns agreements just for those apps.
             if (UIEngine.IsAppInstalled(this.ConfigView.config, "com_calnevan_surelock:isConfigured") && !UIEngine.GetBooleanValueFromKey(this.ConfigView.config, "com_calnevan_surelock:isConfigured"))
             {
-                headers.Add("SURELOCK", "com.calnevan.surelock");
+                headers.Add(AppConsts.SureLock, "com.calnevan.surelock");
             }
             if (UIEngine.IsAppInstalled(this.ConfigView.config, "com_calnevan_surefox:isConfigured") && !UIEngine.GetBooleanValueFromKey(this.ConfigView.config, "com_calnevan_surefox:isConfigured"))
             {
-                headers.Add("SUREFOX", "com.calnevan.surefox");
+                headers.Add(AppConsts.SureFox, "com.calnevan.surefox");
             }
             // With no flagged app, there is nothing to accept and the settings go straight out.
             if (headers.Count > 0)

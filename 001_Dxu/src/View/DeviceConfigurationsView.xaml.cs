@@ -112,7 +112,7 @@ namespace Dxu.View
             string extendedMessage;
 
             // These two addresses get the USB error text. Any other address gets the Wi-Fi text.
-            if (URL.Contains(@"127.0.0.1") || URL.Contains( @"192.168.42.129") )
+            if (URL.Contains(AppConsts.ADB_IP_ADDRESS) || URL.Contains( AppConsts.USB_IP_ADDRESS) )
                 extendedMessage = Dxu.Properties.Resources.usbErrMsg;
             else
                 extendedMessage = Dxu.Properties.Resources.wifiErrMsg;
