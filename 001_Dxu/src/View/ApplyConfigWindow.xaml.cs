@@ -230,9 +230,9 @@ namespace Dxu.View
                 // A device with any RAPI channel gets its values through RapiHelper on this
                 // thread. The success window gets no result text, and the return skips the HTTP
                 // path below.
-                foreach (var dev in device.DeviceInfo.DeviceURLs)
+                foreach (var url in device.DeviceInfo.DeviceURLs)
                 {
-                    if (dev.ChannelType == UrlType.RAPI)
+                    if (url.ChannelType == UrlType.RAPI)
                     {
                         // IsChecked is a bool?, so an indeterminate (null) state counts as
                         // unchecked and only changed values are sent.
@@ -340,10 +340,10 @@ namespace Dxu.View
 
                                     // A returned result merges the full value set back into the
                                     // view. A non-null view replaces the current one.
-                                    UI_Engine.UI.Views viewTmp = UI_Engine.UIEngine.updateValuesXML(ConfigView, FullXml, base.Dispatcher);
-                                    if (viewTmp != null)
+                                    UI_Engine.UI.Views updatedView = UI_Engine.UIEngine.updateValuesXML(ConfigView, FullXml, base.Dispatcher);
+                                    if (updatedView != null)
                                     {
-                                        OnNewViewGenerated(viewTmp);
+                                        OnNewViewGenerated(updatedView);
                                     }
 
                                 }));
