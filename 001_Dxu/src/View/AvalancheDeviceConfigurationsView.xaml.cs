@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using Dxu.Code;
 using DevExpress.Xpf.Editors;
 using System.Collections.Generic;
-using System.Windows.Input;
 
 namespace Dxu.View
 {
