@@ -37,7 +37,7 @@ namespace UI_Engine
 
         private void ProcessDependency(ILeafElement element, RuleDetails node)
         {
-            ILeafContainer container = UI.LeafElements.GetLeafContainer( (ILeafElement) element);
+            ILeafContainer container = UI.LeafElements.GetLeafContainer(element);
             if (container != null)
             {
                 if (!node.hasCondition)

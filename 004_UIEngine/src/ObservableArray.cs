@@ -161,8 +161,7 @@ namespace UI_Engine
         {
             // The original, factory and current values are all deep-cloned, so the clone shares
             // no row list.
-            var result = new ObservableArray(Param, OriginalValue.clone(), FactoryValue.clone(), _uniqueItems) { Value = Value.clone() };
-            return result;
+            return new ObservableArray(Param, OriginalValue.clone(), FactoryValue.clone(), _uniqueItems) { Value = Value.clone() };
         }
 
         public object Clone()

@@ -48,7 +48,7 @@ namespace UI_Engine
         // Internal Properties:
         internal new T Value
         {
-            get { var t = _value; return _value; }
+            get { return _value; }
             set
             {
                 if (SetValue(value))
@@ -60,8 +60,6 @@ namespace UI_Engine
         // private methods:
         private bool SetValue(T newValue)
         {
-            var t = newValue;
-
             if (_value == null || !Equals(_value, newValue))
             {
                 _value = newValue;
@@ -124,8 +122,7 @@ namespace UI_Engine
         {
             if (Observers != null && Observers.Length > 0)
             {
-                var observers = Observers;
-                foreach (IValueChangeObserver observer in observers)
+                foreach (IValueChangeObserver observer in Observers)
                     observer.OnValueChanged(isUndoAction);
             }
         }

@@ -68,8 +68,7 @@ namespace UI_Engine{
         {
             // Value is assigned by reference, so the clone shares the current GroupedObject. This
             // is harmless because GroupedObject is immutable.
-            var result = new ObservableGroupedInteger(Param, OriginalValue == null ? null : OriginalValue.clone()) { Value = Value };
-            return result;
+            return new ObservableGroupedInteger(Param, OriginalValue == null ? null : OriginalValue.clone()) { Value = Value };
         }
 
         public object Clone()

@@ -137,8 +137,7 @@ namespace UI_Engine
                 Param param = Config.Params[reference];
                 if (param != null)
                 {
-                    var union = Config.schema.GetUnion(param, Config);
-                    return union;
+                    return Config.schema.GetUnion(param, Config);
                 }
             }
 

@@ -131,8 +131,7 @@ namespace UI_Engine
                 Configuration config = XmlUtility.parseXML(xml);
                 try
                 {
-                    UI.Views viewsToBeReturned = GetViews(dispatcher, config);
-                    return viewsToBeReturned;
+                    return GetViews(dispatcher, config);
                 }
                 catch (InvalidTimeZoneException ex)
                 {
