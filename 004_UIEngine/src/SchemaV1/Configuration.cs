@@ -663,8 +663,7 @@ namespace UI_Engine.SchemaV1
                 {
                     return rd;
                 }
-                RuleDestination[] rDest = FindRuleDests(ruleNode);
-                rd.RuleDests = rDest;
+                rd.RuleDests = FindRuleDests(ruleNode);
                 return rd;
             }
             return null;

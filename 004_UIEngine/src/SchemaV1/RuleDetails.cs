@@ -191,8 +191,7 @@ namespace UI_Engine.SchemaV1
                 {
                     foreach (var childNode in node.ChildNodes)
                     {
-                        var child = (XmlNode) childNode;
-                        IndexSources(sources, child);
+                        IndexSources(sources, (XmlNode)childNode);
                     }
                 }
             }

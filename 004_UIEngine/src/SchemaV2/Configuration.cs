@@ -703,8 +703,7 @@ namespace UI_Engine.SchemaV2
                 // never be triggered.
                 if (ruleDetails.Source == null || ruleDetails.Source.Length == 0)
                     return ruleDetails;
-                RuleDestination[] ruleDests2 = this.FindRuleDests(ruleNode);
-                ruleDetails.RuleDests = ruleDests2;
+                ruleDetails.RuleDests = this.FindRuleDests(ruleNode);
             }
             return ruleDetails;
         }

@@ -247,13 +247,13 @@ namespace UI_Engine.SchemaV2
             if (header == null) return;
             if (string.IsNullOrWhiteSpace(Note))
             {
-                ((ViewHeader)Header).ToolTip = null;
-                ((ViewHeader)Header).HideComment();
+                header.ToolTip = null;
+                header.HideComment();
             }
             else
             {
-                ((ViewHeader)Header).ToolTip = Note;
-                ((ViewHeader)Header).ShowComment();
+                header.ToolTip = Note;
+                header.ShowComment();
             }
         }
         public override void ClearValueAction()

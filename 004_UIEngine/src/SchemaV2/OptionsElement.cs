@@ -79,7 +79,7 @@ namespace UI_Engine.SchemaV2
                                 foreach (var ui in newElement.Children)
                                 {
                                     if (ui is ILeafElement)
-                                        (defaultItems as ArrayItem).Add((ui as ILeafElement).Bean);
+                                        defaultItems.Add((ui as ILeafElement).Bean);
                                 }
                             }
                             // Every variant's leaves are observed, not only the visible one, so

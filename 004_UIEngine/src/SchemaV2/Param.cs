@@ -42,15 +42,15 @@ namespace UI_Engine.SchemaV2
                 if ((attribute = paramNode.Attributes["min"])!=null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
                     // Parsed with the invariant culture: the schema writes a dot decimal point.
-                    _min = new decimal?(decimal.Parse(attribute.Value, CultureInfo.InvariantCulture));
+                    _min = decimal.Parse(attribute.Value, CultureInfo.InvariantCulture);
                 } 
                 if ((attribute = paramNode.Attributes["max"]) != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    _max = new decimal?(decimal.Parse(attribute.Value, CultureInfo.InvariantCulture));
+                    _max = decimal.Parse(attribute.Value, CultureInfo.InvariantCulture);
                 }
                 if ((attribute = paramNode.Attributes["maxLength"]) != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    this.MaxLength =  new int?(int.Parse(attribute.Value));
+                    this.MaxLength = int.Parse(attribute.Value);
                 }
                 // Date and time types get a default format; Base64 keeps any inherited format when
                 // none is given; all other types clear it.
@@ -100,8 +100,7 @@ namespace UI_Engine.SchemaV2
                     // A union param needs a "ref" to a known id and a first child with a "value"
                     // attribute, otherwise this throws.
                     unionCommonsNode = config.Ids[paramNode.Attributes["ref"].Value];
-                    XmlNode value;
-                    Value = (value = paramNode.FirstChild).Attributes["value"].Value;
+                    Value = paramNode.FirstChild.Attributes["value"].Value;
                     foreach (XmlNode commonNode in unionCommonsNode.ChildNodes)
                     {
                         if (commonNode.NodeType == XmlNodeType.Element && commonNode.Attributes != null)

@@ -183,9 +183,7 @@ namespace UI_Engine.SchemaV2
                     label = dxuEnum.GetValueLabel(value);
                 }
 
-                var newVal = new UnionObject(newVariant, new EnumValue(label, value));
-
-                _value.Value = newVal;
+                _value.Value = new UnionObject(newVariant, new EnumValue(label, value));
 
                 ChangeValue();
             }
@@ -223,7 +221,7 @@ namespace UI_Engine.SchemaV2
                 // Undo is recorded only when the new value differs from the one still selected,
                 // as the selection handler has already recorded a pick; undo replays pass true and
                 // record nothing.
-                if (!isUndoAction && !enumVal.Equals(((selected.Tag as UnionObject) as UnionObject).Value))
+                if (!isUndoAction && !enumVal.Equals((selected.Tag as UnionObject).Value))
                 {
                     Config.ChangesHistory.AddToUndoStack(new Changeset(this, selected.Tag));
                 }
