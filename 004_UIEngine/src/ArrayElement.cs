@@ -27,14 +27,14 @@ namespace UI_Engine
                 return false;
 
             // ToArray takes snapshots of both lists, so the comparison works on stable copies.
-            ArrayItem[] array1 = this.ToArray();
-            ArrayItem[] array2 = newElement.ToArray();
+            ArrayItem[] items = this.ToArray();
+            ArrayItem[] otherItems = newElement.ToArray();
 
-            if (array1.Length == array2.Length)
+            if (items.Length == otherItems.Length)
             {
                 for (int h = 0; h < Count; h++)
                 {
-                    if (!object.Equals(array1[h], array2[h]))
+                    if (!object.Equals(items[h], otherItems[h]))
                         return false;
                 }
                 return true;

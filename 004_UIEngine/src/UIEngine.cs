@@ -199,13 +199,13 @@ namespace UI_Engine
                     string secureFileSearchTerm = "com_calnevan_surefox";
                     if (bean.RefId.Contains(uiSearchterm))
                     {
-                        string str3 = bean.RefId.Replace("com_calnevan_surelock:", " SureLock_Settings:");
+                        string settingName = bean.RefId.Replace("com_calnevan_surelock:", " SureLock_Settings:");
                         ConfigChangeTrace configTrace;
                         if (bean.ParamType == ParamType.SHA512PasswordParam)
                         {
                             configTrace = new ConfigChangeTrace()
                             {
-                                Name = str3 + " > " + bean.Param.Label,
+                                Name = settingName + " > " + bean.Param.Label,
                                 NewValue = bean.Value.ToString(),
                                 OldValue = "****"
                             };
@@ -214,7 +214,7 @@ namespace UI_Engine
                         {
                             configTrace = new ConfigChangeTrace()
                             {
-                                Name = str3 + " > " + bean.Param.Label,
+                                Name = settingName + " > " + bean.Param.Label,
                                 NewValue = bean.Value.ToString(),
                                 OldValue = bean.OriginalValue.ToString()
                             };
@@ -223,13 +223,13 @@ namespace UI_Engine
                     }
                     else if (bean.RefId.Contains(secureFileSearchTerm))
                     {
-                        string str4 = bean.RefId.Replace("com_calnevan_surefox:", " SureFox_Settings:");
+                        string settingName = bean.RefId.Replace("com_calnevan_surefox:", " SureFox_Settings:");
                         ConfigChangeTrace configTrace;
                         if (bean.ParamType == ParamType.SHA512PasswordParam)
                         {
                             configTrace = new ConfigChangeTrace()
                             {
-                                Name = str4 + " > " + bean.Param.Label,
+                                Name = settingName + " > " + bean.Param.Label,
                                 NewValue = bean.Value.ToString(),
                                 OldValue = "****" // Do not Expose the secret
                             };
@@ -238,7 +238,7 @@ namespace UI_Engine
                         {
                             configTrace = new ConfigChangeTrace()
                             {
-                                Name = str4 + " > " + bean.Param.Label,
+                                Name = settingName + " > " + bean.Param.Label,
                                 NewValue = bean.Value.ToString(),
                                 OldValue = bean.OriginalValue.ToString()
                             };

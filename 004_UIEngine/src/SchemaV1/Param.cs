@@ -27,49 +27,49 @@ namespace UI_Engine.SchemaV1
             }
             if (Type.HasValue)
             {
-                XmlAttribute t = paramNode.Attributes["id"];
-                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                XmlAttribute attribute = paramNode.Attributes["id"];
+                if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    Id = t.Value;
+                    Id = attribute.Value;
                 }
 
-                t = paramNode.Attributes["ref"];
-                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                attribute = paramNode.Attributes["ref"];
+                if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    Ref = t.Value;
+                    Ref = attribute.Value;
                 }
 
-                t = paramNode.Attributes["label"];
-                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                attribute = paramNode.Attributes["label"];
+                if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    Label = t.Value;
+                    Label = attribute.Value;
                 }
 
-                t = paramNode.Attributes["value"];
-                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                attribute = paramNode.Attributes["value"];
+                if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    Value = t.Value;
+                    Value = attribute.Value;
                 }
 
-                t = paramNode.Attributes["min"];
-                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                attribute = paramNode.Attributes["min"];
+                if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
                     // Parsed with the invariant culture: the file writes a dot decimal point.
-                    _min = decimal.Parse(t.Value, CultureInfo.InvariantCulture);
+                    _min = decimal.Parse(attribute.Value, CultureInfo.InvariantCulture);
                 }
-                t = paramNode.Attributes["max"];
-                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                attribute = paramNode.Attributes["max"];
+                if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    _max = decimal.Parse(t.Value, CultureInfo.InvariantCulture);
+                    _max = decimal.Parse(attribute.Value, CultureInfo.InvariantCulture);
                 }
 
-                t = paramNode.Attributes["equal"];
-                if (t != null && !string.IsNullOrEmpty(t.Value))
+                attribute = paramNode.Attributes["equal"];
+                if (attribute != null && !string.IsNullOrEmpty(attribute.Value))
                 {
                     // Registers this param as depending on the boolean referenced by "equal"; only
                     // the first param referencing a given value is kept in the map, later ones are
                     // left out.
-                    ValueEquals = t.Value;
+                    ValueEquals = attribute.Value;
                     // Whitespace-only values pass here, unlike most attributes, because
                     // IsNullOrEmpty is used.
                     Search.ReferencedObservableBooleanList.Add(ValueEquals);
@@ -78,57 +78,57 @@ namespace UI_Engine.SchemaV1
                         Search.ReferencedObservableList.Add(ValueEquals, Id);
                     }
                 }
-                t = paramNode.Attributes["enumEqual"];
-                if (t != null && !string.IsNullOrEmpty(t.Value))
+                attribute = paramNode.Attributes["enumEqual"];
+                if (attribute != null && !string.IsNullOrEmpty(attribute.Value))
                 {
-                    EnumEqual = t.Value;
+                    EnumEqual = attribute.Value;
                 }
-                t = paramNode.Attributes["maxLength"];
-                if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                attribute = paramNode.Attributes["maxLength"];
+                if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    MaxLength = int.Parse(t.Value);
+                    MaxLength = int.Parse(attribute.Value);
                 }
 
-                t = paramNode.Attributes["format"];
+                attribute = paramNode.Attributes["format"];
                 // Date and time types default to a format when none is given; Base64 keeps a given
                 // format; every other type has its Format cleared to null.
                 switch (Type.Value)
                 {
                     case ParamType.DateParam:
-                        if (t == null || string.IsNullOrWhiteSpace(t.Value))
+                        if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
                         {
                             Format = "yyyy-MM-dd";
                         }
                         else
                         {
-                            Format = t.Value;
+                            Format = attribute.Value;
                         }
                         break;
                     case ParamType.TimeParam:
-                        if (t == null || string.IsNullOrWhiteSpace(t.Value))
+                        if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
                         {
                             // "hh" with "tt" is 12-hour time, e.g. "02:30:00 PM".
                             Format = "hh:mm:ss tt";
                         }
                         else
                         {
-                            Format = t.Value;
+                            Format = attribute.Value;
                         }
                         break;
                     case ParamType.DateTimeParam:
-                        if (t == null || string.IsNullOrWhiteSpace(t.Value))
+                        if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
                         {
                             Format = "yyyy-MM-dd hh:mm:ss tt";
                         }
                         else
                         {
-                            Format = t.Value;
+                            Format = attribute.Value;
                         }
                         break;
                     case ParamType.Base64Param:
-                        if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                        if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                         {
-                            Format = t.Value;
+                            Format = attribute.Value;
                         }
                         break;
                     default:
@@ -141,10 +141,10 @@ namespace UI_Engine.SchemaV1
                 {
                     // The union's default variant comes from the "variant" attribute; only
                     // "variant" child elements with a non-blank ref become variant refs.
-                    t = paramNode.Attributes["variant"];
-                    if (t != null && !string.IsNullOrWhiteSpace(t.Value))
+                    attribute = paramNode.Attributes["variant"];
+                    if (attribute != null && !string.IsNullOrWhiteSpace(attribute.Value))
                     {
-                        DefaultVariant = t.Value;
+                        DefaultVariant = attribute.Value;
                     }
 
                     var variants = new List<string>();
@@ -155,10 +155,10 @@ namespace UI_Engine.SchemaV1
                         {
                             if (node.Attributes != null)
                             {
-                                var x = node.Attributes["ref"];
-                                if (x != null && !string.IsNullOrWhiteSpace(x.Value))
+                                var refAttribute = node.Attributes["ref"];
+                                if (refAttribute != null && !string.IsNullOrWhiteSpace(refAttribute.Value))
                                 {
-                                    variants.Add(x.Value);
+                                    variants.Add(refAttribute.Value);
                                 }                                
                             }
                         }
