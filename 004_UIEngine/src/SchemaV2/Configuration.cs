@@ -228,9 +228,9 @@ namespace UI_Engine.SchemaV2
                 }
                 if (node.HasChildNodes)
                 {
-                    foreach (XmlNode node2 in node)
+                    foreach (XmlNode childNode in node)
                     {
-                        indexIds(node2);
+                        indexIds(childNode);
                     }
                 }
             }
@@ -638,18 +638,18 @@ namespace UI_Engine.SchemaV2
                             if (refParam is Param)
                             {
                                 //Essential for searching whether an array element is part of a struct or not
-                                var t = refParam as Param;
+                                var arrayParam = refParam as Param;
                                 // An array that belongs to a struct member with a matching variant
                                 // is stored as a union bean on that member. Only the first item is
                                 // used, and the bean is keyed by structMemberId rather than this
                                 // ref.
-                                if (t.structMemberId != null)
+                                if (arrayParam.structMemberId != null)
                                 {
-                                    var structParam = Search.ParamFromId(t.structMemberId) as Param;
+                                    var structParam = Search.ParamFromId(arrayParam.structMemberId) as Param;
                                     if (structParam != null && structParam.possibleVariants.ContainsKey(refParam.Ref))
                                     {
                                         var unionVarient = structParam.possibleVariants[refParam.Ref];
-                                        return ConstructBean(t.structMemberId, new UnionObject(unionVarient, arrayItems[0]));
+                                        return ConstructBean(arrayParam.structMemberId, new UnionObject(unionVarient, arrayItems[0]));
                                     }
                                 }
                             }
@@ -729,9 +729,9 @@ namespace UI_Engine.SchemaV2
                 Rules[reference].Add(rd);
             else
             {
-                List<UI_Engine.RuleDetails> _s = new List<UI_Engine.RuleDetails>();
-                _s.Add(rd);
-                Rules.Add(reference, _s);
+                List<UI_Engine.RuleDetails> ruleList = new List<UI_Engine.RuleDetails>();
+                ruleList.Add(rd);
+                Rules.Add(reference, ruleList);
             }
         }
 

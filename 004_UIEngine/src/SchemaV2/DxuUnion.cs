@@ -19,7 +19,7 @@ namespace UI_Engine.SchemaV2
         {
             if (param.Type == ParamType.UnionParam)
             {
-                Param curroot = param as Param;
+                Param unionParam = param as Param;
                 foreach (string ele in param.VariantRefs)
                 {
                     // Every variant ref must be an indexed id, or this throws
@@ -31,8 +31,8 @@ namespace UI_Engine.SchemaV2
                             DxuEnum shared = Config.Search.DxuEnumFromId(subRef.Attributes["ref"].Value);
                             if (shared == null)
                                 throw new InvalidXmlException(string.Format("404: shared enum with DxuId {0} not found. Referenced by unionParam DxuId {1}", ele, this.Id));
-                            if (curroot != null)
-                                enumVariants.Add(curroot.possibleVariants[ele],shared);
+                            if (unionParam != null)
+                                enumVariants.Add(unionParam.possibleVariants[ele],shared);
                             enumElements.Add(shared);
                             break;
                         default:
@@ -43,8 +43,8 @@ namespace UI_Engine.SchemaV2
                             // the constructor instead.
                             if (def == null)
                                 throw new InvalidXmlException(string.Format("404: shared enum with DxuId {0} not found. Referenced by unionParam DxuId {1}", ele, this.Id));
-                            if (curroot != null)
-                                paramVariants.Add(curroot.possibleVariants[ele],def);
+                            if (unionParam != null)
+                                paramVariants.Add(unionParam.possibleVariants[ele],def);
                             paramElements.Add(def);
                             break;
                     }

@@ -254,9 +254,9 @@ namespace UI_Engine.SchemaV2
                 externalFrame.Children.Add(item); // This has to be the last step, because otherwise, for some reason, the combo box does not pick up the new values.
                 // Leaves get a clone so edits to them do not write back into the incoming union
                 // object.
-                ICloneable c = newValue;
+                ICloneable cloneable = newValue;
                 var copy = newValue;
-                if (c != null) copy = c.Clone() as UnionObject;
+                if (cloneable != null) copy = cloneable.Clone() as UnionObject;
                 foreach (var uiElement in item.Children)
                 {
                     if (uiElement is ILeafElement)

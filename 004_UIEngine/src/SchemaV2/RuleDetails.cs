@@ -28,24 +28,24 @@ internal class RuleDetails : UI_Engine.RuleDetails
     /// </summary>
     internal bool Evaluate(String condition, Bean[] beans)
     {
-        var bds = new Dictionary<string, Bean>();
+        var beanMap = new Dictionary<string, Bean>();
         foreach (var b in beans)
         {
-            bds.Add(b.RefId, b);
+            beanMap.Add(b.RefId, b);
         }
 
-        return evaluate(condition, bds);
+        return evaluate(condition, beanMap);
     }
 
     internal override bool Evaluate(Bean[] beans)
     {
-        var bds = new Dictionary<string, Bean>();
+        var beanMap = new Dictionary<string, Bean>();
         foreach (var b in beans)
         {
-            bds.Add(b.RefId, b);
+            beanMap.Add(b.RefId, b);
         }
 
-        return evaluate(Condition, bds);
+        return evaluate(Condition, beanMap);
     }
 
     /// <summary>
@@ -81,11 +81,11 @@ internal class RuleDetails : UI_Engine.RuleDetails
 
         // Any failure other than InvalidOperationException propagates, and a non-bool result
         // counts as false.
-        var expresConditionResult = new CompiledExpression(eval);
+        var expression = new CompiledExpression(eval);
 
         try
         {
-            var result = expresConditionResult.Eval();
+            var result = expression.Eval();
             if (result is bool)
                 return (bool) result;
         }
@@ -121,8 +121,8 @@ internal class RuleDetails : UI_Engine.RuleDetails
                     {
                         switch (unionObject.Value)
                         {
-                            case EnumValue value1:
-                                value = value1.value.ToString();
+                            case EnumValue unionEnum:
+                                value = unionEnum.value.ToString();
                                 break;
                             // With several union beans in the item, the last one's enum value
                             // wins; a union whose value is not an EnumValue is passed over.
@@ -130,9 +130,9 @@ internal class RuleDetails : UI_Engine.RuleDetails
                             {
                                 foreach (Bean b in arrayItem)
                                 {
-                                    if (b.Value is UnionObject value2 && value2.Value is EnumValue value3)
+                                    if (b.Value is UnionObject memberUnion && memberUnion.Value is EnumValue memberEnum)
                                     {
-                                        value = value3.value.ToString();
+                                        value = memberEnum.value.ToString();
                                     }
                                 }
 

@@ -35,15 +35,15 @@ namespace UI_Engine.SchemaV2
 
         public UnionElement(XmlNode node, Configuration config) : this(node.Attributes["ref"].Value, config)
         {
-            var idPa = _config.Params[node.Attributes["ref"].Value] as Param;
+            var unionParam = _config.Params[node.Attributes["ref"].Value] as Param;
 
-            foreach (var item in idPa.possibleVariants.Keys)
+            foreach (var item in unionParam.possibleVariants.Keys)
             {
                 // ParseLeaf returns null for anything other than "combo", and the BeanContainer
                 // and Bean getters then dereference that null.
-                elements[idPa.possibleVariants[item]] = ParseLeaf(node, idPa.possibleVariants[item]);
+                elements[unionParam.possibleVariants[item]] = ParseLeaf(node, unionParam.possibleVariants[item]);
             }
-            currentVariant = idPa.DefaultVariant;
+            currentVariant = unionParam.DefaultVariant;
             externalFrame.Children.Add(elements[currentVariant]);
             _label = _config.I18N.GetLabel(param.Id, Param.Label);
             Content = externalFrame;
