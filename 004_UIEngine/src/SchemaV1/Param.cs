@@ -97,7 +97,7 @@ namespace UI_Engine.SchemaV1
                     case ParamType.DateParam:
                         if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
                         {
-                            Format = "yyyy-MM-dd";
+                            Format = AppConsts.DEFAULT_DATE_FORMAT;
                         }
                         else
                         {
@@ -108,7 +108,7 @@ namespace UI_Engine.SchemaV1
                         if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
                         {
                             // "hh" with "tt" is 12-hour time, e.g. "02:30:00 PM".
-                            Format = "hh:mm:ss tt";
+                            Format = AppConsts.DEFAULT_TIME_FORMAT;
                         }
                         else
                         {
@@ -118,7 +118,7 @@ namespace UI_Engine.SchemaV1
                     case ParamType.DateTimeParam:
                         if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
                         {
-                            Format = "yyyy-MM-dd hh:mm:ss tt";
+                            Format = AppConsts.DEFAULT_DATETIME_FORMAT;
                         }
                         else
                         {

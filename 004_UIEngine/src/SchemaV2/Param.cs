@@ -58,7 +58,7 @@ namespace UI_Engine.SchemaV2
                 {
                     attribute = paramNode.Attributes["format"];
                     if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
-                        Format = "yyyy-MM-dd";
+                        Format = AppConsts.DEFAULT_DATE_FORMAT;
                     else
                         this.Format = attribute.Value;
                 }
@@ -66,7 +66,7 @@ namespace UI_Engine.SchemaV2
                 {
                     attribute = paramNode.Attributes["format"];
                     if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
-                        Format = "hh:mm:ss tt";
+                        Format = AppConsts.DEFAULT_TIME_FORMAT;
                     else
                         this.Format = attribute.Value;
                 }
@@ -74,7 +74,7 @@ namespace UI_Engine.SchemaV2
                 {
                     attribute = paramNode.Attributes["format"];
                     if(attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
-                        Format = "yyyy-MM-dd hh:mm:ss tt";
+                        Format = AppConsts.DEFAULT_DATETIME_FORMAT;
                     else
                         this.Format = attribute.Value;
                 }
