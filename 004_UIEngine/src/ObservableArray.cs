@@ -136,9 +136,9 @@ namespace UI_Engine
         internal override System.Xml.XmlNode ToXmlNode(System.Xml.XmlDocument doc, string nodeName, Configuration config)
         {
             // Only the element name "array" is accepted for table values.
-            if (!nodeName.Equals("array"))
+            if (!nodeName.Equals(DxuSchema.Array))
             {
-                throw new InvalidXmlException(string.Format("nodeName - Expected: {0}. Got: {1}", "array", nodeName));
+                throw new InvalidXmlException(string.Format("nodeName - Expected: {0}. Got: {1}", DxuSchema.Array, nodeName));
             }
             XmlAttribute ref_attr = doc.CreateAttribute("ref"); ref_attr.Value = RefId;
 

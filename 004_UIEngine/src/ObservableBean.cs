@@ -141,10 +141,10 @@ namespace UI_Engine
             refAttr.Value = RefId;
             valueAttr.Value = Value == null ? string.Empty : Value.ToString();
 
-            if (config.schema.version == schema.V1 && nodeName.Equals("pwd2")) // Mother Of Hack!!!
+            if (config.schema.version == schema.V1 && nodeName.Equals(DxuSchema.Pwd2)) // Mother Of Hack!!!
                 valueAttr.Value = Utils.base64Encode(Utils.EncryptDecrypt(Value.ToString()));
 
-            if (nodeName.Equals("SHA512PasswordValue") && IsRevised)
+            if (nodeName.Equals(DxuSchema.SHA512PasswordValue) && IsRevised)
                 valueAttr.Value = Utils.SHA512PasswordEncryption(Value.ToString());
             
             if (config.schema.version == schema.V2)
@@ -153,7 +153,7 @@ namespace UI_Engine
                 {
                     valueAttr.Value = (Value as EnumValue).value.ToString();
                 }
-                else if (nodeName == "bool")
+                else if (nodeName == DxuSchema.Bool)
                 {
                     if (string.Equals("False", Value.ToString()) || string.Equals("false", Value.ToString()))
                         valueAttr.Value = "0";
@@ -161,7 +161,7 @@ namespace UI_Engine
                     else if(string.Equals("True", Value.ToString()) || string.Equals("true", Value.ToString()))
                         valueAttr.Value = "1";
                 }
-                else if (nodeName == "union")
+                else if (nodeName == DxuSchema.Union)
                 {
                     var union_value = Value as UnionObject;
                     if (union_value != null)
@@ -170,7 +170,7 @@ namespace UI_Engine
                         {
                             XmlAttribute enumVariantAttr = doc.CreateAttribute("variant"),
                                                 refRefAttr = doc.CreateAttribute("ref");
-                            XmlNode enumInterNode = doc.CreateNode(XmlNodeType.Element, "enums", string.Empty);
+                            XmlNode enumInterNode = doc.CreateNode(XmlNodeType.Element, DxuSchema.Enums, string.Empty);
 
                             enumVariantAttr.Value = union_value.Variant;
                             refRefAttr.Value = union_value.Variant;
@@ -189,7 +189,7 @@ namespace UI_Engine
 
                         if (union_value.Value is ArrayItem)
                         {
-                            XmlNode arrayInternalNode = doc.CreateNode(XmlNodeType.Element, "array", string.Empty);
+                            XmlNode arrayInternalNode = doc.CreateNode(XmlNodeType.Element, DxuSchema.Array, string.Empty);
                             XmlAttribute arrayRefAttribute = doc.CreateAttribute("ref");
 
                             var param = Param as UI_Engine.SchemaV2.Param;

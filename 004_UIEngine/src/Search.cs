@@ -112,7 +112,7 @@ namespace UI_Engine
                     {
                         // An enumsParam or enums node is followed through its ref attribute. A
                         // cycle of refs would recurse without end.
-                        if (string.Equals("enumsParam", node.Name) || string.Equals("enums", node.Name))
+                        if (string.Equals(DxuSchema.EnumsParam, node.Name) || string.Equals(DxuSchema.Enums, node.Name))
                         {
                             if (node.Attributes != null)
                             {

@@ -610,24 +610,24 @@ namespace UI_Engine
         {
             switch (paramName)
             {
-                case "integerParam":
-                    return "integer";
-                case "boolParam":
-                    return "bool";
-                case "stringParam":
-                    return "string";
-                case "enumsParam":
-                    return "enums";
-                case "unicodeParam":
-                    return "unicode";
-                case "binHexParam":
-                    return "binHex";
-                case "arrayParam":
-                    return "array";
-                case "pwd2Param":
-                    return "pwd2";
-                case "SHA512PasswordParam":
-                    return "SHA512PasswordValue";
+                case DxuSchema.IntegerParam:
+                    return DxuSchema.Integer;
+                case DxuSchema.BoolParam:
+                    return DxuSchema.Bool;
+                case DxuSchema.StringParam:
+                    return DxuSchema.String;
+                case DxuSchema.EnumsParam:
+                    return DxuSchema.Enums;
+                case DxuSchema.UnicodeParam:
+                    return DxuSchema.Unicode;
+                case DxuSchema.BinHexParam:
+                    return DxuSchema.BinHex;
+                case DxuSchema.ArrayParam:
+                    return DxuSchema.Array;
+                case DxuSchema.Pwd2Param:
+                    return DxuSchema.Pwd2;
+                case DxuSchema.SHA512PasswordParam:
+                    return DxuSchema.SHA512PasswordValue;
                 default:
                     // The other version 1 names drop their ending, e.g. uriParam gives uri.
                     return paramName.EndsWith("Param") ? paramName.Substring(0, paramName.Length - 5) : paramName;

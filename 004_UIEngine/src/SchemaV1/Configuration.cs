@@ -419,7 +419,7 @@ namespace UI_Engine.SchemaV1
                         UI_Engine.Param param = Params[refId];
                         switch (valueNode.Name)
                         {
-                            case "bool":
+                            case DxuSchema.Bool:
                                 if (param.Type != ParamType.BoolParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Bool value must reference BoolParam. Found: {0}", param.Type));
@@ -428,7 +428,7 @@ namespace UI_Engine.SchemaV1
                                 // Unlike the typed parsers below, the bool text goes through
                                 // Utility.ParseBool.
                                 return new ObservableBoolean(param,Utility.ParseBool(valueAttribute.Value));
-                            case "string":
+                            case DxuSchema.String:
                                 if (param.Type != ParamType.StringParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"String value must reference StringParam. Found: {0}", param.Type));
@@ -441,7 +441,7 @@ namespace UI_Engine.SchemaV1
                                     throw new InvalidXmlException("Value attribute is missing for DxuId " + refId);
 
                                 return new ObservableString(param, valueAttributeStr.Value);
-                            case "unicode":
+                            case DxuSchema.Unicode:
                                 if (param.Type != ParamType.UnicodeParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Unicode value must reference UnicodeParam. Found: {0}", param.Type));
@@ -449,35 +449,35 @@ namespace UI_Engine.SchemaV1
                                 XmlAttribute valueAttributeUnicode = valueNode.Attributes["value"];
 
                                 return new ObservableString(param, valueAttributeUnicode.Value);
-                            case "binHex":
+                            case DxuSchema.BinHex:
                                 if (param.Type != ParamType.BinHexParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"BinHex value must reference BinHexParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeBinHex = valueNode.Attributes["value"];
                                 return new ObservableString(param, valueAttributeBinHex.Value);
-                            case "uri":
+                            case DxuSchema.Uri:
                                 if (param.Type != ParamType.UriParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Uri value must reference UriParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeUri = valueNode.Attributes["value"];
                                 return new ObservableString(param, valueAttributeUri.Value);
-                            case "base64":
+                            case DxuSchema.Base64:
                                 if (param.Type != ParamType.Base64Param)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Base64 value must reference Base64Param. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeBase64 = valueNode.Attributes["value"];
                                 return new ObservableString(param, valueAttributeBase64.Value);
-                            case "ipAddress":
+                            case DxuSchema.IpAddress:
                                 if (param.Type != ParamType.IpAddressParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"IpAddress value must reference IpAddressParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeIpAddress = valueNode.Attributes["value"];
                                 return new ObservableString(param, valueAttributeIpAddress.Value);
-                            case "pwd2":
+                            case DxuSchema.Pwd2:
                                 if (param.Type != ParamType.Pwd2Param)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Pwd2 value must reference Pwd2Param. Found: {0}", param.Type));
@@ -487,63 +487,63 @@ namespace UI_Engine.SchemaV1
                                 // and then passed through Utils.EncryptDecrypt before being held
                                 // in memory.
                                 return new ObservableString(param, Utils.EncryptDecrypt(Utils.base64Decode(valueAttributePwd2.Value)));
-                            case "SHA512PasswordValue":
+                            case DxuSchema.SHA512PasswordValue:
                                 if (param.Type != ParamType.SHA512PasswordParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"SHA512Password value must reference SHA512PasswordParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributePassword = valueNode.Attributes["value"];
                                 return new ObservableString(param, valueAttributePassword.Value);
-                            case "time":
+                            case DxuSchema.Time:
                                 if (param.Type != ParamType.TimeParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Time value must reference TimeParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeTime = valueNode.Attributes["value"];
                                 return new ObservableString(param, valueAttributeTime.Value);
-                            case "date":
+                            case DxuSchema.Date:
                                 if (param.Type != ParamType.DateParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Date value must reference DateParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeDate = valueNode.Attributes["value"];
                                 return new ObservableString(param, valueAttributeDate.Value);
-                            case "dateTime":
+                            case DxuSchema.DateTime:
                                 if (param.Type != ParamType.DateTimeParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"DateTime value must reference DateTimeParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeDateTime = valueNode.Attributes["value"];
                                 return new ObservableString(param, valueAttributeDateTime.Value);
-                            case "integer":
+                            case DxuSchema.Integer:
                                 if (param.Type != ParamType.IntegerParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Integer value must reference IntegerParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeInteger = valueNode.Attributes["value"];
                                 return new ObservableInteger(param, Int32.Parse(valueAttributeInteger.Value));
-                            case "long":
+                            case DxuSchema.Long:
                                 if (param.Type != ParamType.LongParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Long value must reference LongParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeLong = valueNode.Attributes["value"];
                                 return new ObservableLong(param,Int64.Parse(valueAttributeLong.Value));
-                            case "float":
+                            case DxuSchema.Float:
                                 if (param.Type != ParamType.FloatParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Float value must reference FloatParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeFloat = valueNode.Attributes["value"];
                                 return new ObservableFloat(param, float.Parse(valueAttributeFloat.Value));
-                            case "double":
+                            case DxuSchema.Double:
                                 if (param.Type != ParamType.DoubleParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Double value must reference DoubleParam. Found: {0}", param.Type));
                                 }
                                 XmlAttribute valueAttributeDouble = valueNode.Attributes["value"];
                                 return new ObservableDouble(param, double.Parse(valueAttributeDouble.Value));
-                            case "enums":
+                            case DxuSchema.Enums:
                                 if (param.Type != ParamType.EnumsParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Enums value must reference EnumsParam. Found: {0}", param.Type));
@@ -552,7 +552,7 @@ namespace UI_Engine.SchemaV1
                                 // The parsed enum value is passed twice, as the initial and the
                                 // current value.
                                 return new ObservableBean<long>(param, Int64.Parse(valueAttributeEnum.Value), Int64.Parse(valueAttributeEnum.Value));
-                            case "union":
+                            case DxuSchema.Union:
                                 if (param.Type != ParamType.UnionParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Union value must reference UnionParam. Found: {0}", param.Type));
@@ -578,7 +578,7 @@ namespace UI_Engine.SchemaV1
                                 }
                                 else 
                                     return new ObservableGroupedInteger(param, new GroupedObject(valueAttributeVariant.Value, Utility.ParseInt(valueAttributeUnion.Value)));
-                            case "array":
+                            case DxuSchema.Array:
                                 if (param.Type != ParamType.ArrayParam)
                                 {
                                     throw new InvalidXmlException(String.Format(@"Array value must reference ArrayParam. Found: {0}", param.Type));

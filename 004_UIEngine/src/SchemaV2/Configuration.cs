@@ -468,7 +468,7 @@ namespace UI_Engine.SchemaV2
                 {
                     #region bool
 
-                    case "bool":
+                    case DxuSchema.Bool:
                         if (refParam.Type != ParamType.BoolParam)
                         {
                             throw new InvalidXmlException(
@@ -484,7 +484,7 @@ namespace UI_Engine.SchemaV2
 
                     #region string
 
-                    case "string":
+                    case DxuSchema.String:
                         if (refParam.Type != UI_Engine.ParamType.StringParam)
                         {
                             throw new InvalidXmlException(
@@ -500,7 +500,7 @@ namespace UI_Engine.SchemaV2
                     #endregion
                     
                     #region ipAddr
-                    case "ipAddr":
+                    case DxuSchema.IpAddr:
                         if (refParam.Type != UI_Engine.ParamType.IpAddressParam)
                         {
                             throw new InvalidXmlException(
@@ -515,7 +515,7 @@ namespace UI_Engine.SchemaV2
                     #endregion
 
                     #region pwd2
-                    case "pwd2":
+                    case DxuSchema.Pwd2:
                         if (refParam.Type != UI_Engine.ParamType.Pwd2Param)
                         {
                             throw new InvalidXmlException(
@@ -527,7 +527,7 @@ namespace UI_Engine.SchemaV2
                     #endregion
                     
                     #region SHA512
-                    case "SHA512":
+                    case DxuSchema.SHA512:
                         if (refParam.Type != UI_Engine.ParamType.SHA512PasswordParam)
                         {
                             throw new InvalidXmlException(
@@ -540,7 +540,7 @@ namespace UI_Engine.SchemaV2
                     
                     #region integer
 
-                    case "integer":
+                    case DxuSchema.Integer:
                         if (refParam.Type != UI_Engine.ParamType.IntegerParam)
                         {
                             throw new InvalidXmlException(
@@ -553,7 +553,7 @@ namespace UI_Engine.SchemaV2
                     
                     #region enums
 
-                    case "enums":
+                    case DxuSchema.Enums:
                         if (refParam.Type != UI_Engine.ParamType.EnumsParam)
                         {
                             throw new InvalidXmlException(
@@ -575,7 +575,7 @@ namespace UI_Engine.SchemaV2
                     
                     #region union
 
-                    case "union":
+                    case DxuSchema.Union:
                         if (refParam.Type != ParamType.UnionParam)
                         {
                             throw new InvalidXmlException(
@@ -593,7 +593,7 @@ namespace UI_Engine.SchemaV2
                             {
                                 // Enum-backed variants resolve their label through the child's own
                                 // ref, not the union param.
-                                case "enums":
+                                case DxuSchema.Enums:
                                     DxuEnum refEnum = Search.DxuEnumFromId(attrValueRef.Value);
                                     if (refEnum != null)
                                     {
@@ -619,7 +619,7 @@ namespace UI_Engine.SchemaV2
                         throw new InvalidXmlException("The XML does not match the DXU XML Schema");
 
                     #endregion
-                    case "array":
+                    case DxuSchema.Array:
                         {
                             if (refParam.Type != ParamType.ArrayParam)
                             {

@@ -167,7 +167,7 @@ namespace UI_Engine.SchemaV2
                         {
                             switch (child.Name)
                             {
-                                case "enums":
+                                case DxuSchema.Enums:
                                     var dxuEnum = config.Search.DxuEnumFromId(child.Attributes["ref"].Value);
                                     if (dxuEnum != null)
                                     {
@@ -189,7 +189,7 @@ namespace UI_Engine.SchemaV2
                             {
                                 switch (variantNode.Name)
                                 {
-                                    case "enums":
+                                    case DxuSchema.Enums:
                                         var dxuEnum = config.Search.DxuEnumFromId(variantNode.Attributes["ref"].Value);
                                         // Unlike the plain case, a missing enum here throws.
                                         newRowValues.Add(child.Attributes["id"].Value, new UnionObject(variant.Value, new EnumValue(dxuEnum.GetValueLabel(long.Parse(variantValue.Value)), long.Parse(variantValue.Value))));
