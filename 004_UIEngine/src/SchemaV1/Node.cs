@@ -182,7 +182,7 @@ namespace UI_Engine.SchemaV1
             Padding = new Thickness(5);
             HorizontalAlignment = HorizontalAlignment.Stretch;
             Foreground = Brushes.Black;
-            if (string.Equals(node.Name,"navitem"))
+            if (string.Equals(node.Name,DxuSchema.NavItem))
             {
                 // Create a header for the node that is shown...
                 ViewHeader header = new ViewHeader()
@@ -194,7 +194,7 @@ namespace UI_Engine.SchemaV1
                 // Check if the navitem has child navitems.... If so, create a bunch of child items.
                 if (node.ChildNodes.Count > 0)
                 {
-                    IEnumerable<XmlNode> navitems = node.ChildNodes.Cast<XmlNode>().Where(xmlNode => string.Equals(xmlNode.Name,"navitem"));
+                    IEnumerable<XmlNode> navitems = node.ChildNodes.Cast<XmlNode>().Where(xmlNode => string.Equals(xmlNode.Name,DxuSchema.NavItem));
                     foreach (var navitem in navitems)
                     {
                         // Child navitems are built recursively in document order; other child
@@ -212,7 +212,7 @@ namespace UI_Engine.SchemaV1
             }
             else
             {
-                throw new InvalidXmlException(String.Format("Expected: {0} Got: {1}","navitem",node.Name));
+                throw new InvalidXmlException(String.Format("Expected: {0} Got: {1}",DxuSchema.NavItem,node.Name));
             }
         }
 
@@ -224,7 +224,7 @@ namespace UI_Engine.SchemaV1
         {
             if (node != null)
             {
-                if (string.Equals(node.Name,"node"))
+                if (string.Equals(node.Name,DxuSchema.Node))
                 {
                     Items.Add(new Node(node, _config));
                 }

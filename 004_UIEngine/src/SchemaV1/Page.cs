@@ -65,7 +65,7 @@ namespace UI_Engine.SchemaV1
 				bool nodeFlag = false;
 				foreach (var child in childrenOfView)
 				{
-					if (String.Equals(((XmlNode)child).Name, "node"))
+					if (String.Equals(((XmlNode)child).Name, DxuSchema.Node))
 					{
 						nodeFlag = true;
 						break;

@@ -145,7 +145,7 @@ namespace UI_Engine.SchemaV2
         public Node(XmlNode node, UI_Engine.Configuration config)
             : this(node.Attributes["id"].Value, config as Configuration, node)
         {
-            if (String.Equals(node.Name, "node"))
+            if (String.Equals(node.Name, DxuSchema.Node))
             {
                 var header = new ViewHeader();
                 header.Label.Text = I18N.GetLabel(node);
@@ -153,7 +153,7 @@ namespace UI_Engine.SchemaV2
                 header.HideComment();
                 this.Header = header;
                 if (node.ChildNodes.Count > 0)
-                    foreach (var xmlNode in node.ChildNodes.Cast<XmlNode>().Where(xmlNode => String.Equals(xmlNode.Name, "node")))
+                    foreach (var xmlNode in node.ChildNodes.Cast<XmlNode>().Where(xmlNode => String.Equals(xmlNode.Name, DxuSchema.Node)))
                     {
                         Items.Add(new Node(xmlNode, _config));
                     }
@@ -167,7 +167,7 @@ namespace UI_Engine.SchemaV2
             else
             {
                 // Only "node" elements are accepted here.
-                throw new InvalidXmlException(string.Format("Expected: {0} Got: {1}", "node", node.Name));
+                throw new InvalidXmlException(string.Format("Expected: {0} Got: {1}", DxuSchema.Node, node.Name));
             }
         }
         // A method for adding a node or leaf to the UI. This method works for both types of nodes, so no seperation of concerns for this method.
@@ -175,7 +175,7 @@ namespace UI_Engine.SchemaV2
         {
             if (node != null)
             {
-                if (String.Equals(node.Name, "node"))
+                if (String.Equals(node.Name, DxuSchema.Node))
                 {
                     Items.Add(new Node(node, _config));
                 }

@@ -35,7 +35,7 @@ namespace UI_Engine.SchemaV2
             this.config = config;
             // Only direct "node" children become tabs; text, comments and other element names are
             // skipped.
-            foreach (var node in nodes.Cast<XmlNode>().Where(node => String.Equals(node.Name, "node")))
+            foreach (var node in nodes.Cast<XmlNode>().Where(node => String.Equals(node.Name, DxuSchema.Node)))
             {
                 Items.Add(new NodeTabItem(node, config));
             }
