@@ -131,8 +131,7 @@ namespace UI_Engine
                 Configuration config = XmlUtility.parseXML(xml);
                 try
                 {
-                    UI.Views viewsToBeReturned = GetViews(dispatcher, config);
-                    return viewsToBeReturned;
+                    return GetViews(dispatcher, config);
                 }
                 catch (InvalidTimeZoneException ex)
                 {
@@ -200,13 +199,13 @@ namespace UI_Engine
                     string secureFileSearchTerm = "com_calnevan_surefox";
                     if (bean.RefId.Contains(uiSearchterm))
                     {
-                        string str3 = bean.RefId.Replace("com_calnevan_surelock:", " SureLock_Settings:");
+                        string settingName = bean.RefId.Replace("com_calnevan_surelock:", " SureLock_Settings:");
                         ConfigChangeTrace configTrace;
                         if (bean.ParamType == ParamType.SHA512PasswordParam)
                         {
                             configTrace = new ConfigChangeTrace()
                             {
-                                Name = str3 + " > " + bean.Param.Label,
+                                Name = settingName + " > " + bean.Param.Label,
                                 NewValue = bean.Value.ToString(),
                                 OldValue = "****"
                             };
@@ -215,7 +214,7 @@ namespace UI_Engine
                         {
                             configTrace = new ConfigChangeTrace()
                             {
-                                Name = str3 + " > " + bean.Param.Label,
+                                Name = settingName + " > " + bean.Param.Label,
                                 NewValue = bean.Value.ToString(),
                                 OldValue = bean.OriginalValue.ToString()
                             };
@@ -224,13 +223,13 @@ namespace UI_Engine
                     }
                     else if (bean.RefId.Contains(secureFileSearchTerm))
                     {
-                        string str4 = bean.RefId.Replace("com_calnevan_surefox:", " SureFox_Settings:");
+                        string settingName = bean.RefId.Replace("com_calnevan_surefox:", " SureFox_Settings:");
                         ConfigChangeTrace configTrace;
                         if (bean.ParamType == ParamType.SHA512PasswordParam)
                         {
                             configTrace = new ConfigChangeTrace()
                             {
-                                Name = str4 + " > " + bean.Param.Label,
+                                Name = settingName + " > " + bean.Param.Label,
                                 NewValue = bean.Value.ToString(),
                                 OldValue = "****" // Do not Expose the secret
                             };
@@ -239,7 +238,7 @@ namespace UI_Engine
                         {
                             configTrace = new ConfigChangeTrace()
                             {
-                                Name = str4 + " > " + bean.Param.Label,
+                                Name = settingName + " > " + bean.Param.Label,
                                 NewValue = bean.Value.ToString(),
                                 OldValue = bean.OriginalValue.ToString()
                             };
@@ -611,24 +610,24 @@ namespace UI_Engine
         {
             switch (paramName)
             {
-                case "integerParam":
-                    return "integer";
-                case "boolParam":
-                    return "bool";
-                case "stringParam":
-                    return "string";
-                case "enumsParam":
-                    return "enums";
-                case "unicodeParam":
-                    return "unicode";
-                case "binHexParam":
-                    return "binHex";
-                case "arrayParam":
-                    return "array";
-                case "pwd2Param":
-                    return "pwd2";
-                case "SHA512PasswordParam":
-                    return "SHA512PasswordValue";
+                case DxuSchema.IntegerParam:
+                    return DxuSchema.Integer;
+                case DxuSchema.BoolParam:
+                    return DxuSchema.Bool;
+                case DxuSchema.StringParam:
+                    return DxuSchema.String;
+                case DxuSchema.EnumsParam:
+                    return DxuSchema.Enums;
+                case DxuSchema.UnicodeParam:
+                    return DxuSchema.Unicode;
+                case DxuSchema.BinHexParam:
+                    return DxuSchema.BinHex;
+                case DxuSchema.ArrayParam:
+                    return DxuSchema.Array;
+                case DxuSchema.Pwd2Param:
+                    return DxuSchema.Pwd2;
+                case DxuSchema.SHA512PasswordParam:
+                    return DxuSchema.SHA512PasswordValue;
                 default:
                     // The other version 1 names drop their ending, e.g. uriParam gives uri.
                     return paramName.EndsWith("Param") ? paramName.Substring(0, paramName.Length - 5) : paramName;

@@ -42,15 +42,15 @@ namespace UI_Engine.SchemaV2
                 if ((attribute = paramNode.Attributes["min"])!=null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
                     // Parsed with the invariant culture: the schema writes a dot decimal point.
-                    _min = new decimal?(decimal.Parse(attribute.Value, CultureInfo.InvariantCulture));
+                    _min = decimal.Parse(attribute.Value, CultureInfo.InvariantCulture);
                 } 
                 if ((attribute = paramNode.Attributes["max"]) != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    _max = new decimal?(decimal.Parse(attribute.Value, CultureInfo.InvariantCulture));
+                    _max = decimal.Parse(attribute.Value, CultureInfo.InvariantCulture);
                 }
                 if ((attribute = paramNode.Attributes["maxLength"]) != null && !string.IsNullOrWhiteSpace(attribute.Value))
                 {
-                    this.MaxLength =  new int?(int.Parse(attribute.Value));
+                    this.MaxLength = int.Parse(attribute.Value);
                 }
                 // Date and time types get a default format; Base64 keeps any inherited format when
                 // none is given; all other types clear it.
@@ -58,7 +58,7 @@ namespace UI_Engine.SchemaV2
                 {
                     attribute = paramNode.Attributes["format"];
                     if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
-                        Format = "yyyy-MM-dd";
+                        Format = AppConsts.DEFAULT_DATE_FORMAT;
                     else
                         this.Format = attribute.Value;
                 }
@@ -66,7 +66,7 @@ namespace UI_Engine.SchemaV2
                 {
                     attribute = paramNode.Attributes["format"];
                     if (attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
-                        Format = "hh:mm:ss tt";
+                        Format = AppConsts.DEFAULT_TIME_FORMAT;
                     else
                         this.Format = attribute.Value;
                 }
@@ -74,7 +74,7 @@ namespace UI_Engine.SchemaV2
                 {
                     attribute = paramNode.Attributes["format"];
                     if(attribute == null || string.IsNullOrWhiteSpace(attribute.Value))
-                        Format = "yyyy-MM-dd hh:mm:ss tt";
+                        Format = AppConsts.DEFAULT_DATETIME_FORMAT;
                     else
                         this.Format = attribute.Value;
                 }
@@ -100,8 +100,7 @@ namespace UI_Engine.SchemaV2
                     // A union param needs a "ref" to a known id and a first child with a "value"
                     // attribute, otherwise this throws.
                     unionCommonsNode = config.Ids[paramNode.Attributes["ref"].Value];
-                    XmlNode value;
-                    Value = (value = paramNode.FirstChild).Attributes["value"].Value;
+                    Value = paramNode.FirstChild.Attributes["value"].Value;
                     foreach (XmlNode commonNode in unionCommonsNode.ChildNodes)
                     {
                         if (commonNode.NodeType == XmlNodeType.Element && commonNode.Attributes != null)
@@ -168,7 +167,7 @@ namespace UI_Engine.SchemaV2
                         {
                             switch (child.Name)
                             {
-                                case "enums":
+                                case DxuSchema.Enums:
                                     var dxuEnum = config.Search.DxuEnumFromId(child.Attributes["ref"].Value);
                                     if (dxuEnum != null)
                                     {
@@ -190,7 +189,7 @@ namespace UI_Engine.SchemaV2
                             {
                                 switch (variantNode.Name)
                                 {
-                                    case "enums":
+                                    case DxuSchema.Enums:
                                         var dxuEnum = config.Search.DxuEnumFromId(variantNode.Attributes["ref"].Value);
                                         // Unlike the plain case, a missing enum here throws.
                                         newRowValues.Add(child.Attributes["id"].Value, new UnionObject(variant.Value, new EnumValue(dxuEnum.GetValueLabel(long.Parse(variantValue.Value)), long.Parse(variantValue.Value))));
