@@ -3,7 +3,7 @@ using UI_Engine.UI;
 namespace UI_Engine.CustomControls
 {
     /// <summary>
-    /// Interaction logic for Header.xaml
+    /// Interaction logic for ViewHeader.xaml
     /// </summary>
     public partial class ViewHeader 
     {
