@@ -12,11 +12,11 @@ namespace UI_Engine.CustomControls
         /// <summary>
         /// Keeps the configuration passed at construction for use by the control.
         /// </summary>
-        protected readonly Configuration au;
+        protected readonly Configuration configuration;
         public Accordion(Configuration config)
         {
             InitializeComponent();
-            au = config;
+            configuration = config;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace UI_Engine.CustomControls
     /// </summary>
     internal abstract partial class DxuTable : UserControl
     {
-        protected readonly Configuration av;
+        protected readonly Configuration configuration;
         ExpandoObject editedObject;
 
         internal abstract XmlNode TableNode { get; }
@@ -27,7 +27,7 @@ namespace UI_Engine.CustomControls
             this.Margin = new System.Windows.Thickness(3);
             this.Padding = new System.Windows.Thickness(3);
             
-            av = config;
+            configuration = config;
             this.TableGrid.Width = 700;
             CheckButtons();
         }
@@ -39,7 +39,7 @@ namespace UI_Engine.CustomControls
 
             AddEditWindow window = new AddEditWindow();
             window.Owner = Search.ParentWindow(this);
-            window.Config = av;
+            window.Config = configuration;
             window.Type = AddEditType.Add;
 
             window.Values.Clear();
@@ -57,7 +57,7 @@ namespace UI_Engine.CustomControls
                         {
                             // Default values for new rows come from the param's NewSetValues. They
                             // are cloned where possible so the dialog never edits the shared bean.
-                            var bean = av.ConstructBean(key, param.NewSetValues[key]);
+                            var bean = configuration.ConstructBean(key, param.NewSetValues[key]);
                             var cloneBean = bean as ICloneable;
 
                             if (bean != null)
@@ -150,7 +150,7 @@ namespace UI_Engine.CustomControls
         /// </summary>
         private void UpdateDependentEnum(Param param, ArrayItem newItem, ArrayItem oldItem = null)
         {
-            var dxuEnum = av.Search.DxuEnumFromId(param.EnumEqual);
+            var dxuEnum = configuration.Search.DxuEnumFromId(param.EnumEqual);
 
             if (dxuEnum != null && newItem != null)
             {
@@ -193,7 +193,7 @@ namespace UI_Engine.CustomControls
                         AddEditWindow window = new AddEditWindow();
                         window.Owner = Search.ParentWindow(this);
                         window.TableNode = this.TableNode;
-                        window.Config = av;
+                        window.Config = configuration;
                         window.Type = AddEditType.Edit;
 
                         var val = ArrayItem.fromDynamicObject(editedObject);
@@ -256,7 +256,7 @@ namespace UI_Engine.CustomControls
 
                                 if (element.Param.EnumEqual != null)
                                 {
-                                    var enumObject = av.Search.DxuEnumFromId(element.Param.EnumEqual);
+                                    var enumObject = configuration.Search.DxuEnumFromId(element.Param.EnumEqual);
                                     if (enumObject != null)
                                     {
                                         foreach (var value in items)
