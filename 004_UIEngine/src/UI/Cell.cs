@@ -23,7 +23,7 @@ namespace UI_Engine.UI
         readonly string _label;
         object _value;
         readonly Configuration _config;
-        readonly XmlNode _treeNode;
+        readonly XmlNode _tableNode;
         ExpandoObject editedObject = null;
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace UI_Engine.UI
         internal Cell(string Ref, XmlNode node, XmlNode tableNode, Configuration config)
             : this(node.Attributes["label"].Value, Convert.ToInt32(node.Attributes["row"].Value), Convert.ToInt32(node.Attributes["column"].Value), node.Attributes["value"].Value)
         {
-            _treeNode = tableNode;
+            _tableNode = tableNode;
             this.Ref = Ref;
             _config = config;
             // The transparent rectangle draws the border and gives the whole cell area hit-testing
@@ -216,7 +216,7 @@ namespace UI_Engine.UI
         {
             get
             {
-                return _treeNode;
+                return _tableNode;
             }
         }
         public Configuration Config { get { return _config; } }

@@ -24,7 +24,7 @@ namespace UI_Engine.UI
         /// Assigned only after the chained constructor returns, so it is still null while the
         /// private constructor and bindValue run.
         /// </summary>
-        private readonly XmlNode _treeNode;
+        private readonly XmlNode _tableNode;
 
         #region Implementation Fields
         public DxuId DxuId { get; private set; }
@@ -95,7 +95,7 @@ namespace UI_Engine.UI
          */
         internal TableElement(XmlNode node, Configuration config) : this(node.Attributes["ref"].Value,config)
         {
-            _treeNode = node;
+            _tableNode = node;
             // Replaces the label set by the private constructor. "Default Label" is the fallback
             // text.
             _label = Config.I18N.GetLabel(DxuId.Id, "Default Label");
@@ -229,7 +229,7 @@ namespace UI_Engine.UI
         }
         #endregion
 
-        internal override XmlNode TableNode { get { return _treeNode; } }
+        internal override XmlNode TableNode { get { return _tableNode; } }
 
         #region Implementations from BranchElement;
         public Param Param { get { return Bean != null ? Bean.Param : null; } }
