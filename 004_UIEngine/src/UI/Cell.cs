@@ -50,10 +50,10 @@ namespace UI_Engine.UI
                 {
                     return;
                 }
-                Bean var = Config.Values[Ref];
-                if (var.ParamType == ParamType.ArrayParam)
+                Bean refBean = Config.Values[Ref];
+                if (refBean.ParamType == ParamType.ArrayParam)
                 {
-                    ArrayElement elements = var.Value as ArrayElement;
+                    ArrayElement elements = refBean.Value as ArrayElement;
                     if (elements != null)
                     {
                         // Picks the first array item holding any ObservableGroupedInteger whose
@@ -74,8 +74,8 @@ namespace UI_Engine.UI
                             editedObject = element.ToDynamicObject(Config);
                             window.Type = AddEditType.Edit;
                             window.Values.Clear();
-                            foreach (Bean childvar in element)
-                                window.Values.Add(childvar.RefId, childvar);
+                            foreach (Bean childBean in element)
+                                window.Values.Add(childBean.RefId, childBean);
                         }
                         else
                         {
