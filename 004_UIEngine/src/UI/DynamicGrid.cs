@@ -18,12 +18,12 @@ namespace UI_Engine.UI
         #region Constructors
 
         /// <summary>
-        /// The second argument sets column width, though it is named for height.
+        /// The first argument makes new rows auto height, the second new columns auto width.
         /// </summary>
-        internal DynamicGrid(bool autoRowHeight, bool autoColumnHeight)
+        internal DynamicGrid(bool autoRowHeight, bool autoColumnWidth)
         {
             AutoRowHeight = autoRowHeight;
-            AutoColumnWidth = autoColumnHeight;
+            AutoColumnWidth = autoColumnWidth;
             this.ContextMenu = null;
             this.Margin = new Thickness(3);
         }
