@@ -67,8 +67,8 @@ namespace UI_Engine.CustomControls
                         // Builds one filter entry per installed image encoder, then a final entry
                         // that joins all their extensions with ';'.
                         var ices = ImageCodecInfo.GetImageEncoders();
+                        string separator = string.Empty;
                         string filter = string.Empty;
-                        string count = string.Empty;
                         var extensionsList = new List<string>();
 
                         foreach (var ice in ices)
@@ -78,13 +78,13 @@ namespace UI_Engine.CustomControls
                             string description = ice.CodecName.Substring(8).Replace("Codec", "Files").Trim();
                             // The separator is empty before the first entry and '|' after it, so
                             // the result never starts with '|'.
-                            count = string.Format("{0}{1}{2} ({3})|{3}", count, filter, description, ice.FilenameExtension);
+                            filter = string.Format("{0}{1}{2} ({3})|{3}", filter, separator, description, ice.FilenameExtension);
                             extensionsList.Add(ice.FilenameExtension);
-                            filter = "|";
+                            separator = "|";
                         }
 
-                        count = string.Format("{0}{1}{2} ({3})|{3}", count, filter, "All Image Files", string.Join(";", extensionsList.ToArray()));
-                        return count;
+                        filter = string.Format("{0}{1}{2} ({3})|{3}", filter, separator, "All Image Files", string.Join(";", extensionsList.ToArray()));
+                        return filter;
                     default:
                         return "All|*.*";
                 }
