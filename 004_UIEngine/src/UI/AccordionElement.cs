@@ -75,16 +75,16 @@ namespace UI_Engine.UI
                     {
                         throw new InvalidXmlException(string.Format("Param not found: {0}", param.Ref));
                     }
-                    GroupedObject obj = new GroupedObject(param.Id, null);
+                    GroupedObject tag = new GroupedObject(param.Id, null);
                     ComboGroupItem item = new ComboGroupItem()
                     {
                         Name = param.Label,
-                        Tag = obj
+                        Tag = tag
                     };
 
                     // hasSelection is readonly but assignable here because this is the
                     // constructor; it stays fixed after construction.
-                    if (!hasSelection && string.Equals(_value.Value.VarientRef, obj.VarientRef))
+                    if (!hasSelection && string.Equals(_value.Value.VarientRef, tag.VarientRef))
                     {
                         item.IsSelected = true;
                         hasSelection = true;

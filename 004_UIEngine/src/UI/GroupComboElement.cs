@@ -120,21 +120,21 @@ namespace UI_Engine.UI
                     // looked up again by id, while other schemas use the param object as it is.
                     foreach (Param parameter in union.paramElements)
                     {
-                        Param light;
+                        Param memberParam;
                         if (union is SchemaV1.DxuUnion)
                         {
-                            light = Config.Search.ParamFromId(parameter.Id);
+                            memberParam = Config.Search.ParamFromId(parameter.Id);
                         }
                         else
                         {
-                            light = parameter;
+                            memberParam = parameter;
                         }
 
-                        if (light == null)
+                        if (memberParam == null)
                         {
                             throw new InvalidXmlException(string.Format("Param not found: {0}", parameter.Ref));
                         }
-                        GroupedObject tag = new GroupedObject(parameter.Id, light);
+                        GroupedObject tag = new GroupedObject(parameter.Id, memberParam);
                         ComboGroupItem comboitem = new ComboGroupItem() { Name = parameter.Label, Tag = tag };
                         Items.Add(comboitem);
 

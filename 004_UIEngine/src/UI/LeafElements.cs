@@ -312,9 +312,9 @@ namespace UI_Engine.UI
                         {
                             // Rule source elements are kept enabled, so the user can still undo
                             // the condition that disabled everything else.
-                            foreach (string srs in node.Source)
+                            foreach (string ruleSource in node.Source)
                             {
-                                if (srs.Equals(element.DxuId.Id)) { haveSource = true; }
+                                if (ruleSource.Equals(element.DxuId.Id)) { haveSource = true; }
                             }
 
                             if (element != null && !haveSource) { item.IsEnabled = !result; }
@@ -538,9 +538,9 @@ namespace UI_Engine.UI
 
        internal IDxuElement FindElementById(string id)
         {
-            foreach (UIElement uieleme in Children)
+            foreach (UIElement child in Children)
             {
-                IDxuElement element = uieleme as IDxuElement;
+                IDxuElement element = child as IDxuElement;
                 // Labels share their editor's id, so they are excluded to make sure the editor is
                 // returned.
                 if (element != null && string.Equals(element.DxuId.Id, id) && !(element is JustLabel))

@@ -55,10 +55,10 @@ namespace UI_Engine.UI
                 foreach (XmlNode subnode in nodeNodes)
                 {
                     // The schema builds each node; a null node is skipped.
-                    Node Node = config.schema.GetNode(subnode,config);
-                    if (Node != null)
+                    Node node = config.schema.GetNode(subnode,config);
+                    if (node != null)
                     {
-                        AddNode(Node);
+                        AddNode(node);
                     }
                 }
             }

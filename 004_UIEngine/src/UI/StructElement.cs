@@ -59,8 +59,8 @@ namespace UI_Engine.UI
             }
             else
             {
-                Param p = Config.Search.ParamFromId(reference);
-                _value = new ArrayContainer(new ObservableArray(p, null, null, p.UniqueRefs));
+                Param param = Config.Search.ParamFromId(reference);
+                _value = new ArrayContainer(new ObservableArray(param, null, null, param.UniqueRefs));
             }
         }
         /// <summary>
@@ -128,17 +128,17 @@ namespace UI_Engine.UI
             {
                 return;
             }
-            foreach (UIElement children in _collection)
+            foreach (UIElement child in _collection)
             {
                 // Frames are searched recursively; a frame can also match the leaf branches below
                 // if it is itself a leaf.
-                if (children is FrameElement && (children as FrameElement).Grid.Children.Count != 0)
+                if (child is FrameElement && (child as FrameElement).Grid.Children.Count != 0)
                 {
-                    LoadValues((children as FrameElement).Grid.Children, Values);
+                    LoadValues((child as FrameElement).Grid.Children, Values);
                 }
-                if (children is AccordionElement)
+                if (child is AccordionElement)
                 {
-                    AccordionElement tempChild = children as AccordionElement;
+                    AccordionElement tempChild = child as AccordionElement;
                     if (Values.ContainsKey(tempChild.DxuId.Id))
                     {
                         Bean tempBean = Values[tempChild.DxuId.Id];
@@ -162,14 +162,14 @@ namespace UI_Engine.UI
                     // holds the fields of the selected variant.
                     LoadValues((tempChild.viewGrid.Children[0] as LeafElements).Children, Values);
                 }
-                if (children is ILeafElement && Values.ContainsKey((children as ILeafElement).DxuId.Id))
+                if (child is ILeafElement && Values.ContainsKey((child as ILeafElement).DxuId.Id))
                 {
-                    (children as ILeafElement).Bean.Value = Values[(children as ILeafElement).DxuId.Id].Value;
+                    (child as ILeafElement).Bean.Value = Values[(child as ILeafElement).DxuId.Id].Value;
                     // The child's own bean replaces the dictionary entry, so the array written
                     // back shares beans with the editors.
-                    Values[(children as ILeafElement).DxuId.Id] = (children as ILeafElement).Bean;
+                    Values[(child as ILeafElement).DxuId.Id] = (child as ILeafElement).Bean;
                 }
-                else if (children is ILeafElement)
+                else if (child is ILeafElement)
                 {
                     // A leaf with no direct entry is looked up inside union parameters; the first
                     // match wins.
@@ -190,10 +190,10 @@ namespace UI_Engine.UI
                             }
                             if (list != null)
                             {
-                                Bean uBean = list.Where(x => x.RefId.Equals((children as ILeafElement).DxuId.Id)).FirstOrDefault();
+                                Bean uBean = list.Where(x => x.RefId.Equals((child as ILeafElement).DxuId.Id)).FirstOrDefault();
                                 if (uBean != null)
                                 {
-                                    (children as ILeafElement).Bean.Value = uBean.Value;
+                                    (child as ILeafElement).Bean.Value = uBean.Value;
                                     break;
                                 }
                             }
