@@ -219,23 +219,23 @@ namespace UI_Engine.CustomControls
 
                     var innerCol = accord.accords[combo.Tag.VarientRef].Children;
 
-                    ArrayItem gp = new ArrayItem();
+                    ArrayItem groupBeans = new ArrayItem();
 
-                    foreach (var _u in innerCol)
+                    foreach (var child in innerCol)
                     {
-                        var inner = _u as ILeafElement;
+                        var inner = child as ILeafElement;
 
                         if (inner != null && inner.Bean != null)
                         {
-                            gp.Add(inner.Bean);
+                            groupBeans.Add(inner.Bean);
                         }
                     }
 
-                    if (gp.Count != 0)
+                    if (groupBeans.Count != 0)
                     {
                         // Keeps the existing VarientRef and replaces the payload with the beans of
                         // the visible group. This assumes the accordion is also an ILeafElement.
-                        leaf.Bean.Value = new GroupedObject((leaf.Bean.Value as GroupedObject).VarientRef, gp);
+                        leaf.Bean.Value = new GroupedObject((leaf.Bean.Value as GroupedObject).VarientRef, groupBeans);
                     }
                     else
                     {
