@@ -45,8 +45,7 @@ namespace UI_Engine.UI
                 {
                     throw new InvalidXmlException("unresolvable reference: " + reference);
                 }
-                Bean val = new ObservableBoolean(param, Utility.ParseBool(param.Value));
-                _value = new BooleanContainer(val);
+                _value = new BooleanContainer(new ObservableBoolean(param, Utility.ParseBool(param.Value)));
             }
             _label = _config.I18N.GetLabel(reference, Param.Label);
             bindValue();

@@ -579,10 +579,7 @@ namespace UI_Engine.UI
 
             if (element is FrameworkElement)
             {
-               ILeafContainer c= GetLeafContainer(((FrameworkElement)element).Parent);
-                
-
-                return c;
+                return GetLeafContainer(((FrameworkElement)element).Parent);
             }
 
             return null;

@@ -97,7 +97,7 @@ namespace UI_Engine.UI
                 // state.
                 Config.ChangesHistory.AddToUndoStack(new Changeset(this, _value.Bean.Value));
                 // An indeterminate (null) check state is stored as false.
-                _value.Value = (bool)(CheckBoxElement.IsChecked.HasValue && CheckBoxElement.IsChecked == true);
+                _value.Value = CheckBoxElement.IsChecked.HasValue && CheckBoxElement.IsChecked == true;
             }
         }
         #endregion
