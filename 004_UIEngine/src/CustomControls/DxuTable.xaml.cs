@@ -28,7 +28,7 @@ namespace UI_Engine.CustomControls
             this.Padding = new System.Windows.Thickness(3);
             
             configuration = config;
-            this.TableGrid.Width = 700;
+            this.TableGrid.Width = AppConsts.GRID_WIDTH;
             CheckButtons();
         }
 

@@ -108,11 +108,11 @@ namespace UI_Engine.CustomControls
                 FileInfo file = new FileInfo(openFileDialog.FileName);
                 if (file != null && file.Exists)
                 {
-                    // 64 << 20 is 67,108,864 bytes (64 MiB); larger files are rejected before
-                    // being read into memory.
-                    if (file.Length > 64 << 20)
+                    // MAX_FILE_SIZE_IN_BYTES is 67,108,864 bytes (64 MiB); larger files are
+                    // rejected before being read into memory.
+                    if (file.Length > AppConsts.MAX_FILE_SIZE_IN_BYTES)
                     {
-                        MessageBox.Show("File Cannot be more than " + (64 << 20) + " bytes");
+                        MessageBox.Show("File Cannot be more than " + AppConsts.MAX_FILE_SIZE_IN_BYTES + " bytes");
                         return;
                     }
 

@@ -36,8 +36,8 @@ namespace UI_Engine.UI
         {
             this.DxuId = new DxuId(reference, true);
             _config = config;
-            this.MinWidth = 256;
-            this.MaxWidth = 512;
+            this.MinWidth = AppConsts.EDIT_MIN_WIDTH;
+            this.MaxWidth = AppConsts.EDIT_MAX_WIDTH;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             Margin = new Thickness(5);
             this.Padding = new Thickness(0);

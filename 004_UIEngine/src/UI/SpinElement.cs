@@ -64,8 +64,8 @@ namespace UI_Engine.UI
             MaxValue = Convert.ToDecimal(Param.Max);
             MinValue = Convert.ToDecimal(Param.Min);
             // Width is kept between 128 and 256 pixels, whatever the layout offers.
-            MinWidth = 128;
-            MaxWidth = 256;
+            MinWidth = AppConsts.SPIN_MIN_WIDTH;
+            MaxWidth = AppConsts.SPIN_MAX_WIDTH;
 
             // Assigning increment/decrement value
             if (step == null || string.IsNullOrWhiteSpace(step.Value))

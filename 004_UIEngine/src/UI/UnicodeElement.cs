@@ -36,8 +36,8 @@ namespace UI_Engine.UI
             this.DxuId = new DxuId(reference, true);
             _config = config;
             // Width stays between 256 and 512 pixels.
-            this.MinWidth = 256;
-            this.MaxWidth = 512;
+            this.MinWidth = AppConsts.EDIT_MIN_WIDTH;
+            this.MaxWidth = AppConsts.EDIT_MAX_WIDTH;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             CheckRules = true;
             // Stored values are cast to ObservableString; a missing value starts empty.
