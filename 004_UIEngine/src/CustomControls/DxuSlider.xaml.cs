@@ -108,8 +108,8 @@ namespace UI_Engine.CustomControls
         public DxuSlider()
         {
             InitializeComponent();
-            Margin = new Thickness(5);
-            Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
         }
 
         private void adjustTickFrequency()

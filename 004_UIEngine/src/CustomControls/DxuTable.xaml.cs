@@ -24,8 +24,8 @@ namespace UI_Engine.CustomControls
         {
             this.InitializeComponent();
 
-            this.Margin = new System.Windows.Thickness(3);
-            this.Padding = new System.Windows.Thickness(3);
+            this.Margin = new System.Windows.Thickness(AppConsts.GROUP_MARGIN);
+            this.Padding = new System.Windows.Thickness(AppConsts.GROUP_PADDING);
             
             configuration = config;
             this.TableGrid.Width = AppConsts.GRID_WIDTH;

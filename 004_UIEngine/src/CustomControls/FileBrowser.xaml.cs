@@ -95,8 +95,8 @@ namespace UI_Engine.CustomControls
         {
             Type = FileType.BINARY;
             InitializeComponent();
-            Margin = new Thickness(5);
-            Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
         }
 
         void Browse_Click(object sender, RoutedEventArgs e)

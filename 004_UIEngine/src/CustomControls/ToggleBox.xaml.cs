@@ -12,8 +12,8 @@ namespace UI_Engine.CustomControls
         {
             // Applies the same 5-pixel margin and zero padding used by the other editors.
             InitializeComponent();
-            Margin = new Thickness(5);
-            Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
         }
     }
 }

@@ -43,8 +43,8 @@ namespace UI_Engine.UI
 
             _config = config;
             VerticalAlignment = VerticalAlignment.Center;
-            this.Margin = new Thickness(5d);
-            this.Padding = new Thickness(0d);
+            this.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             this.CheckRules = true;
 
             unionParam = _config.Search.DxuUnionFromId(reference);
@@ -110,10 +110,10 @@ namespace UI_Engine.UI
 
         private void InitSpecialCharacters()
         {
-            specialCharText.Margin = new Thickness(5d);
-            specialCharText.Padding = new Thickness(0d);
-            specialCharCombo.Margin = new Thickness(5d);
-            specialCharCombo.Padding = new Thickness(0d);
+            specialCharText.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            specialCharText.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
+            specialCharCombo.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            specialCharCombo.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             specialCharCombo.DisplayMemberPath = "Label";
             specialCharCombo.SelectedValuePath = "Value";
             specialCharCombo.ItemsSource = SpecialCharacter.getSpecialCharacters();

@@ -29,8 +29,8 @@ namespace UI_Engine.UI
             _config = config;
             this.DxuId = new DxuId(reference, true);
             VerticalAlignment = VerticalAlignment.Center;
-            this.Margin = new Thickness(5d);
-            this.Padding = new Thickness(0d);
+            this.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             this.CheckRules = true;
             if (_config.Values.ContainsKey(DxuId.Id))
             {

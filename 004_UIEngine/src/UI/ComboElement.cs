@@ -33,8 +33,8 @@ namespace UI_Engine.UI
             this.DxuId = new DxuId(reference, true);
             _config = config;
             this.VerticalAlignment = VerticalAlignment.Center;
-            this.Margin = new Thickness(5d);
-            this.Padding = new Thickness(3d);
+            this.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.COMBO_INDIVIDUAL_PADDING);
             this.CheckRules = true;
             if (_config.Values.ContainsKey(DxuId.Id))
             {

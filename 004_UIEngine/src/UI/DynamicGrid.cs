@@ -25,7 +25,7 @@ namespace UI_Engine.UI
             AutoRowHeight = autoRowHeight;
             AutoColumnWidth = autoColumnWidth;
             this.ContextMenu = null;
-            this.Margin = new Thickness(3);
+            this.Margin = new Thickness(AppConsts.GROUP_MARGIN);
         }
         public DynamicGrid() : this(true, true)
         {

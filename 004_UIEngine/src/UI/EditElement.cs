@@ -39,8 +39,8 @@ namespace UI_Engine.UI
             this.MinWidth = AppConsts.EDIT_MIN_WIDTH;
             this.MaxWidth = AppConsts.EDIT_MAX_WIDTH;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            Margin = new Thickness(5);
-            this.Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             CheckRules = true;
             // Stored values are cast to ObservableString; a missing value starts empty.
             if (_config.Values.ContainsKey(this.DxuId.Id))

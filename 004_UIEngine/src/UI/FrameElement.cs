@@ -25,8 +25,8 @@ namespace UI_Engine.UI
             _config = config;
             VerticalAlignment = VerticalAlignment.Center;
 
-            Margin = new Thickness(3);
-            Padding = new Thickness(3);
+            Margin = new Thickness(AppConsts.GROUP_MARGIN);
+            Padding = new Thickness(AppConsts.GROUP_PADDING);
 
             // Tooltips are applied on Loaded rather than in the constructor, so the note is read
             // once the element joins the visual tree.

@@ -32,8 +32,8 @@ namespace UI_Engine.UI
             DxuId = new DxuId(reference, true);
             _config = config;
             VerticalAlignment = VerticalAlignment.Center;
-            Margin = new Thickness(5);
-            Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             
 
             CheckRules = true;

@@ -27,8 +27,8 @@ namespace UI_Engine.UI
             Text = _config.I18N.GetLabel(reference, reference);
             VerticalAlignment = VerticalAlignment.Center;
             Loaded += JustLabel_Loaded;
-            Margin = new Thickness(5);
-            Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
 
             // Labels whose reference is in the referenced observable boolean list are collapsed,
             // which hides their text.

@@ -29,8 +29,8 @@ namespace UI_Engine.UI
             int row = NextRow;
             Config = config;
             TreeView = new TreeView();
-            TreeView.Padding = new Thickness(3);
-            TreeView.Margin = new Thickness(3);
+            TreeView.Padding = new Thickness(AppConsts.GROUP_PADDING);
+            TreeView.Margin = new Thickness(AppConsts.GROUP_MARGIN);
 
             TreeView.SetValue(Grid.RowProperty, row);                // Here we set the row for the control
             TreeView.SetValue(Grid.ColumnProperty, 0);
@@ -44,7 +44,7 @@ namespace UI_Engine.UI
             Children.Add(TreeViewScrollViewer);
 
             TreeView.Loaded += TreeView_Loaded;
-            Margin = new Thickness(3);
+            Margin = new Thickness(AppConsts.GROUP_MARGIN);
         }
 
         internal Nodes(XmlNodeList nodeNodes, Configuration config)

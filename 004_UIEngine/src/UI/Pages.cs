@@ -18,8 +18,8 @@ namespace UI_Engine.UI
 
             ContextMenu = null;
 
-            Margin = new System.Windows.Thickness(3);
-            Padding = new System.Windows.Thickness(3);
+            Margin = new System.Windows.Thickness(AppConsts.GROUP_MARGIN);
+            Padding = new System.Windows.Thickness(AppConsts.GROUP_PADDING);
         }
         public Pages(XmlNodeList pageNodes, Configuration config)
             : this()

@@ -38,7 +38,7 @@ namespace UI_Engine.UI
 
             // These lines set inherited UI properties from eventual Parent.
             this.VerticalAlignment = VerticalAlignment.Center;
-            this.Margin = new Thickness(5);
+            this.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
 
             // When the element and its parent are loaded in memory.
             CheckRules = true;

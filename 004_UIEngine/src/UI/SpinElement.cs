@@ -37,8 +37,8 @@ namespace UI_Engine.UI
             // These lines set inherited UI properties from eventual Parent.
             this.VerticalAlignment = VerticalAlignment.Center;
             this.HorizontalAlignment = HorizontalAlignment.Left;
-            this.Margin = new Thickness(5);
-            this.Padding = new Thickness(0);
+            this.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
 
             // When the element and its parent are loaded in memory.
             CheckRules = true;

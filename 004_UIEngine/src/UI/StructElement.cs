@@ -47,8 +47,8 @@ namespace UI_Engine.UI
             this.DxuId = new DxuId(reference, true);
             _config = config;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            Margin = new Thickness(3);
-            this.Padding = new Thickness(3);
+            Margin = new Thickness(AppConsts.GROUP_MARGIN);
+            this.Padding = new Thickness(AppConsts.GROUP_PADDING);
             CheckRules = true;
 
             // Stored values are cast to ObservableArray, so a value kept under this id must be of

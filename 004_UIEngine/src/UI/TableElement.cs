@@ -44,8 +44,8 @@ namespace UI_Engine.UI
 
             // These lines set inherited UI properties from eventual Parent.
             this.VerticalAlignment = VerticalAlignment.Center;
-            this.Margin = new Thickness(3);
-            this.Padding = new Thickness(3);
+            this.Margin = new Thickness(AppConsts.GROUP_MARGIN);
+            this.Padding = new Thickness(AppConsts.GROUP_PADDING);
 
             // When the element and its parent are loaded in memory.
             CheckRules = true;

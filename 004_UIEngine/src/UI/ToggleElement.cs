@@ -39,8 +39,8 @@ namespace UI_Engine.UI
             _config = config;
             this.DxuId = new DxuId(reference, true);
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            Margin = new Thickness(5);
-            this.Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             CheckRules = true;
             // Stored values are cast to ObservableBoolean; a missing value starts as false.
             if (_config.Values.ContainsKey(this.DxuId.Id))

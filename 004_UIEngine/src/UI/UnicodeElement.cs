@@ -87,14 +87,14 @@ namespace UI_Engine.UI
         }
         private void InitTextBox()
         {
-            textBox.Margin = new Thickness(5);
+            textBox.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
             textBox.Padding = new Thickness(2);
 
         }
         private void InitSpecialCharacters()
         {
-            comboBox.Margin = new Thickness(0);
-            comboBox.Padding = new Thickness(3);
+            comboBox.Margin = new Thickness(AppConsts.COMBO_INDIVIDUAL_MARGIN);
+            comboBox.Padding = new Thickness(AppConsts.COMBO_INDIVIDUAL_PADDING);
             comboBox.Height = 22;
             comboBox.DisplayMemberPath = "Label";
             comboBox.SelectedValuePath = "Value";

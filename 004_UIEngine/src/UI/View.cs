@@ -35,8 +35,8 @@ namespace UI_Engine.UI
             this.Loaded += View_Loaded;
 
             // Some resetting is needed.
-            this.Margin = new Thickness(0);
-            this.Padding = new Thickness(5);
+            this.Margin = new Thickness(AppConsts.ROOT_MARGIN);
+            this.Padding = new Thickness(AppConsts.ROOT_PADDING);
 
         }
         #endregion

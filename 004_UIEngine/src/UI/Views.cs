@@ -28,8 +28,8 @@ namespace UI_Engine.UI
             this.VerticalAlignment = VerticalAlignment.Stretch;
             // No menu on the tab control itself; menus come from each tab's header grid.
             this.ContextMenu = null;
-            this.Margin = new Thickness(3);
-            this.Padding = new Thickness(3);
+            this.Margin = new Thickness(AppConsts.GROUP_MARGIN);
+            this.Padding = new Thickness(AppConsts.GROUP_PADDING);
         }
         /**
          * After the template is applied, the current default Foreground color is stored
