@@ -174,13 +174,13 @@ namespace UI_Engine.UI
             {
                 OnValueChanged(_value.Value, true);
                 _value.RegisterListener(this);
-                SelectionChanged += ComboElement_SelectionChanged;
+                SelectionChanged += GroupComboElement_SelectionChanged;
             }
 
            
         }
 
-        void ComboElement_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        void GroupComboElement_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (_value != null && !Equals((SelectedItem as ComboGroupItem).Tag, _value.Value))
             {
