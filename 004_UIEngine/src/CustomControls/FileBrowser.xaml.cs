@@ -67,8 +67,8 @@ namespace UI_Engine.CustomControls
                         // Builds one filter entry per installed image encoder, then a final entry
                         // that joins all their extensions with ';'.
                         var ices = ImageCodecInfo.GetImageEncoders();
+                        string separator = string.Empty;
                         string filter = string.Empty;
-                        string count = string.Empty;
                         var extensionsList = new List<string>();
 
                         foreach (var ice in ices)
@@ -78,13 +78,13 @@ namespace UI_Engine.CustomControls
                             string description = ice.CodecName.Substring(8).Replace("Codec", "Files").Trim();
                             // The separator is empty before the first entry and '|' after it, so
                             // the result never starts with '|'.
-                            count = string.Format("{0}{1}{2} ({3})|{3}", count, filter, description, ice.FilenameExtension);
+                            filter = string.Format("{0}{1}{2} ({3})|{3}", filter, separator, description, ice.FilenameExtension);
                             extensionsList.Add(ice.FilenameExtension);
-                            filter = "|";
+                            separator = "|";
                         }
 
-                        count = string.Format("{0}{1}{2} ({3})|{3}", count, filter, "All Image Files", string.Join(";", extensionsList.ToArray()));
-                        return count;
+                        filter = string.Format("{0}{1}{2} ({3})|{3}", filter, separator, "All Image Files", string.Join(";", extensionsList.ToArray()));
+                        return filter;
                     default:
                         return "All|*.*";
                 }
@@ -95,8 +95,8 @@ namespace UI_Engine.CustomControls
         {
             Type = FileType.BINARY;
             InitializeComponent();
-            Margin = new Thickness(5);
-            Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
         }
 
         void Browse_Click(object sender, RoutedEventArgs e)
@@ -108,11 +108,11 @@ namespace UI_Engine.CustomControls
                 FileInfo file = new FileInfo(openFileDialog.FileName);
                 if (file != null && file.Exists)
                 {
-                    // 64 << 20 is 67,108,864 bytes (64 MiB); larger files are rejected before
-                    // being read into memory.
-                    if (file.Length > 64 << 20)
+                    // MAX_FILE_SIZE_IN_BYTES is 67,108,864 bytes (64 MiB); larger files are
+                    // rejected before being read into memory.
+                    if (file.Length > AppConsts.MAX_FILE_SIZE_IN_BYTES)
                     {
-                        MessageBox.Show("File Cannot be more than " + (64 << 20) + " bytes");
+                        MessageBox.Show("File Cannot be more than " + AppConsts.MAX_FILE_SIZE_IN_BYTES + " bytes");
                         return;
                     }
 

@@ -43,8 +43,8 @@ namespace UI_Engine.UI
 
             _config = config;
             VerticalAlignment = VerticalAlignment.Center;
-            this.Margin = new Thickness(5d);
-            this.Padding = new Thickness(0d);
+            this.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             this.CheckRules = true;
 
             unionParam = _config.Search.DxuUnionFromId(reference);
@@ -75,16 +75,16 @@ namespace UI_Engine.UI
                     {
                         throw new InvalidXmlException(string.Format("Param not found: {0}", param.Ref));
                     }
-                    GroupedObject obj = new GroupedObject(param.Id, null);
+                    GroupedObject tag = new GroupedObject(param.Id, null);
                     ComboGroupItem item = new ComboGroupItem()
                     {
                         Name = param.Label,
-                        Tag = obj
+                        Tag = tag
                     };
 
                     // hasSelection is readonly but assignable here because this is the
                     // constructor; it stays fixed after construction.
-                    if (!hasSelection && string.Equals(_value.Value.VarientRef, obj.VarientRef))
+                    if (!hasSelection && string.Equals(_value.Value.VarientRef, tag.VarientRef))
                     {
                         item.IsSelected = true;
                         hasSelection = true;
@@ -110,10 +110,10 @@ namespace UI_Engine.UI
 
         private void InitSpecialCharacters()
         {
-            specialCharText.Margin = new Thickness(5d);
-            specialCharText.Padding = new Thickness(0d);
-            specialCharCombo.Margin = new Thickness(5d);
-            specialCharCombo.Padding = new Thickness(0d);
+            specialCharText.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            specialCharText.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
+            specialCharCombo.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            specialCharCombo.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             specialCharCombo.DisplayMemberPath = "Label";
             specialCharCombo.SelectedValuePath = "Value";
             specialCharCombo.ItemsSource = SpecialCharacter.getSpecialCharacters();

@@ -23,7 +23,7 @@ namespace UI_Engine.UI
         readonly string _label;
         object _value;
         readonly Configuration _config;
-        readonly XmlNode _treeNode;
+        readonly XmlNode _tableNode;
         ExpandoObject editedObject = null;
 
         /// <summary>
@@ -50,10 +50,10 @@ namespace UI_Engine.UI
                 {
                     return;
                 }
-                Bean var = Config.Values[Ref];
-                if (var.ParamType == ParamType.ArrayParam)
+                Bean refBean = Config.Values[Ref];
+                if (refBean.ParamType == ParamType.ArrayParam)
                 {
-                    ArrayElement elements = var.Value as ArrayElement;
+                    ArrayElement elements = refBean.Value as ArrayElement;
                     if (elements != null)
                     {
                         // Picks the first array item holding any ObservableGroupedInteger whose
@@ -74,8 +74,8 @@ namespace UI_Engine.UI
                             editedObject = element.ToDynamicObject(Config);
                             window.Type = AddEditType.Edit;
                             window.Values.Clear();
-                            foreach (Bean childvar in element)
-                                window.Values.Add(childvar.RefId, childvar);
+                            foreach (Bean childBean in element)
+                                window.Values.Add(childBean.RefId, childBean);
                         }
                         else
                         {
@@ -179,7 +179,7 @@ namespace UI_Engine.UI
         internal Cell(string Ref, XmlNode node, XmlNode tableNode, Configuration config)
             : this(node.Attributes["label"].Value, Convert.ToInt32(node.Attributes["row"].Value), Convert.ToInt32(node.Attributes["column"].Value), node.Attributes["value"].Value)
         {
-            _treeNode = tableNode;
+            _tableNode = tableNode;
             this.Ref = Ref;
             _config = config;
             // The transparent rectangle draws the border and gives the whole cell area hit-testing
@@ -216,7 +216,7 @@ namespace UI_Engine.UI
         {
             get
             {
-                return _treeNode;
+                return _tableNode;
             }
         }
         public Configuration Config { get { return _config; } }

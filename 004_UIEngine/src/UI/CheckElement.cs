@@ -29,8 +29,8 @@ namespace UI_Engine.UI
             _config = config;
             this.DxuId = new DxuId(reference, true);
             VerticalAlignment = VerticalAlignment.Center;
-            this.Margin = new Thickness(5d);
-            this.Padding = new Thickness(0d);
+            this.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             this.CheckRules = true;
             if (_config.Values.ContainsKey(DxuId.Id))
             {
@@ -45,8 +45,7 @@ namespace UI_Engine.UI
                 {
                     throw new InvalidXmlException("unresolvable reference: " + reference);
                 }
-                Bean val = new ObservableBoolean(param, Utility.ParseBool(param.Value));
-                _value = new BooleanContainer(val);
+                _value = new BooleanContainer(new ObservableBoolean(param, Utility.ParseBool(param.Value)));
             }
             _label = _config.I18N.GetLabel(reference, Param.Label);
             bindValue();

@@ -32,8 +32,8 @@ namespace UI_Engine.UI
             DxuId = new DxuId(reference, true);
             _config = config;
             VerticalAlignment = VerticalAlignment.Center;
-            Margin = new Thickness(5);
-            Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             
 
             CheckRules = true;
@@ -120,21 +120,21 @@ namespace UI_Engine.UI
                     // looked up again by id, while other schemas use the param object as it is.
                     foreach (Param parameter in union.paramElements)
                     {
-                        Param light;
+                        Param memberParam;
                         if (union is SchemaV1.DxuUnion)
                         {
-                            light = Config.Search.ParamFromId(parameter.Id);
+                            memberParam = Config.Search.ParamFromId(parameter.Id);
                         }
                         else
                         {
-                            light = parameter;
+                            memberParam = parameter;
                         }
 
-                        if (light == null)
+                        if (memberParam == null)
                         {
                             throw new InvalidXmlException(string.Format("Param not found: {0}", parameter.Ref));
                         }
-                        GroupedObject tag = new GroupedObject(parameter.Id, light);
+                        GroupedObject tag = new GroupedObject(parameter.Id, memberParam);
                         ComboGroupItem comboitem = new ComboGroupItem() { Name = parameter.Label, Tag = tag };
                         Items.Add(comboitem);
 
@@ -174,13 +174,13 @@ namespace UI_Engine.UI
             {
                 OnValueChanged(_value.Value, true);
                 _value.RegisterListener(this);
-                SelectionChanged += ComboElement_SelectionChanged;
+                SelectionChanged += GroupComboElement_SelectionChanged;
             }
 
            
         }
 
-        void ComboElement_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        void GroupComboElement_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (_value != null && !Equals((SelectedItem as ComboGroupItem).Tag, _value.Value))
             {

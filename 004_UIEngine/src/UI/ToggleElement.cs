@@ -39,8 +39,8 @@ namespace UI_Engine.UI
             _config = config;
             this.DxuId = new DxuId(reference, true);
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            Margin = new Thickness(5);
-            this.Padding = new Thickness(0);
+            Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
+            this.Padding = new Thickness(AppConsts.INDIVIDUAL_PADDING);
             CheckRules = true;
             // Stored values are cast to ObservableBoolean; a missing value starts as false.
             if (_config.Values.ContainsKey(this.DxuId.Id))
@@ -97,7 +97,7 @@ namespace UI_Engine.UI
                 // state.
                 Config.ChangesHistory.AddToUndoStack(new Changeset(this, _value.Bean.Value));
                 // An indeterminate (null) check state is stored as false.
-                _value.Value = (bool)(CheckBoxElement.IsChecked.HasValue && CheckBoxElement.IsChecked == true);
+                _value.Value = CheckBoxElement.IsChecked.HasValue && CheckBoxElement.IsChecked == true;
             }
         }
         #endregion

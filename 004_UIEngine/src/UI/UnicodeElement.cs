@@ -36,8 +36,8 @@ namespace UI_Engine.UI
             this.DxuId = new DxuId(reference, true);
             _config = config;
             // Width stays between 256 and 512 pixels.
-            this.MinWidth = 256;
-            this.MaxWidth = 512;
+            this.MinWidth = AppConsts.EDIT_MIN_WIDTH;
+            this.MaxWidth = AppConsts.EDIT_MAX_WIDTH;
             this.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             CheckRules = true;
             // Stored values are cast to ObservableString; a missing value starts empty.
@@ -87,14 +87,14 @@ namespace UI_Engine.UI
         }
         private void InitTextBox()
         {
-            textBox.Margin = new Thickness(5);
+            textBox.Margin = new Thickness(AppConsts.INDIVIDUAL_MARGIN);
             textBox.Padding = new Thickness(2);
 
         }
         private void InitSpecialCharacters()
         {
-            comboBox.Margin = new Thickness(0);
-            comboBox.Padding = new Thickness(3);
+            comboBox.Margin = new Thickness(AppConsts.COMBO_INDIVIDUAL_MARGIN);
+            comboBox.Padding = new Thickness(AppConsts.COMBO_INDIVIDUAL_PADDING);
             comboBox.Height = 22;
             comboBox.DisplayMemberPath = "Label";
             comboBox.SelectedValuePath = "Value";
