@@ -11,7 +11,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32;
 using System.Runtime.ExceptionServices;
-using System.IO.Compression;
 using Dxu;
 using Ionic.Zip;
 
